@@ -1,0 +1,9 @@
+using System.Runtime.CompilerServices;
+
+namespace Kingdee.DRAVEZA.MobAppSer
+{
+	/// <summary>
+	/// A parameterless callback with no result.
+	/// </summary>
+	internal delegate void AsyncDealCommonVoid();
+}

@@ -1,0 +1,34 @@
+using Kingdee.DRAVEZA.MobWeb.Entity;
+
+namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
+{
+    /// <summary>
+    /// Values are fixed explicitly, so the numbers stay stable if they are stored or sent; zero is
+    /// the unset default.
+    /// </summary>
+    public enum DealResult
+    { 
+        Default = 0,//默认值
+        NoUpdate=1, //不需要更新
+        DownLoadFail=2, //下载文件失败
+        DecompressFail=3, //解压失败
+        AllSuccessful=4, //全部成功
+        CopyFileFail = 5, //文件拷贝失败
+        ConfigFail = 6, //配置失败
+        AddSuccessful= 7, //增量更新文件成功
+        RestartToSuccessful=8, //重启应用才能更新成功
+        DealException = 9 //处理过程发生异常
+    }
+
+    /// <summary>
+    /// 更新文件（服务器）时的两种方式 - 重置版本 和 增量更新
+    /// </summary>
+    public enum InstallType
+    {
+        /// <summary>
+        /// Add takes the value two, implicitly following Reset.
+        /// </summary>
+        Reset = 1,
+        Add
+    }
+}

@@ -1,0 +1,20 @@
+using System.Data.SQLite;
+using System.Windows.Forms;
+using Newtonsoft.Json.Linq;
+using Newtonsoft.Json;
+using Kingdee.DRAVEZA.MobWeb.Entity;
+using Kingdee.DRAVEZA.MobWeb.Utility;
+using System.Web.Security;
+namespace Kingdee.DRAVEZA.MobWeb.ServerManager
+{
+	public class ClsRSA
+	{
+		public ClsRSA()
+		{
+		}
+		/// <summary>
+		/// Static and not readonly, so any assignment changes it process-wide for every caller.
+		/// </summary>
+		public static int Modulus = 803;
+	}
+}

@@ -1,0 +1,9 @@
+namespace Kingdee.Draveza.UI.InterfaceCom.My {
+    [System.ComponentModel.EditorBrowsable(System.ComponentModel.EditorBrowsableState.Never)]
+    [System.CodeDom.Compiler.GeneratedCodeAttribute("MyTemplate", "11.0.0.0")]
+    internal class MyApplication : Microsoft.VisualBasic.ApplicationServices.ApplicationBase {
+        // Constructors
+        public MyApplication() {
+        }
+    }
+}

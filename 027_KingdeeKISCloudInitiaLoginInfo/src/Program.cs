@@ -1,0 +1,12 @@
+using System;
+
+namespace Kingdee.KISCloud.InitiaLoginInfo
+{
+    class Program
+    {
+        static void Main(string[] args)
+        {
+            CommonBiz.InitiaLoginInfo(AppDomain.CurrentDomain.BaseDirectory);
+        }
+    }
+}

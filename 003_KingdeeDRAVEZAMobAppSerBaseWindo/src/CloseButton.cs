@@ -1,5 +1,4 @@
 using System.Windows;
-using Microsoft.Windows.Shell;
 
 namespace Kingdee.DRAVEZA.MobAppSer.BaseWindow.Control
 {

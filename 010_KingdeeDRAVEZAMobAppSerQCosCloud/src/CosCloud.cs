@@ -114,8 +114,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.QCosCloud
         /// <returns></returns>
         RequestRlt MultipartUpload_UploadPart(string filepath, string saveasfile, int partNumber, string uploadId, long lgStartPos, long lgReadLength, string fileID)
         {
-            // Offset and length are narrowed to int because the V5 call takes int positions.
-            return MultipartUpload_UploadPartV5(filepath, saveasfile, partNumber, uploadId, (int)lgStartPos, (int)lgReadLength, fileID);
+            return MultipartUpload_UploadPartV5(filepath, saveasfile, partNumber, uploadId, lgStartPos, lgReadLength, fileID);
         }
 
         /// <summary>

@@ -1,4 +1,3 @@
-using Microsoft.Windows.Shell;
 using System.Windows;
 
 namespace Kingdee.DRAVEZA.UESystemSer.BaseWindow.Control

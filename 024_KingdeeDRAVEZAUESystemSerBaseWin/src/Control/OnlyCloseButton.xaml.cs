@@ -1,5 +1,5 @@
 using System.Windows.Controls;
-using Microsoft.Windows.Shell;
+using System.Windows;
 
 namespace Kingdee.DRAVEZA.UESystemSer.BaseWindow.Control
 {

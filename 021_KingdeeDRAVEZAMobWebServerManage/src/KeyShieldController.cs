@@ -235,7 +235,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 
                 if (!KeyShieldMgr.IsKeyShieldLibrayValid(filePath, out errMsg))
                 {
-                    cresult = CheckResultType.Continue;
+                    return CheckResultType.Continue;
                 }
 
                 // 获取加密锁是否有效

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using KFO;
+using Kingdee.DRAVEZA.MobAppSer.DealShield;
 using System.Windows.Forms;
 using System.Data.SqlClient;
 

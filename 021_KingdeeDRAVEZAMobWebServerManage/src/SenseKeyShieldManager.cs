@@ -7,7 +7,6 @@ using System.Security.Cryptography;
 
 using System.Runtime.InteropServices;
 using System.Management;
-using Kingdee.DRAVEZA.MobWeb.BusinessEntity;
 
 namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 {
@@ -621,7 +620,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
                 #region 从加密锁读数据
 
                 licData = new byte[bufLen];
-                rv = ss_s4_runtime.ss_lock_read_data(m_SenseHandle, keyContainer, 0, (uint)bufLen,
+                rv = ss_s4_runtime.ss_lock_read_data(m_SenseHandle, keyContainer, (uint)offSet, (uint)bufLen,
                     licData);
                 if (ss_s4_runtime.S4_SUCCESS != rv)
                 {
@@ -664,11 +663,14 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
             try
             {
                 uint rv = ss_s4_runtime.S4_SUCCESS;
+                int bufLen;
+                int offSet;
+                KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
                 byte[]  licData = System.Text.Encoding.Default.GetBytes(shieldValue);
                 int keyContainer = 0x0000110A;
 
                 #region 写数据到加密锁
-                rv = ss_s4_runtime.ss_lock_write_data(m_SenseHandle, keyContainer, 0, (uint)licData.Length, licData);
+                rv = ss_s4_runtime.ss_lock_write_data(m_SenseHandle, keyContainer, (uint)offSet, (uint)licData.Length, licData);
                 if (ss_s4_runtime.S4_SUCCESS != rv)
                 {
                     msg = string.Format("深思安全锁ss_lock_write_data失败 (0x{0})\n", rv.ToString("X8"));
@@ -771,9 +773,9 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
                 int offSet = 0;            
 
                 KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
-                // This is the character count of licValue, and it is what both the write size and
-                // the recorded length use.
-                int length = licValue.Length;
+                // This is the byte count of licValue in the ANSI code page, and it is what both the
+                // write size and the recorded length use.
+                int length = System.Text.Encoding.Default.GetByteCount(licValue);
 
 
                 uint rv = ss_s4_runtime.S4_SUCCESS;

@@ -26,7 +26,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
         /// <returns></returns>
         internal ModuleCollection GetWHBSubLicInfoList(string tempLicEndDate)
         {
-            ModuleCollection vModuleList = null;
+            ModuleCollection vModuleList = new ModuleCollection();
             UserDBDAL vDAL = new UserDBDAL();
             string vErrInfo = string.Empty;
             //获取云产品注册信息

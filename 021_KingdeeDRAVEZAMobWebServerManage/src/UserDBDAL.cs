@@ -41,6 +41,25 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 
 
 
+        /// <summary>
+        /// 获取云产品正式授权（注册）信息
+        /// </summary>
+        public DataTable GetSubLicRegInfor(out string errMsg)
+        {
+            errMsg = string.Empty;
+            try
+            {
+                Dictionary<string, object> paramList = new Dictionary<string, object>();
+                paramList["FPID"] = CommonDefinition.PID;
+                return mDBRunner.QueryToDataTable_Para(" select * from t_ns_SubLicInfor where FPID = @FPID and FLicType = '1' ", paramList);
+            }
+            catch (Exception e)
+            {
+                errMsg = "获取云产品授权信息异常： " + e.Message;
+                return null;
+            }
+        }
+
         public DataTable GetSubLicTrialInfor(out string errMsg)
         {
             DataTable dataTable = new DataTable();

@@ -1,4 +1,4 @@
-using KFOXClass;
+using static Kingdee.DRAVEZA.MobWeb.ServerManager.KFOXClass;
 using System;
 using System.Linq;
 using Microsoft.VisualBasic;
@@ -300,7 +300,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 
 		public static string Decode32(string pStrMessage)
 		{
-			return clsRSA.Decode(pStrMessage) ;
+			return ClsRSA.Decode(pStrMessage) ;
 		}
 
 		public static string Decode1024(string strInput)
@@ -501,8 +501,8 @@ long cipherLen, ref byte[] plainText, ref long plainLen, ref S4_RSA_PUBLIC_KEY p
 
 			for (int intN = 0; intN < (pLngKey / 2); intN++)
 			{
-				lngTmp = pLngMessage * pLngMessage % clsRSA.modulus ;
-				lngRet = lngTmp * lngRet % clsRSA.modulus ;
+				lngTmp = pLngMessage * pLngMessage % ClsRSA.Modulus ;
+				lngRet = lngTmp * lngRet % ClsRSA.Modulus ;
 			}
 			return lngRet;
 		}

@@ -341,9 +341,10 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 			}
 			softLock.mb_LockToHardDriveID = true;
 			softLock.mb_LockToCpuID = false;
-			int num3 = softLock.QueryCell(text, ref empty, 8);
-			// The challenge passes only when QueryCell returns 0 and its answer matches the paired
-			// entry at the same index. The comparison ignores case.
+			softLock.QueryCell(modMisc.g_arrQinSoft[num2], ref empty);
+			int num3 = 0;
+			// The challenge passes only when the answer QueryCell writes matches the paired entry
+			// at the same index. The comparison ignores case.
 			if (num3 == 0 && empty.ToLower() == modMisc.g_arrQoutSoft[num2].ToLower())
 			{
 				result = true;

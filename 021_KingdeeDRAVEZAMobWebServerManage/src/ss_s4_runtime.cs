@@ -68,7 +68,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
         /// native side.
         /// </summary>
         [DllImport("ss_s4_runtime.dll", EntryPoint = "#1", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 ss_lock_enum(string param_json, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buf, int buf_len);
+        public static extern UInt32 ss_lock_enum(string param_json, [In, Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buf, UInt32 buf_len);
 
         [DllImport("ss_s4_runtime.dll", EntryPoint = "#2", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 ss_lock_init(ref ST_INIT_PARAM param);
@@ -91,7 +91,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
         public static extern UInt32 ss_rsa_sign_device(System.IntPtr handle, [In, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] rand, UInt32 rand_len, [Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 4)] byte[] result, ref UInt32 result_len);
 
         [DllImport("ss_s4_runtime.dll", EntryPoint = "#6", CallingConvention = CallingConvention.StdCall)]
-        public static extern UInt32 ss_lock_get_info(System.IntPtr handle, [In,Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, int buffer_len);
+        public static extern UInt32 ss_lock_get_info(System.IntPtr handle, [In,Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] byte[] buffer, UInt32 buffer_len);
         
         [DllImport("ss_s4_runtime.dll", EntryPoint = "#7", CallingConvention = CallingConvention.StdCall)]
         public static extern UInt32 ss_lock_free(System.IntPtr p);

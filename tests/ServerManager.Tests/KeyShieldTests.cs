@@ -1,0 +1,54 @@
+using System.Reflection;
+using Kingdee.DRAVEZA.MobWeb.ServerManager;
+using Xunit;
+
+namespace ServerManager.Tests
+{
+    public class KeyShieldTests
+    {
+        [Fact]
+        public void NoKeyPresentLeavesTheCheckUndecided()
+        {
+            string id, type, err;
+            CheckResultType result = KeyShieldController.GetInstance().CheckKeyShield(".", out id, out type, out err);
+
+            Assert.Equal(CheckResultType.Continue, result);
+            Assert.Equal(string.Empty, id);
+            Assert.Equal("1", type);
+            Assert.Equal(string.Empty, err);
+        }
+
+        [Fact]
+        public void ReadsAndWritesWithoutAKeyFail()
+        {
+            KeyShieldController ctrl = KeyShieldController.GetInstance();
+            string msg;
+
+            Assert.Equal("", ctrl.ReadShieldValue("0", "offlinecount", out msg));
+            Assert.Equal("飞天安全锁读取数据失败", msg);
+            Assert.False(ctrl.WriteShieldLicValue("0", "lic", out msg));
+            Assert.Equal("", ctrl.ReadShieldLicValue("1", out msg));
+            Assert.Equal("深思安全锁写入License失败：没有句柄", msg);
+            Assert.False(ctrl.WriteShieldValue("1", "initiadate", "2030-01-01", out msg));
+        }
+
+        [Theory]
+        [InlineData("LicCreateDate", 0, 19)]
+        [InlineData("TryExpireDate", 19, 19)]
+        [InlineData("initiadate", 38, 10)]
+        [InlineData("OffLineCount", 48, 3)]
+        [InlineData("offlinelastcount", 51, 3)]
+        [InlineData("licenseinfo", 59, 0)]
+        [InlineData("no-such-key", 0, 19)]
+        public void KeyNameMapsToItsSlot(string key, int offSet, int len)
+        {
+            MethodInfo byKey = typeof(KeyShieldController).GetMethod("GetReadWriteTypeByKey", BindingFlags.NonPublic | BindingFlags.Instance);
+            ReadWriteType rwType = (ReadWriteType)byKey.Invoke(KeyShieldController.GetInstance(), new object[] { key });
+
+            int bufLen, off;
+            KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out off);
+            Assert.Equal(offSet, off);
+            Assert.Equal(len, bufLen);
+        }
+    }
+}

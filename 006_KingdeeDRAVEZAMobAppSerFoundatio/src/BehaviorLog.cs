@@ -29,7 +29,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         /// <summary>
         /// 销售漏斗日志服务器接口地址
         /// </summary>
-        private static readonly string MGLOG_URL = "http://patch.logservice.example/logCustom.do";
+        public static string MGLOG_URL = "http://patch.logservice.example/logCustom.do";
+
+        /// <summary>
+        /// 活跃度日志服务器接口地址
+        /// </summary>
+        public static string ACTIVELOG_URL = "https://api.logservice.example/api/portal.do";
 
         //产品内部标识
         private string mProductID;
@@ -39,6 +44,21 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         private string mProductSNO;
         //产品签名
         private string mProductSoftCode;
+        //产品版本号
+        private string mProductVer;
+
+        public BehaviorLog()
+        {
+        }
+
+        public BehaviorLog(string httpPrefix, string productID, string platVer, string productVer, string sno, string softCode)
+        {
+            mProductID = productID;
+            mPlatVer = platVer;
+            mProductVer = productVer;
+            mProductSNO = sno;
+            mProductSoftCode = softCode;
+        }
 
         #region ToJson
         /// <summary>
@@ -237,11 +257,11 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         /// <param name="ver"></param>
         /// <param name="EID"></param>
         /// <param name="EName"></param>
-        public static void SendActiveLog(string productID,string productVer,string sno,string softCode,string ver,string EID,string EName)
+        public static void SendActiveLog(string productID,string productVer,string sno,string softCode,string ver,string EID,string EName,int authType = -1)
         {
             try
             {
-                AuthType at = Kingdee.DRAVEZA.MobWeb.Utility.WebAPICommon.PlatformExtend.GetProductAuthType();
+                AuthType at = authType < 0 ? Kingdee.DRAVEZA.MobWeb.Utility.WebAPICommon.PlatformExtend.GetProductAuthType() : (AuthType)authType;
                 System.Collections.Hashtable h = new System.Collections.Hashtable();
                 h["gAppCode"] = "S1S009S005"; //平台标识
                 h["gMainVersion"] = ver; //平台大版本号
@@ -289,9 +309,17 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
             }
         }
 
+        /// <summary>
+        /// 发送活跃度日志(使用构造时的产品信息)
+        /// </summary>
+        public void SendActiveLog(string EID, string EName, int authType)
+        {
+            SendActiveLog(mProductID, mProductVer, mProductSNO, mProductSoftCode, mPlatVer, EID, EName, authType);
+        }
+
         private static void PostActiveData(object obj)
         {
-            string url = "https://api.logservice.example/api/portal.do";
+            string url = ACTIVELOG_URL;
             string returnval = ""; //需要返回的值
             // The reply and the result of the post are discarded, so the caller never learns the
             // outcome.

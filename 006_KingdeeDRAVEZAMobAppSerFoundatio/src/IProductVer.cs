@@ -62,6 +62,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         /// <summary>
         /// 旗舰版
         /// </summary>
-        FlagShip = 6
+        FlagShip = 6,
+        /// <summary>
+        /// 豪华版
+        /// </summary>
+        KISDeluxe = 7
     }
 }

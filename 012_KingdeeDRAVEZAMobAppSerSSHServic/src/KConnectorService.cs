@@ -1,5 +1,6 @@
 using System;
 using System.Threading;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
@@ -111,6 +112,14 @@ namespace Kingdee.DRAVEZA.MobAppSer.SSHService
             LoadServiceOptionCfg();
             InitSSH(productID, softCode, machUniqueID);
         }
+        public KConnectorService(ServiceConfig cfg, delShowServiceStateMsg handlerStateMsg, Dictionary<string, string> userPara, Dictionary<string, string> groupPara, bool isDebug)
+            : this(cfg, handlerStateMsg, userPara["ProductID"], userPara["SoftCode"], userPara["GUID"], isDebug)
+        {
+        }
+        /// <summary>
+        /// 下载SSH证书使用的旧加密字符串
+        /// </summary>
+        public string OldEnKey { get; set; }
         /// <summary>
         /// 初始化SSH
         /// </summary>
@@ -496,7 +505,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.SSHService
                 string signnw = KConnectorHelper.MD5Encrypt(temp);              
                 string errmsg = "";
                 string urlstr = "http://{0}/KISWebapi/checkListenPort?EID={1}&AppID={2}&SoftCode={3}&AppKey={4}&Timestamp={5}&Sign={6}&State={7}";
-                string url = string.Format(urlstr, mCMCloudPath, m_ServiceCfg.CloudCfg.CloudUserName, "", mSrvSoftCode, "YOUR_APP_KEY_ID", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), srandom, srandom);
+                string url = string.Format(urlstr, mCMCloudPath, m_ServiceCfg.CloudCfg.CloudUserName, "", mSrvSoftCode, "YOUR_APP_KEY_ID", DateTime.Now.ToString("yyyy-MM-dd HH:mm:ss"), signnw, srandom);
                 if (GFunction.RequestUrl(url, out errmsg))
                 {
                     JsonResult jr = JsonConvert.DeserializeObject<JsonResult>(errmsg);

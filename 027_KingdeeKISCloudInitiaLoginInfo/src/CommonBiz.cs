@@ -15,7 +15,7 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
         const string ProductID_SM = "S1S052S001";
         const string ProductID_Pro = "S1S052S002";
         const string ProductID_UE = "S1S052S003";
-        const string ProcessName_ProOrSM = "Kingdee.KIS.MobAppSer";
+        const string ProcessName_ProOrSM = "Kingdee.DRAVEZA.MobAppSer";
         const string ProcessName_UE = "Kingdee.KIS.UESystemSer";
 
         #region API方法
@@ -75,7 +75,7 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
                     }
                 }
                 //写入INI文件
-                IniWriteValue(file, @"SysProLoginInfo", @"PIDS", psb.ToString());
+                IniWriteValue(file, @"SysProLoginInfo", @"PIDS", psb.ToString().TrimEnd(','));
                 return true;
             }
             catch
@@ -102,7 +102,7 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
             for (int i = 0; i < processes.Length; i++)
             {
                 //通过进程全路径确定是哪个启动了
-                if (processes[i].MainModule.FileName.IndexOf("\\" + productID + "\\")>0)
+                if (processes[i].MainModule.FileName.IndexOf(Path.DirectorySeparatorChar + productID + Path.DirectorySeparatorChar)>0)
                 {
                     return true;
                 }
@@ -115,8 +115,7 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
         {
             //拼接配置文件路径
             string fileFullPath = Path.Combine(@"Common Files\kingdee\KIS\KISServerPlatForm\kis_plus", exFolderName, @"Server.cfg");
-            fileFullPath = Path.Combine(Environment.Is64BitOperatingSystem ? Environment.GetFolderPath(Environment.SpecialFolder.ProgramFilesX86) :
-                Environment.GetFolderPath(Environment.SpecialFolder.ProgramFiles), fileFullPath);
+            fileFullPath = Path.Combine(Environment.GetEnvironmentVariable(Environment.Is64BitOperatingSystem ? "ProgramFiles(x86)" : "ProgramFiles"), fileFullPath);
 
             if (!File.Exists(fileFullPath))
             {
@@ -211,6 +210,10 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
 
         static int IniWriteValue(string iniPath, string section, string key, string value)
         {
+            if (!Kernel32Ini.PrivateProfile.UseKernel32)
+            {
+                return Kernel32Ini.PrivateProfile.WritePrivateProfileString(section, key, value, iniPath);
+            }
             return WritePrivateProfileString(section, key, value, iniPath);
         }
         #endregion

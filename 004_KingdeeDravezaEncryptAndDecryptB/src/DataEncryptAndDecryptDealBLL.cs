@@ -140,11 +140,10 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
                 try
                 {
                     dictDataMaps = GetDictDataMaps().Result;
-                    // A data key found in the registry has the form "cipher,iv". Without one,
-                    // GetSecretKey supplies "cipher,key,iv", so the iv sits at a different index
-                    // in each branch.
+                    // A data key found in the registry in the form "cipher,iv" is used as it is.
+                    // Otherwise GetSecretKey supplies "cipher,key,iv", as for encryption.
                     var dataKeyWithMac = GetDataKeyWithMac(false);
-                    if (!string.IsNullOrWhiteSpace(dataKeyWithMac))
+                    if (!string.IsNullOrWhiteSpace(dataKeyWithMac) && dataKeyWithMac.Contains(","))
                     {
                         try
                         {
@@ -169,7 +168,7 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
                         }
                         else
                         {
-                            secretKey = ParsePlaintextData(secretKeyTemp[1], secretKeyTemp1);
+                            secretKey = secretKeyTemp[1];
                         }
                         iv = secretKeyTemp[2];
                     }
@@ -203,15 +202,15 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
                     // Drops entries with a null or empty key or value. Masking runs only when at
                     // least one usable entry is left.
                     dictDataMap = dictDataMap.Where(x=>x.Key!=""&&x.Key!=null&&x.Value!=""&&x.Value!=null).ToDictionary(x=>x.Key,x=>x.Value);
+                    // DecodeData gets a copy of the decrypted record before masking, DesenData one
+                    // after it, so later changes to dataDict don't reach the result.
+                    decryptDataModel.DecodeData.Add(dataDict.ToDictionary(x => x.Key, y => y.Value));
                     if (dictDataMap.Count > 0)
                     {
                         data.Key.Where(x => dataDict.ContainsKey(x.Name)).ToList().ForEach(key =>
                             dataDict[key.Name] = Desensity(dataDict[key.Name], Convert.ToInt32(key.Type)));
                     }
 
-                    // Both lists get separate copies of the record as it stands after masking, so
-                    // later changes to dataDict don't reach the result.
-                    decryptDataModel.DecodeData.Add(dataDict.ToDictionary(x => x.Key, y => y.Value));
                     decryptDataModel.DesenData.Add(dataDict.ToDictionary(x => x.Key, y => y.Value));
                 }
                 // "200" is set only when every record has been processed. Any exception falls
@@ -250,7 +249,7 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
             }
             else
             {
-                secretKey = ParsePlaintextData(secretKeyTemp[1], secretKeyTemp1);
+                secretKey = secretKeyTemp[1];
             }
 
             string iv = secretKeyTemp[2];
@@ -692,7 +691,7 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
             }
             // Candidate names come from the current and the previous week, covering a week change
             // since the key was saved.
-            var userNameList = DravezaSecretManageDAL.GetDataKeyByDate(DateTime.Now.Year, week, DateTime.Now.AddDays(-7).Year, week - 1, DateTime.Now.Year, week);
+            var userNameList = DravezaSecretManageDAL.GetDataKeyByDate(DateTime.Now.Year, week, DateTime.Now.AddDays(-7).Year, 1 + ((DateTime.Now.AddDays(-7).DayOfYear - DateTime.Now.AddDays(-7).DayOfWeek.GetHashCode()) / 7), DateTime.Now.Year, week);
             var dataKey = ReadDravezaTwoRegisterVal("datakey", temp);
             if (isImport)
             {
@@ -774,11 +773,11 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
             {
                 // An existing entry for this machine is overwritten, so a new import replaces the
                 // previous key part.
-                dict[macTemp] = mainKey.Substring(mainKeyNum * 2); 
+                dict[macTemp] = new LZString().compressToBase64(mainKey.Substring(mainKeyNum * 2)); 
             }
             else
             {
-                dict.Add(macTemp, mainKey.Substring(mainKeyNum*2)); 
+                dict.Add(macTemp, new LZString().compressToBase64(mainKey.Substring(mainKeyNum*2))); 
             }
             
             DravezaSecretManageDAL.SaveMainKey(JsonConvert.SerializeObject(dict));

@@ -11,7 +11,7 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness.Utilities
         /// <summary>
         /// 内存缓存
         /// </summary>
-        private static MemoryCache _memoryCache;
+        private static MemoryCache _memoryCache = MemoryCache.Default;
 
         /// <summary>
         /// 判断缓存是否存在

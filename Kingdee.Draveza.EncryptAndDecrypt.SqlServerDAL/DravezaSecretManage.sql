@@ -1,0 +1,5 @@
+-- SQL Server tables of DravezaSecretManageDAL (in the account-set database)
+create table t_Draveza_Setting (FKey nvarchar(50) not null primary key, FValue nvarchar(max) null)
+create table t_Draveza_DataKey (Window_Name nvarchar(100) not null, FYear int not null, FWeek int not null, FDataKey nvarchar(max) not null, FDate datetime not null)
+create table t_Draveza_MainKey (FYear int not null, FMainKey nvarchar(max) not null, FDate datetime not null)
+create table t_Draveza_DataMap (FDataMap nvarchar(max) not null, FDate datetime not null)

@@ -10,7 +10,7 @@ using Kingdee.DRAVEZA.MobWeb.Utility;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
 
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;

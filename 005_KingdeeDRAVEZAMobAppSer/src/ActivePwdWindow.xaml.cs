@@ -4,6 +4,8 @@ using GalaSoft.MvvmLight.Ioc;
 
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 
+using Kingdee.DRAVEZA.MobAppSer.ViewModel;
+
 namespace Kingdee.DRAVEZA.MobAppSer
 {
     /// <summary>

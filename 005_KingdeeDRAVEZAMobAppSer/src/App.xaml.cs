@@ -7,7 +7,7 @@ using System.Threading;
 using System.Windows;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
@@ -140,7 +140,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // other path reaches the exit below.
                 if (m_CreatedNew)
                 {
-                    Current.StartupUri = new Uri("/Modules/Login/LoginWindow.xaml", UriKind.Relative);
+                    Current.StartupUri = new Uri("/src/LoginWindow.xaml", UriKind.Relative);
                     return true;
                 }
                 else

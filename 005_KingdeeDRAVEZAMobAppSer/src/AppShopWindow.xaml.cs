@@ -17,6 +17,8 @@ using Kingdee.DRAVEZA.MobAppSer.Properties;
 using System.Threading;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
 
+using Kingdee.DRAVEZA.MobAppSer.Views;
+
 namespace Kingdee.DRAVEZA.MobAppSer
 {
     /// <summary>
@@ -101,6 +103,12 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Clears the cached entry so the store index page is always fetched fresh.
             AppShopWindow.DeleteUrlCacheEntry(initalURL);
             appShopWebBrower.Navigate(initalURL);
+        }
+
+        private void appShopWebBrower_LoadCompleted(object sender, NavigationEventArgs e)
+        {
+            //页面加载完成后，向页面登记产品信息及已添加的应用
+            EnterAppStore();
         }
 
         private bool appShopWebBrower_oncontextmenu()

@@ -211,7 +211,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 this.Owner.Activate();
             }
             Window co = Window.GetWindow(this);
-            Microsoft.Windows.Shell.SystemCommands.CloseWindow(co);
+            System.Windows.SystemCommands.CloseWindow(co);
         }
 
         /// <summary>

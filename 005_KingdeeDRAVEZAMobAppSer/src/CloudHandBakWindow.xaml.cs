@@ -1,6 +1,6 @@
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using System;
 using System.Windows;
 using System.Windows.Controls;

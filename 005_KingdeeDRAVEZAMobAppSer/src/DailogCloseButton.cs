@@ -1,5 +1,5 @@
 using System.Windows;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {

@@ -1,8 +1,8 @@
 using System.Windows;
 using System.Windows.Controls;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using GalaSoft.MvvmLight.Messaging;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {

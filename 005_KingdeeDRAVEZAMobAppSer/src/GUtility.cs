@@ -473,7 +473,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         { 
             get 
             {
-                return Settings.Default.KISProductID;
+                return Settings.Default.DRAVEZAProductID;
             } 
         }
         private static PlatAuthType m_PlatAuth = PlatAuthType.Normal;
@@ -1614,6 +1614,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 return "";
             }
         }  
+
+        /// <summary>
+        /// 直接给出显示文本时，原样返回
+        /// </summary>
+        internal static String DisText(string text)
+        {
+            return text;
+        }
         #endregion
 
         #region 合法性验证      

@@ -112,7 +112,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 this.Owner.Activate();
             }
             Window window = GetWindow(this);
-            Microsoft.Windows.Shell.SystemCommands.CloseWindow(window);
+            System.Windows.SystemCommands.CloseWindow(window);
         }
     }
 }

@@ -5,7 +5,7 @@ using GalaSoft.MvvmLight.Messaging;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Input;
-using Microsoft.Windows.Shell;
+using System.Windows.Shell;
 using GalaSoft.MvvmLight.Threading;
 using System.Collections.Generic;
 using System.Timers;

@@ -23,7 +23,7 @@ using Kingdee.DRAVEZA.MobAppSer.Properties;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 
 using Kingdee.DRAVEZA.MobWeb.Entity;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.QCosCloud;
 using Kingdee.DRAVEZA.MobWeb.Utility;

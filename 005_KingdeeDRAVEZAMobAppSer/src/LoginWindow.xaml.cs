@@ -4,10 +4,11 @@ using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Interop;
 using System.Windows.Threading;
-using Kingdee.DRAVEZA.MobAppSer.Modules;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
+
+using Kingdee.DRAVEZA.MobAppSer.Views;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {
@@ -106,7 +107,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
                         mainWin.Show();
                         // The tray icon resource key depends on the product prefix, so each
                         // edition needs a matching resource defined.
-                        App.AppNotifyIcon = (Hardcodet.Wpf.TaskbarNotification.TaskbarIcon)FindResource(GUtility.GetProductPre() + "NotifyIcon");
+                        App.AppNotifyIcon = (H.NotifyIcon.TaskbarIcon)FindResource(GUtility.GetProductPre() + "NotifyIcon");
+                        App.AppNotifyIcon.ForceCreate(false);
                         App.AppNotifyIcon.ToolTipText = string.Format(GUtility.DisText(0), EncryptGUtility.BizProductInfo.Name);
                         break;
                     case "OPEN_CREATEORG":

@@ -11,7 +11,7 @@ using System.Windows.Threading;
 
 using Newtonsoft.Json;
 using GalaSoft.MvvmLight.Command;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
@@ -351,7 +351,6 @@ namespace Kingdee.DRAVEZA.MobAppSer {
 
         #region //账套管理
 
-        List<string> m_TodayAutoBackUpAcctList; //当天已经存储的自动备份账套编号
         public List<AcctManInfo> AcctManInfoList {
             get { return m_AcctManInfoList; }
             set {
@@ -363,7 +362,6 @@ namespace Kingdee.DRAVEZA.MobAppSer {
             }
         }
 
-        private DateTime m_Day;//备份日期
         public RelayCommand ToCreateAcctCommand { get; private set; }
         public RelayCommand ToRecoverAcctCommand { get; private set; }
         public RelayCommand ToViewAcctCommand { get; private set; }
@@ -513,7 +511,6 @@ namespace Kingdee.DRAVEZA.MobAppSer {
             }
         }
 
-        int autoCount = 0;
         private void AutoBackupAcctTimer_Tick(object sender, EventArgs e) {
             autoCount++;
             // The timer ticks once a second, so the first 180 ticks (about three minutes after it
@@ -626,7 +623,6 @@ namespace Kingdee.DRAVEZA.MobAppSer {
 
 
         #region 批量云备份
-        private List<string> m_TodayBatchAutoBackUpAcctList;
         private void LoadBatchAutoBackInfo(List<string> specialAccNumList)
         {
             if (EncryptGUtility.SerAuth == ServAuthType.eExperience) return;//体验版不备份

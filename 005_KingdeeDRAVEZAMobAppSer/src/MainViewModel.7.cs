@@ -14,7 +14,7 @@ using Kingdee.DRAVEZA.MobWeb.Utility.Common;
 using Kingdee.DRAVEZA.MobAppSer.Logic;
 using System.ServiceProcess;
 using System.Windows.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 
 namespace Kingdee.DRAVEZA.MobAppSer

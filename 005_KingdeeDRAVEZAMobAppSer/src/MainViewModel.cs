@@ -70,7 +70,6 @@ namespace Kingdee.DRAVEZA.MobAppSer
         #endregion
 
         private int m_SeletedMaxCount;
-        private Visibility m_ShowTrial;
 
         #endregion
 
@@ -151,31 +150,6 @@ namespace Kingdee.DRAVEZA.MobAppSer
         /// 保存选中的子加密服务器ID
         /// </summary>
         private String m_SeletedSubLicSNO = string.Empty;
-
-        /// <summary>
-        /// Encryption试用授权信息
-        /// </summary>
-        private ObservableCollection<EncryptTrialInfo> m_EncryptTrialInfoList = new ObservableCollection<EncryptTrialInfo>();
-
-        /// <summary>
-        /// Encryption正式授权信息
-        /// </summary>
-        private ObservableCollection<EncryptRegularInfo> m_EncryptRegularInfoList = new ObservableCollection<EncryptRegularInfo>();
-
-        /// <summary>
-        /// Encryption授权登录信息
-        /// </summary>
-        private ObservableCollection<EncryptLogonInfo> m_EncryptLoginInfoList = new ObservableCollection<EncryptLogonInfo>();
-
-        /// <summary>
-        /// Encryption授权绑定信息
-        /// </summary>
-        private ObservableCollection<EncryptBindUserEqInfo> m_LicEqBindInforList = new ObservableCollection<EncryptBindUserEqInfo>();
-
-        /// <summary>
-        /// 控制正式授权显示
-        /// </summary>
-        private Visibility m_ShowRegular = Visibility.Collapsed;
 
         private bool m_triggerChanged = false;
 

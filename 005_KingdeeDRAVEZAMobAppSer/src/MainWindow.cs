@@ -11,12 +11,14 @@ using System.IO;
 
 
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
 
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
 using Kingdee.DRAVEZA.MobWeb.Utility;
+
+using Kingdee.DRAVEZA.MobAppSer.Views;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {

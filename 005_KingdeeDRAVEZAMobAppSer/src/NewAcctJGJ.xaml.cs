@@ -20,7 +20,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
     /// <summary>
     /// 新建账套窗口《JGJ版》
     /// </summary>
-    public partial class NewAcctJGJWindow : ui.ChromeWindowEx
+    public partial class NewAcctJGJWindow : ChromeWindowEx
     {
         /// <summary>
         /// 构造函数
@@ -29,7 +29,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // Registers the JGJ view model with SimpleIoc before InitializeComponent, so the
             // bindings in the XAML can resolve it.
-            SimpleIoc.Default.Register<ViewModel.NewAcctJGJModel>();//注入ViewModel
+            SimpleIoc.Default.Register<NewAcctJGJModel>();//注入ViewModel
 
             InitializeComponent();
             // Uses the window as the registration token. OnClosed removes it, so a closed window

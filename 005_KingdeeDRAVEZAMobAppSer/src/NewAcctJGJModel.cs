@@ -6,7 +6,7 @@ using System.Windows;
 using System.Windows.Controls;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using GalaSoft.MvvmLight.Messaging;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System.Data;

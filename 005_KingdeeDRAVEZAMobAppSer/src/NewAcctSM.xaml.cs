@@ -23,7 +23,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
     /// <summary>
     /// 新建账套窗口《SM版》
     /// </summary>
-    public partial class NewAcctSMWindow : ui.ChromeWindowEx
+    public partial class NewAcctSMWindow : ChromeWindowEx
     {
         /// <summary>
         /// 构造函数
@@ -32,7 +32,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // Registers the view model with the shared SimpleIoc container before
             // InitializeComponent, so it is already there when the XAML resolves it.
-            SimpleIoc.Default.Register<ViewModel.NewAcctSMModel>();//注入ViewModel
+            SimpleIoc.Default.Register<NewAcctSMModel>();//注入ViewModel
 
             InitializeComponent();
             // Fills the combo boxes after InitializeComponent, because the named controls do not

@@ -7,6 +7,8 @@ using System.Windows;
 using System.Windows.Input;
 using System.Windows.Controls;
 
+using Kingdee.DRAVEZA.MobAppSer.Views;
+
 namespace Kingdee.DRAVEZA.MobAppSer
 {
     /// <summary>

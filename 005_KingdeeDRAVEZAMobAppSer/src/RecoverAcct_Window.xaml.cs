@@ -8,6 +8,8 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Forms;
 
+using Kingdee.DRAVEZA.MobAppSer.ViewModel;
+
 namespace Kingdee.DRAVEZA.MobAppSer
 {
     /// <summary>
@@ -375,7 +377,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 this.Owner.Activate();
             }
             Window window = GetWindow(this);
-            Microsoft.Windows.Shell.SystemCommands.CloseWindow(window);
+            System.Windows.SystemCommands.CloseWindow(window);
         }
     }
 }

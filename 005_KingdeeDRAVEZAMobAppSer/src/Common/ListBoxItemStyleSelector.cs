@@ -27,7 +27,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Common
         public override System.Windows.Style SelectStyle(object item, System.Windows.DependencyObject container)
         {
             // Items that are not AppInfo, and null, fall back to LocalInstallStyle.
-            Models.AppInfo appInfo = item as Models.AppInfo;
+            AppInfo appInfo = item as AppInfo;
             // A pushed app that is not installed locally gets the display-only style.
             if (appInfo != null && appInfo.IsOnlyShow)
             {

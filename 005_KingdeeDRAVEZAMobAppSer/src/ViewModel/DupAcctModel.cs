@@ -242,7 +242,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 string destXMLFileName = string.Empty;
                 // Builds the full backup file path and its companion XML path from the folder and
                 // file name.
-                BizCommonDAL.CreateIntance(GUtility.KISProductID).DealDupAcctNames(AcctPath, this.FileName, out destFileName, out destXMLFileName);
+                BizCommonDAL.CreateInstance(GUtility.KISProductID).DealDupAcctNames(AcctPath, this.FileName, out destFileName, out destXMLFileName);
                 // 255 characters is the file name length limit enforced here.
                 if (destFileName.Length > 255)
                 {
@@ -282,7 +282,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 {
                     ViewModelHelper.SendOpMessage("ACCT_COMMON");
                     //显示备份文件的信息
-                    string backupInfo = BizCommonDAL.CreateIntance(GUtility.KISProductID).GetDupOkMsg(AcctPath, FileName);
+                    string backupInfo = BizCommonDAL.CreateInstance(GUtility.KISProductID).GetDupOkMsg(AcctPath, FileName);
                     GUtility.WriteOparetionLog("备份成功！");
                     GUtility.ShowOKMessage(backupInfo);
                     AcctManInfo acctInfo = new AcctManInfo() { AcctName = this.AcctName, AcctNumber = this.AcctNum, AcctID = this.AcctID };

@@ -29,7 +29,7 @@ using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using Kingdee.DRAVEZA.MobWeb.Enter;
 using System.Threading;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 
 namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 {

@@ -6,7 +6,7 @@ using System.Net.NetworkInformation;
 using System.Windows.Controls;
 using System.Windows.Threading;
 using Kingdee.DRAVEZA.MobWeb.Utility;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using Kingdee.DRAVEZA.MobWeb.Enter;
 

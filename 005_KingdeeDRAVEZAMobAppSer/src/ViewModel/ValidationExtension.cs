@@ -6,7 +6,7 @@ using System.ComponentModel;
 
 using System.ComponentModel.DataAnnotations;
 using GalaSoft.MvvmLight.Threading;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 using System.Windows.Threading;
 
 namespace Kingdee.DRAVEZA.MobAppSer.ViewModel

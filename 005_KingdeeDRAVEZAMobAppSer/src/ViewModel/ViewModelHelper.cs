@@ -1,5 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;

@@ -5,7 +5,6 @@ using System.Windows.Navigation;
 using Kingdee.DRAVEZA.MobAppSer.BaseWindow;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 using mshtml;
-using Kingdee.DRAVEZA.MobAppSer.BaseWindow.Controls;
 using Kingdee.DRAVEZA.MobAppSer.ViewModel;
 
 namespace Kingdee.DRAVEZA.MobAppSer.Views

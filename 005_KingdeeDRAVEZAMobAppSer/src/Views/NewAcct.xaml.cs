@@ -8,14 +8,14 @@ using Kingdee.DRAVEZA.MobAppSer.ViewModel;
 
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Command;
-using Microsoft.Practices.ServiceLocation;
+using CommonServiceLocator;
 
 namespace Kingdee.DRAVEZA.MobAppSer.Views
 {
     /// <summary>
     /// NewAcct.xaml 的交互逻辑
     /// </summary>
-    public partial class NewAcct : Kingdee.DRAVEZA.MobAppSer.BaseWindow.ChromeWindowEx
+    public partial class NewAcct : ChromeWindowEx
     {
         int istep = 1;
         int iIndex = 0;

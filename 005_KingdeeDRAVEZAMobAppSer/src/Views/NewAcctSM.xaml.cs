@@ -12,7 +12,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     /// <summary>
     /// NewAcctSM.xaml 的交互逻辑
     /// </summary>
-    public partial class NewAcctSM : BaseWindow.ChromeWindowEx
+    public partial class NewAcctSM : ChromeWindowEx
     {
         public NewAcctSM()
         {

@@ -7,7 +7,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     /// <summary>
     /// OffLinePwdWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class OffLinePwdWindow : BaseWindow.ChromeWindowEx
+    public partial class OffLinePwdWindow : ChromeWindowEx
     {
         public OffLinePwdWindow()
         {

@@ -316,7 +316,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
         private string GetCompressFilePath()
         {
            
-           return BizCommonDAL.CreateIntance(GUtility.KISProductID).GetCompressFilePath();
+           return BizCommonDAL.CreateInstance(GUtility.KISProductID).GetCompressFilePath();
         }
 
         private string GetDBBFileName(string sPath)

@@ -11,7 +11,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     /// <summary>
     /// RegisterAcctWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class RegisterAcctWindow : BaseWindow.ChromeWindowEx
+    public partial class RegisterAcctWindow : ChromeWindowEx
     {
         /// <summary>
         /// 构造

@@ -7,7 +7,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     /// <summary>
     /// UpgradeAcctWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class UpgradeAcctWindow : BaseWindow.ChromeWindowEx
+    public partial class UpgradeAcctWindow : ChromeWindowEx
     {
         /// <summary>
         /// 

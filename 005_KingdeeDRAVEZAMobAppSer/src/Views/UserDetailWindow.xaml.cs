@@ -12,7 +12,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     /// <summary>
     /// UserDetailWindow.xaml 的交互逻辑
     /// </summary>
-    public partial class UserDetailWindow : BaseWindow.ChromeWindowEx
+    public partial class UserDetailWindow : ChromeWindowEx
     {
         /// <summary>
         /// Shows the step dialog for one mobile user; a null argument leaves the fields empty for a

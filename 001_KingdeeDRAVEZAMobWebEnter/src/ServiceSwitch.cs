@@ -167,7 +167,7 @@ namespace Kingdee.DRAVEZA.MobWeb.Enter
                 }
 
                 List<AppCfgInfor> otherAddAppInfor = new List<AppCfgInfor>();
-                UsufructType usufructType = UsufructType.None;
+                UsufructType usufructType = UsufructType.utUnknow;
                 int leaveDays = 0;
 
                 // Modules with no routes and those marked alone, free or system are never

@@ -58,7 +58,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         /// <returns></returns>
         public static bool IsFreeApp(string appCode)
         {
-            if (hashFreeAppCodes != null && hashFreeAppCodes[appCode.ToLower()] != null)
+            if (hashFreeAppCodes != null && hashFreeAppCodes[appCode.ToLower()] != null && (bool)hashFreeAppCodes[appCode.ToLower()])
             {
                 return true;
             }
@@ -185,7 +185,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
             try
             {
                 string client_id = "YOUR_CLIENT_SECRET";
-                string url = "https://api.license.example/api/portal.do";
+                string url = LicenseServerURL;
                 StringBuilder sb = new StringBuilder();
                 sb.Append("action=service.license");
                 sb.Append("&signature=" + customCode);
@@ -337,7 +337,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
             msg = "";
             try
             {
-                string url = "https://api.license.example/api/portal.do";
+                string url = LicenseServerURL;
                 string postStr = "action=commonReg&source=" + productID + GetUrlParamByObject(userInfo);
 
                 string result = FileOperatorDAL.PostDataByWebClient(url, postStr);
@@ -406,7 +406,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         {
             try
             {
-                string url = "https://api.license.example/api/portal.do";
+                string url = LicenseServerURL;
                 string postStr = "action=checkLoginName&loginName=" + userName;
                 string result = FileOperatorDAL.PostDataByWebClient(url, postStr);
 
@@ -444,7 +444,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                     msg = "用户不存在";
                     return false;
                 }
-                string url = "https://api.license.example/api/portal.do";
+                string url = LicenseServerURL;
                 string postStr = "action=checkpwd&name=" + userName + "&password=" + pwd + "&source=" + productID;
                 string result = FileOperatorDAL.PostDataByWebClient(url, postStr);
 
@@ -523,7 +523,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
             try
             {
                 string client_id = "YOUR_CLIENT_SECRET";
-                string url = "https://api.license.example/api/portal.do";
+                string url = LicenseServerURL;
                 StringBuilder sb = new StringBuilder();
                 sb.Append("action=active.license");
                 sb.Append("&signature=" + productSerialNo);
@@ -789,6 +789,11 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         }
 
 
+
+        /// <summary>
+        /// 许可服务地址（宿主程序配置appSettings的LicenseServerURL，未配置时为默认地址）
+        /// </summary>
+        public static string LicenseServerURL = System.Configuration.ConfigurationManager.AppSettings["LicenseServerURL"] ?? "https://api.license.example/api/portal.do";
 
         /// <summary>
         /// 缓存单机版应用的编码列表

@@ -575,7 +575,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                 //执行路由
                 WebAPIStart.AddRoute(appInfor.AppCode, appDetailInfor.RouteName, appDetailInfor.RouteName, out errMsg);
 
-                if (!ReomoteLoader.LoadAppDll(iniParam, appDetailInfor.RouteName, appDetailInfor.DllName, appDetailInfor.IsEncrypt, ref errMsg))
+                if (!ReomoteLoader.LoadAppDll(iniParam, appInfor, appDetailInfor.RouteName, appDetailInfor.DllName, appDetailInfor.IsEncrypt, out errMsg))
                 {
                     Sb.AppendLine(errMsg);
                     // 异常，无法加载DLL,删除应用
@@ -1004,7 +1004,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                 {
                     if (tempEle.Element("billPluginApp").Element("url") != null)
                     {
-                        storeAppInfor.DownloadURL = tempEle.Element("billPluginApp").Element("url").Value;
+                        storeAppInfor.ReleDownloadURL = tempEle.Element("billPluginApp").Element("url").Value;
                     }
                 }
 
@@ -1988,7 +1988,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
             {
                 WebAPIStart.AddRoute(appInfor.AppCode, appDetailInfor.RouteName, appDetailInfor.RouteName, out errMsg);
 
-                if (!ReomoteLoader.LoadAppDll(iniParm, appDetailInfor.RouteName, appDetailInfor.DllName, appDetailInfor.IsEncrypt, ref errMsg))
+                if (!ReomoteLoader.LoadAppDll(iniParm, appInfor, appDetailInfor.RouteName, appDetailInfor.DllName, appDetailInfor.IsEncrypt, out errMsg))
                 {
                     ReomoteLoader.UnLoadAppDLL(appInfor.AppCode, appDetailInfor.RouteName);
                     ReomoteLoader.UnLoadAppDomain(appInfor.AppCode);

@@ -56,7 +56,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                 //未登录处理
                 if (httpType.ToLower() == GET_KEY)
                 {
-                    return ReturnInnerResponse(requestMsg, InvokeGetMethod(appCode, typeName, actionName));
+                    return ReturnInnerResponse(requestMsg, InvokeGetMethod(appCode, typeName, actionName), true);
                     
                 }
                 //检查是否具有访问权限
@@ -84,7 +84,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                 try
                 {
                     ResponseJSon resJson = (ResponseJSon)JsonConvert.DeserializeObject(reJSon, typeof(ResponseJSon));
-                    return ReturnInnerResponse(requestMsg, resJson);
+                    return ReturnInnerResponse(requestMsg, resJson, true);
                 }
                 catch
                 {

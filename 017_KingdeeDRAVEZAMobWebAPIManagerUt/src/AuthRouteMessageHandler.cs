@@ -66,7 +66,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                         FileOperatorDAL.WriteExecuteLog("\r\n/****执行【GetAuthorizeInfo】****/\r\n返回内容：\r\n" + reResult);
                     }
                     ResponseJSon resJson = (ResponseJSon)JsonConvert.DeserializeObject(reResult, typeof(ResponseJSon));
-                    return ReturnInnerResponse(requestMsg, resJson);
+                    return ReturnInnerResponse(requestMsg, resJson, true);
                 }
                 catch
                 {

@@ -15,7 +15,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
            //1.1.判断是否为特定路由：RouteName这个值将传递到服务端，客户端只需要发HttpGet设置的ActionName即可
             string[] templates = request.RequestUri.AbsolutePath.Split('/');
             string acceptAppCode = templates[1];//接收服务端程序集编码
-            string acceptPath = acceptAppCode + templates[2];//接收服务端路由（带应用编码的路由）
+            string acceptPath = acceptAppCode + (templates.Length > 2 ? templates[2] : "");//接收服务端路由（带应用编码的路由）
             switch (acceptPath.ToUpper())
             {
                 case "WEBAPIROUTER":

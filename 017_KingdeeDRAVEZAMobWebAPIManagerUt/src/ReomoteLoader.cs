@@ -297,7 +297,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
         public static ProxyObject GetProxyObjectByRouteName(string appCode, string routeName)
         {
             string appRouteKey = (appCode + "_" + routeName).ToLower();
-            if (m_proxyObjDic.ContainsKey(appRouteKey))
+            if (m_proxyObjDic != null && m_proxyObjDic.ContainsKey(appRouteKey))
             {
                 return m_proxyObjDic[appRouteKey];
             }

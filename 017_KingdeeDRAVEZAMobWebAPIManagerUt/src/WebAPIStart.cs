@@ -108,7 +108,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
             }
             try
             {
-                m_hostServer.Configuration.Routes.Remove(appCode + "_" + routeName);
+                m_hostConfig.Routes.Remove(appCode + "_" + routeName);
             }
             catch { }
         }

@@ -384,6 +384,18 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL
         }
 
         /// <summary>
+        /// 应用在该账套库是否已执行安装脚本(已记录绑定)
+        /// </summary>
+        public static bool IsSpecifyDBInitiaSql(string appCode, string acctDBName)
+        {
+            Dictionary<string, string> paras = new Dictionary<string, string>();
+            paras.Add("@FAppCode", appCode);
+            paras.Add("@FAcctDBName", acctDBName);
+            DataTable dt = GetSQLliter().QueryToDataTable_Para("select FAcctDBName from t_ns_AppBindingAcct where lower(FAppCode)=lower(@FAppCode) and lower(FAcctDBName)=lower(@FAcctDBName)", paras);
+            return dt.Rows.Count > 0;
+        }
+
+        /// <summary>
         /// 记录应用和账套库的关系
         /// </summary>
         public static bool AddAppBindingAcct(string appCode, List<string> acctDBList, out string errMsg)

@@ -23,6 +23,8 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
             AppOpenType = AppTypeEnum.AcctManager;
         }
 
+        private AcctManagerDBDal m_dal = new AcctManagerDBDal();
+
         #region 账套管理接口
 
         /// <summary>
@@ -100,7 +102,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                     }
                     List<string> dbNames = GetDBNamesForCreate(cAcctItems);
                     Dictionary<string, string> failList = null;
-                    if (AcctManagerDBDal.CreateDB(ProductID, BizJSon.EID, dbNames, true, out failList))
+                    if (m_dal.CreateDB(dbNames, DefaultDBPath(), true, out failList))
                     {
                         resJson.Result = "200";
                         resJson.ErrMsg = "创建账套成功！";
@@ -138,7 +140,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
 
             AccessRunner access;
             ResponseJSon js = new ResponseJSon();
-            string strPath = AcctManagerDBDal.GetInstallPath();
+            string strPath = m_dal.GetInstallPath();
             // The template database is the Account.mdb file in the install folder.
             access = new AccessRunner(strPath + "\\Account.mdb", strPath + "\\Account.mdb");
 
@@ -197,7 +199,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
 
             AccessRunner access;
             ResponseJSon js = new ResponseJSon();
-            string strPath = AcctManagerDBDal.GetInstallPath();
+            string strPath = m_dal.GetInstallPath();
             access = new AccessRunner(strPath + "\\Account.mdb", strPath + "\\Account.mdb");
             AcctManagerCondition accCondition;
 
@@ -299,7 +301,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                         return resJson;
                     }
                     Dictionary<string, string> failList = null;
-                    if (AcctManagerDBDal.DeleteDB(ProductID, dbNames, true, out failList))
+                    if (m_dal.DeleteDB(dbNames, true, out failList))
                     {
                         resJson.Result = "200";
                         resJson.ErrMsg = "删除账套成功！";
@@ -348,9 +350,15 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                     // Both lists are built from the same items in the same order, so index i in
                     // dbNames matches index i in backupNames.
                     List<string> backupNames = GetBackupNamesForBackup(bAcctItems);
-                    Dictionary<string, string> failList = null;
-                    // Backup and restore use SerEID while create uses BizJSon.EID.
-                    if (AcctManagerDBDal.BackupDB(ProductID, SerEID, dbNames, backupNames, true, out failList))
+                    Dictionary<string, string> failList = new Dictionary<string, string>();
+                    // Each set is backed up to <default DB path>\<backup name>.ADF; failures are collected per set.
+                    string smsg;
+                    for (int i = 0; i < dbNames.Count; i++)
+                    {
+                        if (!m_dal.BackupDB(backupNames[i], DefaultDBPath() + "\\", dbNames[i], dbNames[i], true, out smsg))
+                            failList[dbNames[i]] = dbNames[i] + ":" + smsg;
+                    }
+                    if (failList.Count == 0)
                     {
                         resJson.Result = "200";
                         resJson.ErrMsg = "备份账套成功！";
@@ -387,7 +395,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
             DataTable dt;
             // Unlike the other handlers, this method has no try/catch, so an exception from the
             // list query goes straight to the caller.
-            dt = AcctManagerDBDal.GetAcctList2();
+            dt = m_dal.GetAcctList2();
 
             if (dt == null || dt.Rows.Count == 0)
             {
@@ -473,10 +481,16 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                         FileOperatorDAL.WriteFile(AppPath + "\\AcctManage.txt", "恢复账套的信息格式不正确:\r\n" + BizJSon.Data.ToString(), false);
                         return resJson;
                     }
-                    Dictionary<string, string> failList = null;
+                    Dictionary<string, string> failList = new Dictionary<string, string>();
                     // Restore handles a single item, taking both the account number and the backup
-                    // file name from it.
-                    if (AcctManagerDBDal.RecoverDB(ProductID, SerEID, bAcctItem.AcctNumber, bAcctItem.AcctBackupName, out failList))
+                    // file name from it: <default DB path>\<backup name>.bak, with the set name and the
+                    // data/log file names read from the .dbb beside it.
+                    string bakPath = DefaultDBPath() + "\\" + bAcctItem.AcctBackupName, smsg;
+                    string[] dbb = System.IO.File.ReadAllLines(bakPath + ".dbb", Encoding.GetEncoding("gb2312"));
+                    bool bRet = m_dal.RecoverDB(bakPath + ".bak", DefaultDBPath(), bAcctItem.AcctNumber, dbb[0].Substring(dbb[0].IndexOf(':') + 1), dbb[2].Substring(dbb[2].IndexOf(':') + 1), dbb[3].Substring(dbb[3].IndexOf(':') + 1), out smsg);
+                    if (!bRet)
+                        failList[bAcctItem.AcctNumber] = smsg;
+                    if (bRet)
                     {
                         resJson.Result = "200";
                         resJson.ErrMsg = "恢复账套成功！";
@@ -536,8 +550,20 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
         /// <returns>是否成功</returns>
         public override bool InitiaConfig(String appPath)
         {
-            // Initialisation ignores appPath and always reports success.
-            AcctManagerDBDal.Init(ProductID);           
+            // Initialisation ignores appPath and always reports success: a set template that
+            // cannot be loaded is written to AcctManage.txt, and CreateNewAcctSys then answers 206.
+            m_dal.Params["pid"] = IniParam.PID;
+            m_dal.Params["productid"] = ProductID;
+            m_dal.Params["prover"] = IniParam.SerVersion;
+            m_dal.Params["uid"] = SerEID;
+            try
+            {
+                m_dal.Init();
+            }
+            catch (Exception e)
+            {
+                FileOperatorDAL.WriteFile(AppPath + "\\AcctManage.txt", e.Message, false);
+            }
             return true;
         }
 
@@ -546,9 +572,9 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
         /// </summary>
         public string DefaultAcctNum()
         {
-            // "hh" is the 12-hour clock with no AM/PM marker, so the same number is produced for
-            // times twelve hours apart, and two calls in the same second also match.
-            return "AIS" + DateTime.Now.ToString("yyyyMMddhhmmss"); 
+            // 24-hour clock ("HH"), so numbers no longer repeat twelve hours apart; two calls in the
+            // same second still match.
+            return "AIS" + DateTime.Now.ToString("yyyyMMddHHmmss"); 
         }
 
         public string DefaultDBPath()

@@ -6,6 +6,8 @@ using ADODB;
 using System.Data.OleDb;
 using Microsoft.Win32;
 using Kingdee.DRAVEZA.MobWeb.Utility;
+using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
+using Kingdee.DRAVEZA.MobWeb.DBCommon;
 
 namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
 {

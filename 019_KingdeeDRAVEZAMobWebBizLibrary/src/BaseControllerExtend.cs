@@ -1,6 +1,8 @@
 namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
 {
+    using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
     using Kingdee.DRAVEZA.MobAppSer.Foundation;
+    using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
     using Kingdee.DRAVEZA.MobWeb.APIBaseLibrary;
     using Kingdee.DRAVEZA.MobWeb.BizBaseEntity;
     using Kingdee.DRAVEZA.MobWeb.Entity;
@@ -30,12 +32,17 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
         private InitiaGLParam initiaParam;
         private AppTypeEnum openType;
 
+        /// <summary>
+        /// 平台日志地址({0}=guid,{1}=日志内容)
+        /// </summary>
+        public static string PlatLogUrl = "http://patch.logserver.example/uplog.do?guid={0}&text={1}";
+
         public static bool DealInstallSql(string appPath, string productId, string appCode, List<string> acctDBList, out string errMsg)
         {
             errMsg = "";
             try
             {
-                DRAVEZAManagerPubDBDAL.DeleteAppBindingAcct(appCode, out errMsg);
+                APIManagerDBDAL.DeleteAppBindingAcct(appCode, out errMsg);
                 if ((acctDBList != null) && (acctDBList.Count > 0))
                 {
                     string fullSql = appPath + @"\InstallSql.sql";
@@ -48,7 +55,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                     {
                         DRAVEZAManagerBizDBDAL.InitiaRigthBaseInfor(productId, item, out errMsg);
                     }
-                    DRAVEZAManagerPubDBDAL.AddAppBindingAcct(appCode, acctDBList, out errMsg);
+                    APIManagerDBDAL.AddAppBindingAcct(appCode, acctDBList, out errMsg);
                 }
             }
             catch (Exception exception)
@@ -85,7 +92,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                         DRAVEZAManagerBizDBDAL.ExecuseAppBuzSql(this.initiaParam.ProductID, sql, acctDBList, out errMsg);
                     }
                 }
-                DRAVEZAManagerPubDBDAL.DeleteAppBindingAcct(this.initiaParam.AppCode, out errMsg);
+                APIManagerDBDAL.DeleteAppBindingAcct(this.initiaParam.AppCode, out errMsg);
             }
             catch (Exception exception)
             {
@@ -110,7 +117,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                     DRAVEZAManagerBizDBDAL.ExecuseAppBuzSql(this.initiaParam.ProductID, item, li, out errMsg);
                 }
                 DRAVEZAManagerBizDBDAL.InitiaRigthBaseInfor(this.initiaParam.ProductID, this.bdbName, out errMsg);
-                DRAVEZAManagerPubDBDAL.AddAppBindingAcct(this.initiaParam.AppCode, li, out errMsg);
+                APIManagerDBDAL.AddAppBindingAcct(this.initiaParam.AppCode, li, out errMsg);
             }
             catch (Exception exception)
             {
@@ -210,7 +217,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
         private void InitiaGLDBConnection()
         {
             DRAVEZAManagerBizDBDAL.InitiaBizConnectString(this.initiaParam.ProductID);
-            DRAVEZAManagerPubDBDAL.InitiaPubConnectString(this.initiaParam.SysPath);
+            PubDBDAL.InitiaPubConnectString(this.initiaParam.SysPath);
         }
 
         private bool InitiaXTUserInfor(out string errMsg)
@@ -219,7 +226,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
             errMsg = "";
             if ((this.openId != null) && (this.openId.Length > 0))
             {
-                DataTable dataTable = DRAVEZAManagerPubDBDAL.GetLoginInforByOpenID(this.initiaParam.ProductID, this.openId);
+                DataTable dataTable = PubDBDAL.GetLoginInforByOpenID(this.initiaParam.ProductID, this.openId);
                 if ((dataTable != null) && (dataTable.Rows.Count > 0))
                 {
                     object enable = dataTable.Rows[0]["FEnable"];
@@ -266,7 +273,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                 }
                 if (!this.m_IniSqlHash.ContainsKey(this.initiaParam.AppCode.ToLower() + this.bdbName.ToLower()))
                 {
-                    if (!DRAVEZAManagerPubDBDAL.IsSpecifyDBInitiaSql(this.initiaParam.AppCode, this.bdbName))
+                    if (!APIManagerDBDAL.IsSpecifyDBInitiaSql(this.initiaParam.AppCode, this.bdbName))
                     {
                         return false;
                     }
@@ -284,7 +291,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
         public bool OnAppBeginAdd(AppCfgInfor appInfor, out string errMsg)
         {
             this.InitiaGLDBConnection();
-            List<string> installDBList = DRAVEZAManagerPubDBDAL.GetInstallDBList(this.initiaParam.ProductID, this.initiaParam.AppCode, out errMsg);
+            List<string> installDBList = APIManagerDBDAL.GetInstallDBList(this.initiaParam.ProductID, this.initiaParam.AppCode, out errMsg);
             if (!DealInstallSql(this.initiaParam.AppPath, this.initiaParam.ProductID, this.initiaParam.AppCode, installDBList, out errMsg))
             {
                 return false;
@@ -364,7 +371,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
         {
             errMsg = "";
             this.InitiaGLDBConnection();
-            List<string> unInstallDBList = DRAVEZAManagerPubDBDAL.GetUnInstallDBList(this.initiaParam.AppCode, out errMsg);
+            List<string> unInstallDBList = APIManagerDBDAL.GetUnInstallDBList(this.initiaParam.AppCode, out errMsg);
             string appCodeNum = WebAPICommon.GetAppCodeNum(this.initiaParam.AppCode);
             this.DeleteAppRight(unInstallDBList, appCodeNum);
             this.DealUnInstallSql(unInstallDBList, out errMsg);
@@ -399,7 +406,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                 try
                 {
                     PlatLogEntity entity = this.CreatePlatLogEntity(logList);
-                    string url = "http://patch.logserver.example/uplog.do?guid={0}&text={1}";
+                    string url = PlatLogUrl;
                     string sJson = JsonConvert.SerializeObject(entity);
                     sJson = HttpUtility.UrlEncode(MyDES.DESEncodeForDravezaApPlat(sJson, "YOUR_DES_KEY", false));
                     string result = "";
@@ -539,43 +546,44 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
             entity.FServerSoftCode = this.initiaParam.SerSoftCode;
             entity.FTaskCode = "KISTASK001";
             FieldEntity item = new FieldEntity();
-            if (logList.Count > 1)
+            //第n条日志(logList[n-1])在列表多于n-1条时写入FFieldn
+            if (logList.Count > 0)
             {
                 item.FField1 = logList[0];
             }
-            if (logList.Count > 2)
+            if (logList.Count > 1)
             {
                 item.FField2 = logList[1];
             }
-            if (logList.Count > 3)
+            if (logList.Count > 2)
             {
                 item.FField3 = logList[2];
             }
-            if (logList.Count > 4)
+            if (logList.Count > 3)
             {
                 item.FField4 = logList[3];
             }
-            if (logList.Count > 5)
+            if (logList.Count > 4)
             {
                 item.FField5 = logList[4];
             }
-            if (logList.Count > 6)
+            if (logList.Count > 5)
             {
                 item.FField6 = logList[5];
             }
-            if (logList.Count > 7)
+            if (logList.Count > 6)
             {
                 item.FField7 = logList[6];
             }
-            if (logList.Count > 8)
+            if (logList.Count > 7)
             {
                 item.FField8 = logList[7];
             }
-            if (logList.Count > 9)
+            if (logList.Count > 8)
             {
                 item.FField9 = logList[8];
             }
-            if (logList.Count > 10)
+            if (logList.Count > 9)
             {
                 item.FField10 = logList[9];
             }

@@ -6,6 +6,7 @@ using System.Data.SqlClient;
 using System.Linq;
 using ADODB;
 using Kingdee.DRAVEZA.MobWeb.Utility;
+using Kingdee.DRAVEZA.MobWeb.DBCommon;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 
 

@@ -118,9 +118,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 dal.Params["pid"] = acctParams["OrgID"];
                 if (GAcctManagerCommon.NewAcctDataByte == null)
                 {
-                    // AcctManagerDBDal.Init(载入账套模板文件)是 internal：AcctManager 加上
-                    // InternalsVisibleTo(本程序集)后可直接调用 dal.Init()
-                    typeof(AcctManagerDBDal).GetMethod("Init", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).Invoke(dal, null);
+                    dal.Init();
                 }
                 ReportProgress(bkWorker, 10);
                 string acctNum = acctParams["AcctNumber"];

@@ -50,12 +50,14 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
         }
 
         /// <summary>
-        /// 组织云盘中本产品目录的文件(FolderID, FileNum, FileList=文件数组的JSON)；bResult 为是否取到
+        /// 组织云盘中本产品目录的文件(AccessToken, FolderID, FileNum, FileList=文件数组的JSON)；
+        /// 没取到时 bClose 为true、msg 为原因
         /// </summary>
-        public Dictionary<string, string> GetCloudDiskOrgFolder(out bool bResult, out string msg)
+        public Dictionary<string, string> GetCloudDiskOrgFolder(out bool bClose, out string msg)
         {
-            bResult = false;
+            bClose = true;
             Dictionary<string, string> dic = new Dictionary<string, string>();
+            dic["AccessToken"] = "";
             dic["FolderID"] = "";
             dic["FileNum"] = "0";
             dic["FileList"] = "";
@@ -66,6 +68,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 {
                     return dic;
                 }
+                dic["AccessToken"] = token;
                 Dictionary<string, string> param = new Dictionary<string, string>();
                 param.Add("access_token", token);
                 param.Add("name", ProName ?? string.Empty);
@@ -85,7 +88,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 JArray files = reply["data"]["files"] as JArray ?? new JArray();
                 dic["FileNum"] = files.Count.ToString();
                 dic["FileList"] = files.ToString(Newtonsoft.Json.Formatting.None);
-                bResult = true;
+                bClose = false;
                 msg = string.Empty;
             }
             catch (Exception ex)

@@ -174,7 +174,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             info.ExpireDate = DateTime.Now.Date.AddDays(microdogNew.ExpireDate);
             info.ServerDate = info.ExpireDate;
             SoftLock softLock = new SoftLock();
-            softLock.SoftwareName = microdogNew.SOFTWARE_NAME;
+            softLock.SoftwareName = (licStatus == LicStatus.eWhb || licStatus == LicStatus.eWhbOverTime) ? microdogNew.SOFTWARE_NAME_WHB : microdogNew.SOFTWARE_NAME;
             softLock.LicenceFilename = info.LicenseFilePath;
             info.CreateDate = softLock.CreateDate;
             info.LicenseID = softLock.LicenseType();
@@ -198,7 +198,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
         }
 
         /// <summary>
-        /// 导入License文件：须有加密锁；复制到程序目录、记录其MD5后校验，校验不过还原
+        /// 导入License文件：须有加密锁；复制到程序目录、记录其MD5后校验(绑定本机、校验和)，校验不过还原
         /// </summary>
         public bool ImportLicense(string licPath, out string msg)
         {
@@ -219,8 +219,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 File.Copy(licPath, LicenseFilePath, true);
                 PubDBDAL.SetDictionaryToDB("MyLResult", GFunction.GetFileMD5String(LicenseFilePath));
                 LicStatus licStatus;
-                if (microdogNew.glCheckSoftwareDog(LicenseFilePath, true, true, out licStatus, out msg)
-                    && (licStatus == LicStatus.eGenuine || licStatus == LicStatus.eWhb))
+                //过期的License也导入：过期由调用方按到期日处理(删除并提示)
+                if (microdogNew.glCheckSoftwareDog(LicenseFilePath, true, true, out licStatus, out msg))
                 {
                     return true;
                 }

@@ -52,6 +52,27 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         }
 
         /// <summary>
+        /// 读取本地测试应用编码列表（桌面程序从云端同步到本地库t_ns_BetaAppCodes），并保存在静态变量中
+        /// </summary>
+        public static void InitiaBetaAppCodes()
+        {
+            Hashtable hashCodes = new Hashtable();
+            try
+            {
+                DataTable dt = new SQLliter(WebAPICommon.SYS_PATH + "kismobplatform.db").QueryToDataTable("select FAppCode,FValue from t_ns_BetaAppCodes");
+                foreach (DataRow row in dt.Rows)
+                {
+                    hashCodes[row["FAppCode"].ToString().ToLower()] = row["FValue"].ToString();
+                }
+            }
+            catch (Exception ex)
+            {
+                FileOperatorDAL.WriteManageLog("读取测试应用编码失败：" + ex.Message);
+            }
+            hashBetaAppCodes = hashCodes;
+        }
+
+        /// <summary>
         /// 是否是免费应用，只依赖于本地的最近一次的读取
         /// </summary>
         /// <param name="appCode">应用编码</param>
@@ -799,6 +820,11 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         /// 缓存单机版应用的编码列表
         /// </summary>
         public static Hashtable hashAloneAppCodes = null;
+
+        /// <summary>
+        /// 缓存测试应用的编码列表（升级时取测试版本）
+        /// </summary>
+        public static Hashtable hashBetaAppCodes = null;
 
         /// <summary>
         /// 静态变量，缓存当前本地免费的应用Code列表

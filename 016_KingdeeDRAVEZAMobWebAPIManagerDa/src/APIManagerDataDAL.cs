@@ -1154,7 +1154,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                 {
                     foreach (StoreAppInfor item2 in allLocalStoreAppInfors)
                     {  // AppCode 相等，且日期改变或本地图片为空，需下载图片
-                        if (item.AppCode == item2.AppCode && item.ImageURL.Length > 0
+                        if (item.AppCode == item2.AppCode && !string.IsNullOrEmpty(item.ImageURL)
                             && (IsDateChanged(item2.Date, item.Date) || IsImageNull(item.AppCode)))
                         {
                             wMoAppInforItem_List_Modify.Add(item);
@@ -1166,6 +1166,30 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                 download.StartDownLoad();
             }
             return true;
+        }
+
+        /// <summary>
+        /// 本地应用是否需要升级（应用商店的版本比本地新）
+        /// </summary>
+        /// <param name="serverVersion">应用商店的版本（测试应用取测试版本）</param>
+        /// <param name="appMainPath">该版本应用包的下载地址</param>
+        public static bool IsAppNeedUpdate(LocalAppInfor localApp, StoreAppInfor storeApp, out string serverVersion, out string appMainPath)
+        {
+            serverVersion = storeApp.PackageVersion;
+            appMainPath = storeApp.ReleDownloadURL;
+            if (APILicenseManager.hashBetaAppCodes != null && APILicenseManager.hashBetaAppCodes[storeApp.AppCode.ToLower()] != null
+                && !string.IsNullOrEmpty(storeApp.BetaDownloadURL))
+            {
+                serverVersion = storeApp.BetaVersion;
+                appMainPath = storeApp.BetaDownloadURL;
+            }
+
+            Version sVer, lVer;
+            if (Version.TryParse(serverVersion, out sVer) && Version.TryParse(localApp.LocalPackageVer, out lVer))
+            {
+                return sVer > lVer;
+            }
+            return (serverVersion ?? "") != (localApp.LocalPackageVer ?? "");
         }
 
         //判断日期是否改变

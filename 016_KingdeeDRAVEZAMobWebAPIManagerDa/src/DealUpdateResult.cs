@@ -17,7 +17,12 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         ConfigFail = 6, //配置失败
         AddSuccessful= 7, //增量更新文件成功
         RestartToSuccessful=8, //重启应用才能更新成功
-        DealException = 9 //处理过程发生异常
+        DealException = 9, //处理过程发生异常
+
+        //增加、升级应用的结果（同一行的名称为同一个值）
+        增加应用成功 = 10, 升级应用成功 = 增加应用成功, Added = 增加应用成功, //已安装并启动
+        应用忽略增加 = 11, 应用无需更新本地文件 = 应用忽略增加, Appended = 应用忽略增加, //应用已附加，已启动
+        应用不需要增加 = 12, 应用不需要升级 = 应用不需要增加, Reset = 应用不需要增加 //本地应用已存在或已是最新版本
     }
 
     /// <summary>

@@ -156,7 +156,7 @@ namespace TestApp.Plugin
             }
         }
 
-        private static int FreePort()
+        internal static int FreePort()
         {
             TcpListener listener = new TcpListener(IPAddress.Loopback, 0);
             listener.Start();

@@ -1,5 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
+using Kingdee.DRAVEZA.UESystemSer.DealShield;
 
 namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 {

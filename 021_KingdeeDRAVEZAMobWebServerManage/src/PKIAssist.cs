@@ -1,4 +1,5 @@
 using System;
+using Kingdee.DRAVEZA.UESystemSer.DealShield;
 
 namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 {

@@ -8,6 +8,7 @@ using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
+using Kingdee.DRAVEZA.MobWeb.Utility;
 
 namespace Kingdee.DRAVEZA.MobAppSer.Foundation
 {
@@ -223,30 +224,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         /// <param name="resultStr">成功时为post后的返回信息，失败时为错误信息</param>
         public static bool PostData(string postUrl, string sData, Encoding dataEncode, out string resultStr)
         {
-            resultStr = "";
-            try
-            {
-                byte[] postData = dataEncode.GetBytes(sData);
-                HttpWebRequest request = (HttpWebRequest)WebRequest.Create(new Uri(postUrl));
-                request.Method = "POST";
-                request.ContentType = "application/x-www-form-urlencoded;charset=UTF-8";
-                request.ContentLength = postData.Length;
-                Stream outputStream = request.GetRequestStream();
-                outputStream.Write(postData, 0, postData.Length);
-                outputStream.Close();
-
-                HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-                StreamReader contentReader = new StreamReader(response.GetResponseStream(), dataEncode);
-                resultStr = contentReader.ReadToEnd();
-                contentReader.Close();
-                response.Close();
-                return true;
-            }
-            catch (Exception ex)
-            {
-                resultStr = ex.Message;
-                return false;
-            }
+            return FileOperatorDAL.PostData(postUrl, sData, dataEncode, out resultStr);
         }
 
         /// <summary>

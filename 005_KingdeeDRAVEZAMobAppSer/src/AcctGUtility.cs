@@ -286,7 +286,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 // This product ID passes "2" to the list queries, and every other product passes
                 // "0". The same switch repeats in the methods below.
-                if (GUtility.DRAVEZAProductID == "S1S052S004")
+                if (GUtility.KISProductID == "S1S052S004")
                 {
                     tmpMaiParam = "2";
                 }
@@ -332,7 +332,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 string resultMsg = string.Empty;
                 string tmpMaiParam = "0";
-                if (GUtility.DRAVEZAProductID == "S1S052S004")
+                if (GUtility.KISProductID == "S1S052S004")
                 {
                     tmpMaiParam = "2";
                 }
@@ -402,7 +402,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 string resultMsg = string.Empty;
                 string tmpMaiParam = "0";
-                if (GUtility.DRAVEZAProductID == "S1S052S004")
+                if (GUtility.KISProductID == "S1S052S004")
                 {
                     tmpMaiParam = "2";
                 }
@@ -450,7 +450,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             try
             {
                 string tmpMaiParam = "0";
-                if (GUtility.DRAVEZAProductID == "S1S052S004")
+                if (GUtility.KISProductID == "S1S052S004")
                 {
                     tmpMaiParam = "2";
                 }
@@ -702,10 +702,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
             //临时Key的操作应该再此处。
             string tipMsg = string.Empty;
             string strError = string.Empty;
-            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out tipMsg, out strError);
+            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out strError, out tipMsg);
             if (string.IsNullOrEmpty(dravezaCloudToken))
             {
-                GUtility.WriteSerLog("云端自动备份上传前，在获取KIS云平台访问Token时失败:" + tipMsg);
+                GUtility.WriteSerLog("云端自动备份上传前，在获取KIS云平台访问Token时失败:" + strError);
                 return;
             }
             // Type "1" is the automatic backup and "2" is the manual one. Is_official is "0" when
@@ -768,10 +768,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             string tipMsg = string.Empty;
             string strError = string.Empty;
-            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out tipMsg, out strError);
+            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out strError, out tipMsg);
             if (string.IsNullOrEmpty(dravezaCloudToken))
             {
-                GUtility.WriteSerLog("云端自动备份上传后，回调上传结果，获取KIS云Token失败:" + tipMsg);
+                GUtility.WriteSerLog("云端自动备份上传后，回调上传结果，获取KIS云Token失败:" + strError);
                 return;
             }
             try
@@ -904,10 +904,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             string tipMsg = string.Empty;
             string strError = string.Empty;
-            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out tipMsg, out strError);
+            string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out strError, out tipMsg);
             if (string.IsNullOrEmpty(dravezaCloudToken))
             {
-                GUtility.WriteSerLog("获取下载的地址前，获取KIS云Token失败:" + tipMsg);
+                GUtility.WriteSerLog("获取下载的地址前，获取KIS云Token失败:" + strError);
                 return;
             }
             string tmpDownLoadUrl = string.Empty;
@@ -989,8 +989,6 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             //临时Key的操作应该再此处。
             string errorTemp = string.Empty;
-            // The out arguments here are in the reverse order of other calls, so tipMsg receives
-            // the second out value.
             string dravezaCloudToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out errorTemp, out tipMsg);
             if (string.IsNullOrEmpty(dravezaCloudToken))
             {

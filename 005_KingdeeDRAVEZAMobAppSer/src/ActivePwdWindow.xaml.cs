@@ -22,6 +22,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public ActivePwdWindow()
         {
             SimpleIoc.Default.Register<OffLineLoginPwdViewModel>();
+            DataContext = SimpleIoc.Default.GetInstance<OffLineLoginPwdViewModel>();
 
             InitializeComponent();
 

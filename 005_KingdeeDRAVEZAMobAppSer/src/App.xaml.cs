@@ -188,11 +188,11 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 DRAVEZACloudPassOPT.GetSysSerInfo = GUtility.GetSysSerInfo;
 
                 //启动服务实例化
-                GUtility.BizExtend = SerExtend.CreateInstance(GUtility.DRAVEZAProductID, string.Empty, EncryptGUtility.ShieldID, string.Empty, WebAPICommon.SYS_PATH,
+                GUtility.BizExtend = SerExtend.CreateInstance(GUtility.KISProductID, string.Empty, EncryptGUtility.ShieldID, string.Empty, WebAPICommon.SYS_PATH,
                     Settings.Default.ProVersion);
-                GUtility.BizExtend.ProName = BizCommonDAL.CreateInstance(GUtility.DRAVEZAProductID).GetCloudRootFileName();
+                GUtility.BizExtend.ProName = BizCommonDAL.CreateInstance(GUtility.KISProductID).GetCloudRootFileName();
                 GUtility.BizExtend.ProVersion = Settings.Default.ProVersion;
-                GUtility.BizExtend.ProductId = GUtility.DRAVEZAProductID;
+                GUtility.BizExtend.ProductId = GUtility.KISProductID;
                 GUtility.BizExtend.SysPath = WebAPICommon.SYS_PATH;
                 GUtility.BizExtend.HttpPrefix = Settings.Default.HttpPrefix;
 
@@ -369,7 +369,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     AppCode = string.Empty,
                     PlatVersion = GUtility.SysVersion,
                     SerVersion = EncryptGUtility.BizProductInfo.VersionNo,
-                    ProductID = GUtility.DRAVEZAProductID,
+                    ProductID = GUtility.KISProductID,
                     SerEID = GUtility.EID,
                     SerEName = GUtility.OrgName,
                     SerProSNO = EncryptGUtility.BizProductInfo.SerialNo,
@@ -599,7 +599,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             try
             {
-                AutoUpdater aUpdater = new AutoUpdater(GUtility.DRAVEZAProductID, EncryptGUtility.BizProductInfo.VersionNo);
+                AutoUpdater aUpdater = new AutoUpdater(GUtility.KISProductID, EncryptGUtility.BizProductInfo.VersionNo);
                 aUpdater.RunUpdateBySys();
                 if (aUpdater.NeedStopMainProc)
                 {
@@ -657,7 +657,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
 
             //检查自动升级
-            AutoUpdater aUpdater = new AutoUpdater(GUtility.DRAVEZAProductID, EncryptGUtility.BizProductInfo.VersionNo);
+            AutoUpdater aUpdater = new AutoUpdater(GUtility.KISProductID, EncryptGUtility.BizProductInfo.VersionNo);
             aUpdater.RunUpdateBySys();
             // When the updater needs the process stopped, the active log is not sent.
             if (aUpdater.NeedStopMainProc)

@@ -38,7 +38,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 string logMsg = string.Empty;
                 string groupNo = string.Empty;
                 string betaCfgInforData = string.Empty;
-                Dictionary<string, string> betaInforData = KCloud.KISCloudPassOPT.GetBetaAppCodes(postDatas, out groupNo, out betaCfgInforData, out logMsg);
+                Dictionary<string, string> betaInforData = KCloud.DRAVEZACloudPassOPT.GetBetaAppCodes(postDatas, out groupNo, out betaCfgInforData, out logMsg);
                 if (betaInforData != null)
                 {
                     // A non-null result, even an empty one, replaces the local beta codes; a null
@@ -67,7 +67,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // stops.
                 if (string.IsNullOrEmpty(localGroupNo) || (long.Parse(localGroupNo) < long.Parse(groupNo)))
                 {
-                    string groupAppCodes = KCloud.KISCloudPassOPT.GetGroupAppCodes(postDatas, betaCfgInforData, out logMsg);
+                    string groupAppCodes = KCloud.DRAVEZACloudPassOPT.GetGroupAppCodes(postDatas, betaCfgInforData, out logMsg);
                     var groupInfors = InitiaGroupInfo(groupAppCodes, out logMsg);
                     // Never null in practice, because InitiaGroupInfo always returns a list. A
                     // parse error therefore yields an empty list, which clears the local codes
@@ -281,7 +281,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             try
             {
                 // 停止SSH服务监听;
-                SSHHelper.StopSSH();
+                ViewModel.ViewModelHelper.StopSSH();
 
                 if (AllServiceSwitch != null)
                 {
@@ -393,7 +393,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 try
                 {
-                    SSHHelper.StartSSH();
+                    ViewModel.ViewModelHelper.StartSSH();
                 }
                 catch (Exception ex)
                 {

@@ -21,6 +21,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
         string m_OpButtonText;
         string m_OpButtonClass;
         string m_OpButtonRouteName;
+        string m_AppLeaveDays;
+        string m_ServiceUseStatusText;
 
         public AppInfo()
         {
@@ -187,5 +189,39 @@ namespace Kingdee.DRAVEZA.MobAppSer
             get { return m_OpButtonRouteName; }
             set { m_OpButtonRouteName = value; }
         }
+        /// <summary>
+        /// 服务免费过期剩余天数
+        /// </summary>
+        public string AppLeaveDays
+        {
+            get { return m_AppLeaveDays; }
+            set
+            {
+                if (m_AppLeaveDays != value)
+                {
+                    m_AppLeaveDays = value;
+                    RaisePropertyChanged("AppLeaveDays");
+                }
+            }
+        }
+        /// <summary>
+        /// 服务使用状态描述
+        /// </summary>
+        public string ServiceUseStatusText
+        {
+            get { return m_ServiceUseStatusText; }
+            set
+            {
+                if (m_ServiceUseStatusText != value)
+                {
+                    m_ServiceUseStatusText = value;
+                    RaisePropertyChanged("ServiceUseStatusText");
+                }
+            }
+        }
+        /// <summary>
+        /// 是否免费
+        /// </summary>
+        public bool IsFree { get; set; }
     }
 }

@@ -103,7 +103,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             #endregion
            // Label texts are fetched on every load, whichever panel is visible. labelDes sits in
            // the no-update panel, and the other two sit in the update panel.
-           var info =   BizCommonDAL.CreateInstance(GUtility.DRAVEZAProductID).GetUpdateInfo(); 
+           var info =   BizCommonDAL.CreateInstance(GUtility.KISProductID).GetUpdateInfo(); 
            labelDes.Text = info["labelDesStr"];
            lblLastVer.Text = info["lalLastVerStr"];
            lblHistory.Text = info["lblHistoryStr"];

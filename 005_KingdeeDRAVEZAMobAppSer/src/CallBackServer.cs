@@ -77,7 +77,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public bool IsConnectInternet()
         {
             string errMsg = string.Empty;
-            return KISCloudPassOPT.IsKISCloudSerOk(out errMsg);
+            return DRAVEZACloudPassOPT.IsKISCloudSerOk(out errMsg);
         }
 
         /// <summary>

@@ -454,7 +454,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {
                     {"Tid" , GUtility.OrgID},
                     {"Pid" , GUtility.PID},
-                    {"ProductID" , GUtility.DRAVEZAProductID},
+                    {"ProductID" , GUtility.KISProductID},
                     {"ProdID" , CloudAutoBackup_ProdID},
                     {"ProductSN" , EncryptGUtility.BizProductInfo.SerialNo}
                 };//子产品不传productversion

@@ -6,7 +6,6 @@ using System.Windows.Input;
 using System.Windows.Media.Animation;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Ioc;
-using Kingdee.DRAVEZA.MobAppSer.Helper;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {
@@ -23,6 +22,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model with the default container before InitializeComponent, so
             // XAML bindings that look it up can resolve it.
             SimpleIoc.Default.Register<CloudAutoBackupSetModel>();
+            DataContext = SimpleIoc.Default.GetInstance<CloudAutoBackupSetModel>();
             InitializeComponent();
             InitSetting();
             Messenger.Default.Register<NotificationMessage>(this, msg =>

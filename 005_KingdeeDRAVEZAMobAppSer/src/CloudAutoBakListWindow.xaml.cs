@@ -6,7 +6,6 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using System;
 using Kingdee.DRAVEZA.MobWeb.Enter;
-using Kingdee.DRAVEZA.MobAppSer.Helper;
 
 
 namespace Kingdee.DRAVEZA.MobAppSer
@@ -26,6 +25,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // The view model is registered before InitializeComponent so bindings can resolve it.
             SimpleIoc.Default.Register<CloudAutoBakListModel>();
+            DataContext = SimpleIoc.Default.GetInstance<CloudAutoBakListModel>();
             InitializeComponent();
 
             Messenger.Default.Register<NotificationMessage>(this, OnNotificationMessage);
@@ -44,14 +44,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 switch (msg.Notification)
                 {
-                    case NotifyMsg.After_DeleteCloudAutoBakList_File:
+                    case AcctGUtility.After_DeleteCloudAutoBakList_File:
                         // After a delete the running count of checked rows starts again from zero.
                         ichk = 0;
                         break;
-                    case NotifyMsg.Show_CloudAutoBakList_Loading:
+                    case AcctGUtility.Show_CloudAutoBakList_Loading:
                         ShowCloudAutoBakListLoading(true);
                         break;
-                    case NotifyMsg.Hide_CloudAutoBakList_Loading:
+                    case AcctGUtility.Hide_CloudAutoBakList_Loading:
                         ShowCloudAutoBakListLoading(false);
                         break;
                 }

@@ -455,7 +455,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             #region K3云Token
             // On a token failure, logMsg and tipMsg keep the text from the token call and no file
             // is attempted.
-            KDCloudToken = KISCloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out logMsg, out tipMsg);
+            KDCloudToken = DRAVEZACloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out logMsg, out tipMsg);
             if (string.IsNullOrEmpty(KDCloudToken))
             {
                 return false;
@@ -474,7 +474,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 desPara.Add("file_id", item.File_ID);
                 desPara.Add("uid", GUtility.LoginUID);
 
-                bool bolKDResult = Kingdee.DRAVEZA.MobAppSer.KCloud.KISCloudPassOPT.KDriveDelFile(desPara, out logMsg);
+                bool bolKDResult = Kingdee.DRAVEZA.MobAppSer.KCloud.DRAVEZACloudPassOPT.KDriveDelFile(desPara, out logMsg);
                 if (!bolKDResult)
                 {
                     result = false;
@@ -501,7 +501,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             logMsg = string.Empty;
 
             var objTokenParm = GUtility.GetUserTokenParamDic();
-            string KIScloudToken = Kingdee.DRAVEZA.MobAppSer.KCloud.KISCloudPassOPT.GetKISCloudToken(objTokenParm, out logMsg, out tipMsg);
+            string KIScloudToken = Kingdee.DRAVEZA.MobAppSer.KCloud.DRAVEZACloudPassOPT.GetDRAVEZACloudToken(objTokenParm, out logMsg, out tipMsg);
             if (string.IsNullOrEmpty(KIScloudToken))
             {
                 // Only this store writes a service log entry on token failure; the caller handles
@@ -532,7 +532,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
 
             // All selected object-store files go in a single JSON list request, so the result is
             // one pass or fail for the whole batch, not per file.
-            return KISCloudPassOPT.CloudObjStoreBakDelete(objDelpara, "List", JsonConvert.SerializeObject(checkList), out logMsg);
+            return DRAVEZACloudPassOPT.CloudObjStoreBakDelete(objDelpara, "List", JsonConvert.SerializeObject(checkList), out logMsg);
         }
 
         #endregion

@@ -28,6 +28,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model in the IoC container before InitializeComponent, so XAML
             // bindings can resolve it.
             SimpleIoc.Default.Register<CloudHandBakListModel>();
+            DataContext = SimpleIoc.Default.GetInstance<CloudHandBakListModel>();
             InitializeComponent();
 
             Messenger.Default.Register<NotificationMessage>(this, (msg) => OnNotificationMessage(msg));

@@ -19,6 +19,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public CloudHandBakWindow(object acctinfo)
         {
             SimpleIoc.Default.Register<CloudHandBakModel>();
+            DataContext = SimpleIoc.Default.GetInstance<CloudHandBakModel>();
             InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) => { this.OnNotificationMessage(msg); });
 

@@ -127,7 +127,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             Dictionary<string, string> returnDic = new Dictionary<string, string>();
             string errInfo = string.Empty;
             string isLogin = string.Empty;
-            if (KISCloudPassOPT.CreateUserOrgs(headDic, out returnDic, out errInfo, out isLogin))
+            if (DRAVEZACloudPassOPT.CreateUserOrgs(headDic, out returnDic, out errInfo, out isLogin))
             {
                 // The returned dictionary must contain every key read in BuilderAdminEntity, or
                 // the indexer throws KeyNotFoundException on this background thread.

@@ -1,5 +1,4 @@
 using GalaSoft.MvvmLight.Messaging;
-using Kingdee.DRAVEZA.MobAppSer.BaseResource;
 using System;
 using System.Windows;
 using System.Windows.Controls;
@@ -19,6 +18,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registered before InitializeComponent so the XAML can resolve the view model while
             // loading.
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<CreateUserOrgViewModel>();
+            DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<CreateUserOrgViewModel>();
             InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) =>
             {

@@ -425,7 +425,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 };
                 // The list travels as a JSON string under the "ProdActData" key, next to the plain
                 // identity parameters.
-                if (!KISCloudPassOPT.CommitSubLicDataList(paramDic, "ProdActData", Newtonsoft.Json.JsonConvert.SerializeObject(lstCommitData), out errorMsg))
+                if (!DRAVEZACloudPassOPT.CommitSubLicDataList(paramDic, "ProdActData", Newtonsoft.Json.JsonConvert.SerializeObject(lstCommitData), out errorMsg))
                 {
                     GUtility.WriteSerLog(GUtility.DisText(490) + errorMsg);
                 }
@@ -522,7 +522,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 string resultDownload = string.Empty;
                 if (!string.IsNullOrEmpty(licFilePath) &&
-                    KISCloudPassOPT.DowndloadLicense(GetDownloadUrlParam(cdKeys, productSN),
+                    DRAVEZACloudPassOPT.DowndloadLicense(GetDownloadUrlParam(cdKeys, productSN),
                            GetKISCloudUrlParam(GetValidSoftCode(), cdKeys, productSN, token),
                            out errMsg, out resultDownload))
                 {
@@ -842,7 +842,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 string errMsg = string.Empty;
                 string uCenterMsg = string.Empty;
-                string token = KISCloudPassOPT.GetKISCloudToken(GUtility.GetUserTokenParamDic(), out errMsg, out uCenterMsg);
+                string token = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out errMsg, out uCenterMsg);
                 if (string.IsNullOrEmpty(token))
                 {
                     GUtility.WriteSerLog("SubmitPrivateCloudInfo:" + errMsg);
@@ -857,7 +857,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     {"ProductSN", BizProductInfo.SerialNo},
                     {"Serverdate", BizProductInfo.ServerDate>DateTime.MinValue?BizProductInfo.ServerDate.ToString("yyyy-MM-dd"):""},
                 };
-                if (KISCloudPassOPT.SubmitPrivateCloudInfo(paramDic, out errMsg) != 200)
+                if (DRAVEZACloudPassOPT.SubmitPrivateCloudInfo(paramDic, out errMsg) != 200)
                 {
                     GUtility.WriteSerLog(errMsg);
                 }
@@ -903,7 +903,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {"LicModel", licModel}
             };
 
-            return KISCloudPassOPT.DealBuyProduct(paramDic, "SlaveProdListData", slaveProdListData, out buyUrl, out tipMsg, out logMsg);
+            return DRAVEZACloudPassOPT.DealBuyProduct(paramDic, "SlaveProdListData", slaveProdListData, out buyUrl, out tipMsg, out logMsg);
         }
 
         /// <summary>
@@ -923,7 +923,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     {"ProductSN", BizProductInfo.SerialNo}
                 };
             string errMsg = string.Empty;
-            LeaseContract = KISCloudPassOPT.CheckLeaseContract(paramDic, out errMsg);
+            LeaseContract = DRAVEZACloudPassOPT.CheckLeaseContract(paramDic, out errMsg);
             if (LeaseContract == -1)
             {
                 GUtility.WriteSerLog("CheckLeaseContract:" + errMsg);

@@ -14,6 +14,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model before InitializeComponent so that XAML created during
             // initialization can resolve it.
             SimpleIoc.Default.Register<ExecCommandModel>();
+            DataContext = SimpleIoc.Default.GetInstance<ExecCommandModel>();
             this.InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) => this.OnNotificationMessage(msg));
             // Sent after subscribing, so notifications raised while loading reach this window.

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
-using Kingdee.DRAVEZA.MobAppSer.Helper;
 
 namespace Kingdee.DRAVEZA.MobAppSer
 {       

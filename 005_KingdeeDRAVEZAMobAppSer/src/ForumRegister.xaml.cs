@@ -253,7 +253,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 fInfo.NickName = "Draveza+User";
                 fInfo.Password = this.txtPwd.Password.Trim();
                 fInfo.EMail = this.txtEmail.Text.Trim();
-                if (!Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL.APILicenseManager.RegisterForumUser(GUtility.DRAVEZAProductID, fInfo, out sError))
+                if (!Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL.APILicenseManager.RegisterForumUser(GUtility.KISProductID, fInfo, out sError))
                 {
                     GUtility.ShowErrorMessage(sError);
                     return;

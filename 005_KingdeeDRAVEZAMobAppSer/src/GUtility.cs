@@ -690,7 +690,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 };
 
                     string errInfo = string.Empty;
-                    if (!KISCloudPassOPT.SendActiveLogToKCloud(GFunction.KDCloudUrl, inputDic, out errInfo))
+                    if (!DRAVEZACloudPassOPT.SendActiveLogToKCloud(GFunction.KDCloudUrl, inputDic, out errInfo))
                     {
                         GUtility.WriteSerLog(errInfo);
 
@@ -766,7 +766,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 GUtility.SendActLogToKCloud();
                 string serverUrl;
                 string returnMsg;
-                string token=KISCloudPassOPT.GetKISCloudToken(GetUserTokenParamDic(), out serverUrl, out returnMsg);
+                string token=DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GetUserTokenParamDic(), out serverUrl, out returnMsg);
                 if (string.IsNullOrEmpty(token))
                 {
                     return;
@@ -777,7 +777,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     {"Token",token },
                     {"Pid",PID }
                 };
-                if (!KISCloudPassOPT.Exitprod(addDicParams, out serverUrl))
+                if (!DRAVEZACloudPassOPT.Exitprod(addDicParams, out serverUrl))
                 {
                     GUtility.WriteSerLog(GUtility.DisText(459) + serverUrl);//"退出KIS旗舰版参数失败，失败原因："
                     return;
@@ -846,7 +846,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private static void LoginPingCommon()
         {
             string errInfo;
-            if (KISCloudPassOPT.IsKISCloudSerOk(out errInfo))
+            if (DRAVEZACloudPassOPT.IsKISCloudSerOk(out errInfo))
             {
                 m_PingTag = "1";
                 return;
@@ -971,7 +971,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 //ping不通 校验云服务是否正常
                 string errInfo;
-                if (KISCloudPassOPT.IsKISCloudSerOk(out errInfo))
+                if (DRAVEZACloudPassOPT.IsKISCloudSerOk(out errInfo))
                 {
                     m_PingTag = "1";
                     toRtn = true;
@@ -1281,14 +1281,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 return;
             }
-            string token = KISCloudPassOPT.GetKISCloudToken(GetUserTokenParamDic(), out errInfo, out returnMsg);
+            string token = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GetUserTokenParamDic(), out errInfo, out returnMsg);
             if (!string.IsNullOrEmpty(token))
             {
                 Dictionary<string, string> dicPid = null;
                 Dictionary<string, string> dicZYJPwd = null;
 
                 //KIS旗舰版同步云之家会用到更新人员表单的云之家编码，需要得到KIS库的所有人员信息及其云之家编码
-                if (KISCloudPassOPT.SynchEmployeeToYZJ(WebAPICommon.SYS_PATH,GUtility.OrgID, GUtility.EID, GUtility.PID, token, employees, out errInfo, out dicPid,out dicZYJPwd))
+                if (DRAVEZACloudPassOPT.SynchEmployeeToYZJ(WebAPICommon.SYS_PATH,GUtility.OrgID, GUtility.EID, GUtility.PID, token, employees, out errInfo, out dicPid,out dicZYJPwd))
                 {
                     if (dicPid!=null && dicPid.Count>0 && !BizDBDAL.ResetEmployees(dicPid, out returnMsg))
                     {
@@ -1442,7 +1442,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     {"Secret",secret }, 
                     {"Ver",ver }
                 };
-                List<ProductEntity> toReturn = KISCloudPassOPT.OrgGetProdList(inputPara, out errInfo, out serverUrl);
+                List<ProductEntity> toReturn = DRAVEZACloudPassOPT.OrgGetProdList(inputPara, out errInfo, out serverUrl);
                 
                 if (toReturn == null && !string.IsNullOrEmpty(errInfo))
                 {
@@ -1494,7 +1494,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {"AutoSub",autoSub}               
             };
 
-            bool toRtn= KISCloudPassOPT.SetIPSettingToKISCloud(dic, out serveUrl, out errInfo);
+            bool toRtn= DRAVEZACloudPassOPT.SetIPSettingToKISCloud(dic, out serveUrl, out errInfo);
             if (!toRtn)
             {
                 GUtility.WriteSerLog(GUtility.DisText(488) + errInfo);//"传IP到云服务器失败："
@@ -1513,7 +1513,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 string errInfo = string.Empty;
                 string clubUrl = string.Format("{0}/forum.php?mod=forumdisplay&fid={1}", Settings.Default.HttpPrefix + Settings.Default.ClubUrl, BizCommonDAL.CreateInstance(GUtility.KISProductID).GetClubFID());
 
-                string authCode = KISCloudPassOPT.GetAuthCodeByToken(GUtility.LoginUIDToken, out errInfo);
+                string authCode = DRAVEZACloudPassOPT.GetAuthCodeByToken(GUtility.LoginUIDToken, out errInfo);
                 if (string.IsNullOrEmpty(authCode))
                 {
                     FileOperatorDAL.WriteManageLog(errInfo);

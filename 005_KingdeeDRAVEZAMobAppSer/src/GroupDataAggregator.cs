@@ -96,7 +96,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 UsedSiteCount = tempERInfo.UsedSiteCount,
                 MaxSiteCount = tempERInfo.MaxSiteCount,
-                ERItemType = EncryptGUtility.LeaseContract == default(LeaseContractType)
+                ERItemType = EncryptGUtility.LeaseContract == 0
                            ? tempERInfo.ERItemType : "12",
                 ID = tempERInfo.ID,
                 GroupName = tempERInfo.GroupName,

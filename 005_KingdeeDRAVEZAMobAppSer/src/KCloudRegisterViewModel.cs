@@ -379,7 +379,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {"Type","1"},
                 {"From","1"}
             };
-            int result = KISCloudPassOPT.SendVerCode(dic, out isLogin, out errInfo);
+            int result = DRAVEZACloudPassOPT.SendVerCode(dic, out isLogin, out errInfo);
 
             // Result 1 means sent, 0 means the login session failed, -1 and any other value mean
             // failure; every failure restores the send button and stops the countdown.
@@ -455,7 +455,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 { "Password",this.CloudAdminPassWord},
                 { "Email","" }
             };
-            int result = KISCloudPassOPT.RegisterCloudPass(dic, out isLogin, out errInfo);
+            int result = DRAVEZACloudPassOPT.RegisterCloudPass(dic, out isLogin, out errInfo);
             switch (result)
             {
                 default:

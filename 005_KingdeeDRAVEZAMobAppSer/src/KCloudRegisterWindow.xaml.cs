@@ -17,6 +17,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // The view model must be registered before InitializeComponent, since the XAML
             // bindings resolve it from the container while loading.
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<KCloudRegisterViewModel>();
+            DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<KCloudRegisterViewModel>();
             InitializeComponent();
             // Messenger holds this window as recipient until OnClosed unregisters it, so every
             // registration here needs a matching Unregister there.
@@ -35,6 +36,12 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // messages.
             Messenger.Default.Unregister<NotificationMessage>(this);
             base.OnClosed(e);
+        }
+
+        // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
+        private void pbCloudAdmin_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((KCloudRegisterViewModel)DataContext).CloudAdminPassWord = pbCloudAdmin.Password;
         }
 
         private void OnNotificationMessage(NotificationMessage msg)

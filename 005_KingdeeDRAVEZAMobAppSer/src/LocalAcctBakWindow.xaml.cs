@@ -19,6 +19,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model before InitializeComponent so that XAML created during
             // initialization can resolve it.
             SimpleIoc.Default.Register<LocalAcctBakModel>();
+            DataContext = SimpleIoc.Default.GetInstance<LocalAcctBakModel>();
             this.InitializeComponent();
             // The source code is kept as text in a collapsed label, where bindings can read it.
             this.lblSource.Content = iSource.ToString();

@@ -24,6 +24,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public LocalAutoBackupSetWindow(object temp)
         {
             SimpleIoc.Default.Register<LocalAutoBackupSetModel>();
+            DataContext = SimpleIoc.Default.GetInstance<LocalAutoBackupSetModel>();
             InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) => { this.OnNotificationMessage(msg); });
             InitSetting();

@@ -28,6 +28,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public LocalBatchAutoBackupSetWindow()
         {
             SimpleIoc.Default.Register<LocalBatchAutoBackupSetModel>();
+            DataContext = SimpleIoc.Default.GetInstance<LocalBatchAutoBackupSetModel>();
             this.InitializeComponent();
             InitSetting();
             Messenger.Default.Register<NotificationMessage>(this, msg =>

@@ -229,7 +229,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {"MACID",macId},
                 {"CPUID",cpuId}
             };
-            string orgCheckType = KISCloudPassOPT.CheckProduct(paramDic, out returnDic, out logMsg, out tipMsg);
+            string orgCheckType = DRAVEZACloudPassOPT.CheckProduct(paramDic, out returnDic, out logMsg, out tipMsg);
             int checkResult = 0;
             if (!string.IsNullOrEmpty(orgCheckType))
             {
@@ -456,7 +456,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             for (int i = 0; i < 2; i++)
             {
                 //增加重试机制
-                checkLogin = KISCloudPassOPT.Login(paramDic, out logMsg, out tipMsg, ref adminOrgInfor);
+                checkLogin = DRAVEZACloudPassOPT.Login(paramDic, out logMsg, out tipMsg, ref adminOrgInfor);
 
                 // logMsg, tipMsg and adminOrgInfor reflect only the last attempt.
                 if (checkLogin == 1 || checkLogin == 2
@@ -481,7 +481,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 try
                 {
                     string errMsg, erroCode;
-                    string orgToken = KISCloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out errMsg, out erroCode);
+                    string orgToken = DRAVEZACloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out errMsg, out erroCode);
 
                     if (string.IsNullOrEmpty(orgToken))
                     {
@@ -517,13 +517,13 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {"access_token",orgToken},
                 {"name",folderName}
             };
-            string folderId = KISCloudPassOPT.GetKDCloudCheckDir(createStoreDic, out dirErr);
+            string folderId = DRAVEZACloudPassOPT.GetKDCloudCheckDir(createStoreDic, out dirErr);
 
             // Checks for an existing folder before creating one, so repeated logins reuse the
             // folder instead of duplicating it.
             if (string.IsNullOrEmpty(folderId))
             {
-                folderId = KISCloudPassOPT.GetKDCloudNewDir(createStoreDic, out dirErr);
+                folderId = DRAVEZACloudPassOPT.GetKDCloudNewDir(createStoreDic, out dirErr);
             }
             //修改判断写法，双重判断
             if (string.IsNullOrEmpty(folderId))
@@ -593,14 +593,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private static string CreateCommonDir(Dictionary<string, string> createStoreDic)
         {
             string dirErr = string.Empty;
-            string folderId = KISCloudPassOPT.GetKDCloudCheckDir(createStoreDic, out dirErr);
+            string folderId = DRAVEZACloudPassOPT.GetKDCloudCheckDir(createStoreDic, out dirErr);
 
             if (!string.IsNullOrEmpty(folderId))
             {
                 return folderId;
             }
 
-            folderId = KISCloudPassOPT.GetKDCloudNewDir(createStoreDic, out dirErr);
+            folderId = DRAVEZACloudPassOPT.GetKDCloudNewDir(createStoreDic, out dirErr);
 
             if (!string.IsNullOrEmpty(folderId))
             {
@@ -796,7 +796,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         internal void InitiaLogin()
         {
             GUtility.IsCheckLogin = false;
-            SSHHelper.StopSSH();
+            ViewModel.ViewModelHelper.StopSSH();
             GUtility.SelOrgID = "";
             GUtility.SelectPID = "";
             GUtility.EID = "";

@@ -12,7 +12,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Kingdee.DRAVEZA.MobAppSer.BizLibrary.ExtModel;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Kingdee.DRAVEZA.MobAppSer.LogInTools;
@@ -52,7 +51,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // them to tell whether the organisation or product changed since startup.
             m_lastLoginOrgID =PubDBDAL.GetDictionaryFromDB("LastLoginOrgID");
             m_lastLoginPID = PubDBDAL.GetDictionaryFromDB("LastLoginPID");
-            SSHHelper.InitiaConnectorInfor();
+            ViewModel.ViewModelHelper.InitiaConnectorInfor();
         }
 
         #endregion
@@ -438,7 +437,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 string tempTip = string.Empty;
                 // Server time is fetched before the pass login, so later licence date checks use
                 // the server clock. The tip text is discarded.
-                GUtility.CurrDateTime = KISCloudPassOPT.GetServerTimeWithIP(out tempTip);
+                GUtility.CurrDateTime = DRAVEZACloudPassOPT.GetServerTimeWithIP(out tempTip);
 
                 OnLineLogin(); //通行证登录
             }

@@ -25,6 +25,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // 初始化化IOC
             SimpleIoc.Default.Register<LoginViewModel>();
+            DataContext = SimpleIoc.Default.GetInstance<LoginViewModel>();
 
             InitializeComponent();
             // Starts with the placeholder panel shown; the real login panel appears only after a
@@ -171,6 +172,11 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
             // Returning zero without setting handled lets WPF keep processing every message.
             return IntPtr.Zero;
+        }
+        // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
+        private void LoginPWD_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((LoginViewModel)DataContext).LoginPWD = this.LoginPWD.Password;
         }
         private void LoginPWD_GotFocus(object sender, RoutedEventArgs e)
         {

@@ -6,7 +6,6 @@ using System.Windows.Controls;
 using System.Windows.Data;
 using Kingdee.DRAVEZA.MobAppSer.Properties;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
-using Kingdee.DRAVEZA.MobAppSer.DataAccess;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;

@@ -16,7 +16,6 @@ using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 
 
-using Framework.TaskbarNotifier.ViewModels;
 
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
@@ -240,7 +239,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // A station switch logs the organisation out of the cloud instead of changing the
                 // cloud mode; the local cleanup that follows is the same as in ChangeCloud apart
                 // from the dongle file.
-                if (m_mainHelper.KISCloudOrgLogout(out strErrInfor, out strErrCode))
+                if (m_mainHelper.DRAVEZACloudOrgLogout(out strErrInfor, out strErrCode))
                 {
                     EncryptGUtility.DeleteLocalLicense("ChangePC");
                     //清除账套管理中账套初始化存储的数据标记
@@ -492,7 +491,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             string strErrInfor, strErrCode;
             // 获取AccessToken
-            string sToken = KISCloudPassOPT.GetKingdeePassToken(GUtility.GetUserTokenParamDic(), out strErrInfor, out strErrCode);
+            string sToken = DRAVEZACloudPassOPT.GetKingdeePassToken(GUtility.GetUserTokenParamDic(), out strErrInfor, out strErrCode);
             if (string.IsNullOrEmpty(sToken))
             {
                 GUtility.WriteSerLog(GUtility.DisText(149) + strErrInfor);
@@ -515,7 +514,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             };
 
             // 获取链接
-            string sCloudUrl = KISCloudPassOPT.GetCloudOneLoginUrl(dicAccessToken, out strErrInfor);
+            string sCloudUrl = DRAVEZACloudPassOPT.GetCloudOneLoginUrl(dicAccessToken, out strErrInfor);
             if (string.IsNullOrEmpty(sCloudUrl))
             {
                 GUtility.WriteSerLog(GUtility.DisText(149) + strErrInfor);
@@ -539,12 +538,12 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private void CheckSSHStatus()
         {
             GUtility.WriteServerMgLog("Server-CheckSSH");
-            if (SSHHelper.KCnnService != null)
+            if (ViewModel.ViewModelHelper.KCnnService != null)
             {
                 string sCnnStatus;
                 // sCnnStatus is split straight after this call, so an out value of null would
                 // throw.
-                SSHHelper.KCnnService.GetIsSSHCnnOKStatus("1", out sCnnStatus);
+                ViewModel.ViewModelHelper.KCnnService.GetIsSSHCnnOKStatus(out sCnnStatus);
                 GUtility.OnSetKCnnServiceStatus(sCnnStatus);
 
                 //形如 状态|主机|端口 或 单独IP 的格式，保障向前兼容

@@ -258,7 +258,7 @@ namespace Kingdee.DRAVEZA.MobAppSer {
         private void DealByInernet(bool isInternetOk) {
             if (isInternetOk) {
                 GUtility.SendOpMessage<string>(GUtility.DisText(296), "UPDATESSH_INTERNETINFO");
-                GUtility.SetIPSettingToDRAVEZACloud(GUtility.ServerIP, "1", "");
+                GUtility.SetIPSettingToKISCloud(GUtility.ServerIP, "1", "");
                 m_mainHelper.InitiaLocalSubLicTrialData();
                 GUtility.DoSendActiveLog();
             } else {

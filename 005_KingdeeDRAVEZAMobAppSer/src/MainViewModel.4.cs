@@ -5,7 +5,6 @@ using System.Collections.ObjectModel;
 using System.Windows.Threading;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
-using Kingdee.DRAVEZA.MobAppSer.BizLibrary.Backup;
 using System.Windows;
 using System.Windows.Controls;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;

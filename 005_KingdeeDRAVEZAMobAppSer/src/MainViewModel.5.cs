@@ -261,7 +261,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             Dictionary<string, string> paramDic = new Dictionary<string, string> { 
                 {"Tid",GUtility.OrgID},
                 {"Pid", GUtility.PID},
-                { "ProductID", GUtility.DRAVEZAProductID},
+                { "ProductID", GUtility.KISProductID},
                 { "ProdID", encryptid},
                 {"ProductSN",EncryptGUtility.BizProductInfo.SerialNo}
             };
@@ -271,7 +271,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             if (retDic == null)
             {
                 //云端未成功不能继续
-                MainHelper.ShowMainErrorMessage(errMsg, getMsg);
+                MainHelper.ShowMainErrorMessage(getMsg, errMsg);
                 return false;
             }
             //云端申请成功更新本地
@@ -523,7 +523,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                                                                                      { "Pid", GUtility.PID },
                                                                                      { "BindShieldID", EncryptGUtility.ShieldID },
                                                                                      { "ProductSN", EncryptGUtility.BizProductInfo.SerialNo },
-                                                                                     { "ProductID", GUtility.DRAVEZAProductID } };
+                                                                                     { "ProductID", GUtility.KISProductID } };
             if (DRAVEZACloudPassOPT.ProInstanceBindShield(dicParams, out retMsg, out sErrorMsg))
             {
                 GUtility.WriteSerLog(GUtility.DisText(367));

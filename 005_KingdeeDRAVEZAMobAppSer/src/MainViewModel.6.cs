@@ -141,7 +141,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 // Operation buttons work only on a running app; otherwise the user is asked to
                 // start it first.
-                if (!APIManagerEnter.IsSingleAppStart(GUtility.DRAVEZAProductID, curAppInfo.AppCode))
+                if (!APIManagerEnter.IsSingleAppStart(GUtility.KISProductID, curAppInfo.AppCode))
                 {
                     MainHelper.ShowMainOKMessage(GUtility.DisText(@"请先启动该小程序！"));
                     return;
@@ -201,7 +201,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
             else
             {
-                SSHHelper.StopSSH();
+                ViewModel.ViewModelHelper.StopSSH();
                 PubDBDAL.SetDictionaryToDB(@"StartSSH", "");
             }
         }
@@ -301,7 +301,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             string errText = string.Empty;
             try
             {
-                result = APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.DRAVEZAProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
+                result = APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.KISProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
             }
             catch (Exception ex)
             {
@@ -359,7 +359,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // message.
                 if (curRet == DealResult.升级应用成功 || curRet == DealResult.应用不需要升级 || curRet == DealResult.应用无需更新本地文件)
                 {
-                    var appTitle = APIManagerDBDAL.GetSingleLocalAppName(curAppInfo.AppCode, GUtility.DRAVEZAProductID);
+                    var appTitle = APIManagerDBDAL.GetSingleLocalAppName(curAppInfo.AppCode, GUtility.KISProductID);
                     curAppInfo.IsShowProgressBar = false;
                     CancelProgressBar(curAppInfo.AppCode);
                     // An app that updates but lacks a licence is stopped straight away rather than
@@ -367,7 +367,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     if (!AppGUtility.IsAppLicOk(curAppInfo.AppCode, out errText))
                     {
                         MainHelper.ShowMainErrorMessage(string.Format(GUtility.DisText(@"当前账套授权不足，【{0}】无法正常使用!"), appTitle));
-                        APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.DRAVEZAProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
+                        APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.KISProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
                     }
                     else
                     {
@@ -527,7 +527,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     if (!AppGUtility.IsAppLicOk(curAppInfo.AppCode, out errText))
                     {
                         MainHelper.ShowMainErrorMessage(string.Format(GUtility.DisText(@"当前账套授权不足，【{0}】无法正常使用，请联系供应商购买!"), curAppInfo.AppName));
-                        APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.DRAVEZAProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
+                        APIManagerEnter.StopSingleApp(GUtility.OrgID, GUtility.KISProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText);
                     }
                     else
                     {
@@ -738,7 +738,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
             string errText = string.Empty;
             // The list is refreshed only on success. A failure with no error text is silent.
-            if (APIManagerEnter.RemoveSingleApp(GUtility.OrgID, GUtility.DRAVEZAProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText))
+            if (APIManagerEnter.RemoveSingleApp(GUtility.OrgID, GUtility.KISProductID, curAppInfo.AppCode, Settings.Default.AppServerUrl, GUtility.LoginNetID, out errText))
             {
                 GUtility.SendOpMessage(@"REFRESHMAIN_LOCALAPPINFOLIST");
             }
@@ -875,7 +875,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // error from the stop is overwritten by the start.
                 AppGUtility.AllServiceSwitch.Stop(out errText);
                 //初始化服务版权限
-                AppGUtility.AllServiceSwitch.Start(GUtility.ServerPort, curGetSysSerInfoHanlder, ref errText);
+                AppGUtility.AllServiceSwitch.Start(GUtility.ServerPort, curGetSysSerInfoHanlder, out errText);
                 var IsStartInnerServiceOk = AppGUtility.AllServiceSwitch.StartInner(GUtility.IniParam, out errText);
                 if (!IsStartInnerServiceOk)
                 {
@@ -901,16 +901,16 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 }
                 // The independent-licence, free and system app code lists are downloaded before
                 // MobileAppCanDo and IsAloneApp are used elsewhere.
-                APILicenseManager.DownLoadAloneAppCodes(GUtility.DRAVEZAProductID, GUtility.GetAutoVersion());
-                APILicenseManager.DownLoadFreeAppCodes(GUtility.DRAVEZAProductID);
-                APILicenseManager.DownLoadSysAppCodes(GUtility.DRAVEZAProductID);
+                APILicenseManager.DownLoadAloneAppCodes(GUtility.KISProductID);
+                APILicenseManager.DownLoadFreeAppCodes(GUtility.KISProductID);
+                APILicenseManager.DownLoadSysAppCodes(GUtility.KISProductID);
                 // When the platform check fails, the saved SSH choice is cleared and the services
                 // are cut off, so SSH will not restart automatically on the next launch.
                 if (!AppGUtility.MobileAppCanDo(out errText))
                 {
                     GUtility.OnSetKCnnServiceStatus(GUtility.DisText(@"停止使用"));
                     PubDBDAL.SetDictionaryToDB(@"StartSSH", "");
-                    AppGUtility.AllServiceSwitch.BreakByPlatValid(GUtility.DRAVEZAProductID);
+                    AppGUtility.AllServiceSwitch.BreakByPlatValid(GUtility.KISProductID);
                 }
                 else
                 {
@@ -926,7 +926,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     else
                     {
                         NeedStartSSH = false;
-                        SSHHelper.StopSSH();
+                        ViewModel.ViewModelHelper.StopSSH();
                         GUtility.OnSetKCnnServiceStatus(GUtility.DisText(@"停止使用"));
                     }
                 }
@@ -934,7 +934,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 bool IsCanUserIn = false;
                 Dictionary<string, int> AppCodesCountInApiList = null;
                 //将APIList转换成用户AppCode集合，并且授权数量最小，对应关系为APIList中的小程序为APIListAppCodeList
-                AppGUtility.AllServiceSwitch.CheckAPIListLicense(GUtility.DRAVEZAProductID, EncryptGUtility.BizProductInfo.VersionNo, EncryptGUtility.BizProductInfo.SerialNo, EncryptGUtility.BizProductInfo.SoftCode, serverDate, ref AppCodesCountInApiList, ref IsCanUserIn);
+                AppGUtility.AllServiceSwitch.CheckAPIListLicense(GUtility.KISProductID, EncryptGUtility.BizProductInfo.VersionNo, EncryptGUtility.BizProductInfo.SerialNo, EncryptGUtility.BizProductInfo.SoftCode, serverDate, out AppCodesCountInApiList, out IsCanUserIn);
                 // The result is kept because LoadAppInfoList passes it on when building the list.
                 m_IsServiceStartOk = AppGUtility.AllServiceSwitch.StartUser(GUtility.IniParam, out errText);
                 GUtility.SendOpMessage(@"REFRESHMAIN_LOCALAPPINFOLIST");

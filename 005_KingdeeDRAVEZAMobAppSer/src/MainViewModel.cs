@@ -378,7 +378,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             IsRegAcctVisi = Visibility.Visible;
             UpdateSamplePID();
             UpdateOfflineAcctPID();
-            BizCommonDAL commDAL = BizCommonDAL.CreateInstance(GUtility.KISProductID);
+            IBizCommonDALBase commDAL = BizCommonDAL.CreateInstance(GUtility.KISProductID);
             // Account files are downloaded before RefreshAcctManInfoList, so the list reflects
             // them.
             commDAL.AutoDownLoadAcctFile();
@@ -410,7 +410,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 GUtility.AutoSynchYZJ();
                 // The same Uid pair is sent to refresh the organisation list. On failure the
                 // server's message is shown. Exceptions are only logged and show no message.
-                if (KISCloudPassOPT.RefOrgList(UidPair, out retMsg))
+                if (DRAVEZACloudPassOPT.RefOrgList(UidPair, out retMsg))
                 {
                     MainHelper.ShowMainSuccessMessage(GUtility.DisText("刷新成功"));
                 }

@@ -39,6 +39,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // The view model is registered before InitializeComponent so bindings that resolve it
             // through the locator can find it.
             SimpleIoc.Default.Register<MainViewModel>();
+            DataContext = SimpleIoc.Default.GetInstance<MainViewModel>();
             InitializeComponent();
 
             //消息机制
@@ -645,7 +646,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     this.Visibility = Visibility.Hidden;
                     break;
                 case "SHOW_CREATEACCT":
-                    BizCommonDAL.CreateInstance(GUtility.DRAVEZAProductID).ShowCreateAcct(this);
+                    BizCommonDAL.CreateInstance(GUtility.KISProductID).ShowCreateAcct(this);
                     break;
                 case "CHANGELOGO_FILEDIALOG":
                     ShowChangeLogo();
@@ -668,6 +669,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // assumes the message arrives on the UI thread.
                 case "TOCHECK_STARTSSH":
                     chkboxStartSSH.IsChecked = true;
+                    // Ticking the box in code raises no Click, so the start runs as a click on it would.
+                    ((MainViewModel)DataContext).chkStartSSHCommand.Execute(new RoutedEventArgs(CheckBox.ClickEvent, chkboxStartSSH));
                     break;
                 case "OPEN_APPSHOP":
                     subWindow = new AppShopWindow();
@@ -691,7 +694,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     subWindow = new RecoverAcctWindow();
                     break;
                 case "SHOW_ACCTUSERSET":
-                    subWindow = new AcctUserSetWindow();
+                    subWindow = new AcctUserSetWindow(string.Empty);
                     break;
                 case "SHOW_MANBAKACCT":
                     subWindow = new ManBakAcctWindow();
@@ -700,7 +703,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     subWindow = new KCloudRegisterWindow("1");
                     break;
                 case "OPEN_PLATFORMACTIVE":
-                    subWindow = new ServiceActiveWindow();
+                    subWindow = new PlatformActiveWindow();
                     break;
                 case "SHOW_OPERATIONLOG":
                     subWindow = new OperationLogWindow();
@@ -763,19 +766,19 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     Kingdee.DRAVEZA.MobAppSer.AppInfo appInfo = (Kingdee.DRAVEZA.MobAppSer.AppInfo)msg.Content;
                     try
                     {
-                        Kingdee.DRAVEZA.MobWeb.Enter.AppStatus state = Kingdee.DRAVEZA.MobAppSer.BizLibrary.AppGUtility.GetStatus(appInfo.AppCode, GUtility.DRAVEZAProductID); //获取状态；
+                        AppStatus state = AppGUtility.GetStatus(appInfo.AppCode, GUtility.KISProductID); //获取状态；
 
                         //使用新的用户中心打开应用详情
                         var baseUrl = String.Format("{0}apps.example/store/appList.do?", Kingdee.DRAVEZA.MobAppSer.Properties.Settings.Default.HttpPrefix);
-                        string text = "text={productId:'" + GUtility.DRAVEZAProductID + "',productVer:'"
+                        string text = "text={productId:'" + GUtility.KISProductID + "',productVer:'"
                             + @EncryptGUtility.BizProductInfo.VersionNo + "',productRegNo:'',serverAdditionalInfo:'',"
                             + "additionalInfo:'',accountCode:'',accountUser:'draveza'}";
                         // The query carries the product id, version, app code and the app's status
                         // as a number ("d" format).
                         string Url = baseUrl + text
-                            + "&action=detail&serviceCode=" + appInfo.AppCode + "&appCode=" + GUtility.DRAVEZAProductID
+                            + "&action=detail&serviceCode=" + appInfo.AppCode + "&appCode=" + GUtility.KISProductID
                             + "&appVersion=" + EncryptGUtility.BizProductInfo.VersionNo
-                            + "&OperateURL=OperateApp&LoginURL=LoginIn&State=" + ((Kingdee.DRAVEZA.MobWeb.Enter.AppStatus)state).ToString("d");
+                            + "&OperateURL=OperateApp&LoginURL=LoginIn&State=" + ((AppStatus)state).ToString("d");
 
                         AppDetailWindow detailsWindow = new AppDetailWindow();
                         detailsWindow.Keyword = "detail";

@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Kingdee.DRAVEZA.MobAppSer.Helper;
 
 
 namespace Kingdee.DRAVEZA.MobAppSer
@@ -16,6 +15,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // The view model is registered before InitializeComponent so bindings can resolve it.
             SimpleIoc.Default.Register<ManBakAcctModel>();
+            DataContext = SimpleIoc.Default.GetInstance<ManBakAcctModel>();
             InitializeComponent();
 
             Messenger.Default.Register<NotificationMessage>(this, OnNotificationMessage);
@@ -40,29 +40,29 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             switch (msg.Notification)
             {
-                case NotifyMsg.Show_ManBakAcct_Loading:
+                case AcctGUtility.Show_ManBakAcct_Loading:
                     this.ShowManBakAcctLoading(true);
                     break;
-                case NotifyMsg.Hide_ManBakAcct_Loading:
+                case AcctGUtility.Hide_ManBakAcct_Loading:
                     this.ShowManBakAcctLoading(false);
                     break;
-                case NotifyMsg.Show_CloudHandBakList:
+                case AcctGUtility.Show_CloudHandBakList:
                     // Each dialog is shown modally with this window as owner, so the handler does
                     // not return until that dialog closes.
                     CloudHandBakListWindow win1 = new CloudHandBakListWindow();
                     win1.Owner = this;
                     win1.ShowDialog();
                     break;
-                case NotifyMsg.Show_CloudAutoBakList:
+                case AcctGUtility.Show_CloudAutoBakList:
                     CloudAutoBakListWindow win = new CloudAutoBakListWindow();
                     win.Owner = this;
                     win.ShowDialog();
                     break;
-                case NotifyMsg.Lock_GDCloudautoBak:
+                case AcctGUtility.Lock_GDCloudautoBak:
                     this.GDCloudautoBak.IsEnabled = false;
                     this.GDCloudautoBak.Opacity = 0.4;
                     break;
-                case NotifyMsg.Show_LocalBatchAutoBakAcctSet:
+                case AcctGUtility.Show_LocalBatchAutoBakAcctSet:
                     LocalBatchAutoBackupSetWindow setLbbPage = new LocalBatchAutoBackupSetWindow();
                     setLbbPage.Owner = this;
                     setLbbPage.ShowDialog();
@@ -86,22 +86,22 @@ namespace Kingdee.DRAVEZA.MobAppSer
             ChromeWindowEx win=null;
             switch (msg.Notification)
             {
-                case NotifyMsg.Show_LocalAcctBak:
+                case AcctGUtility.Show_LocalAcctBak:
                     win = new LocalAcctBakWindow(msg.Content,0);
                     win.Owner = this;
                     win.ShowDialog();                    
                     break;
-                case NotifyMsg.Show_LocalAutoBackAcctSet:
+                case AcctGUtility.Show_LocalAutoBackAcctSet:
                     win = new LocalAutoBackupSetWindow(msg.Content);
                     win.Owner = this;
                     win.ShowDialog();
                     break;
-                case NotifyMsg.Show_CloudAutoBackupSet:
+                case AcctGUtility.Show_CloudAutoBackupSet:
                     win = new CloudAutoBackupSetWindow(msg.Content);
                     win.Owner = this;
                     win.ShowDialog();
                     break;
-                case NotifyMsg.Show_CloudHandBak:
+                case AcctGUtility.Show_CloudHandBak:
                     win = new CloudHandBakWindow(msg.Content);
                     win.Owner = this;
                     win.ShowDialog();

@@ -9,9 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Command;
 
 using GalaSoft.MvvmLight.Ioc;
-using KIS.ShellService.AppMessage;
-using Kingdee.DRAVEZA.DataDAL;
-using Kingdee.DRAVEZA.Model;
 using System.Windows.Threading;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 
@@ -30,6 +27,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the JGJ view model with SimpleIoc before InitializeComponent, so the
             // bindings in the XAML can resolve it.
             SimpleIoc.Default.Register<NewAcctJGJModel>();//注入ViewModel
+            DataContext = SimpleIoc.Default.GetInstance<NewAcctJGJModel>();
 
             InitializeComponent();
             // Uses the window as the registration token. OnClosed removes it, so a closed window

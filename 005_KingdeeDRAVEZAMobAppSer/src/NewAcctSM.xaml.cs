@@ -12,9 +12,6 @@ using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight.Command;
 
 using GalaSoft.MvvmLight.Ioc;
-using KIS.ShellService.AppMessage;
-using Kingdee.DRAVEZA.DataDAL;
-using Kingdee.DRAVEZA.Model;
 using System.Windows.Threading;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 
@@ -33,6 +30,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model with the shared SimpleIoc container before
             // InitializeComponent, so it is already there when the XAML resolves it.
             SimpleIoc.Default.Register<NewAcctSMModel>();//注入ViewModel
+            DataContext = SimpleIoc.Default.GetInstance<NewAcctSMModel>();
 
             InitializeComponent();
             // Fills the combo boxes after InitializeComponent, because the named controls do not

@@ -22,7 +22,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private string smonth;
         Dictionary<int, string> periodlist;
 
-        private PeriodSetWindow ps;
+        private PeriodSet ps;
 
 
         /// <summary>
@@ -33,6 +33,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public NewAcctWindow()
         {
             SimpleIoc.Default.Register<NewAcctModel>(); 
+            DataContext = SimpleIoc.Default.GetInstance<NewAcctModel>();
             InitializeComponent();
             SetInitValue();
             // Messages are read by their Notification text. CLOSE_CREATEACCT closes the window,
@@ -326,7 +327,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 }
 
 
-                ps = new PeriodSetWindow(PerodSetCollection);
+                ps = new PeriodSet(PerodSetCollection);
                 ps.Owner = this;
                 ps.startYear = startyear;
                 ps.txtYear.Text = startyear;

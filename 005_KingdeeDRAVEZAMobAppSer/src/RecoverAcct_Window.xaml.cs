@@ -22,6 +22,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             // Registers the view model before InitializeComponent so that XAML created during
             // initialization can resolve it from the container.
             SimpleIoc.Default.Register<RecoverAcctModel>();
+            DataContext = SimpleIoc.Default.GetInstance<RecoverAcctModel>();
             this.InitializeComponent();
             // Each subscription is removed in OnClosed; without that the messenger would keep
             // routing notifications to a closed window.
@@ -257,9 +258,11 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     }));
                     break;
                 case "SHOW_RECOVERACCT_LOADING":
+                case "ACCT_WAITING":
                     ShowLoading(true);
                     break;
                 case "HIDE_RECOVERACCT_LOADING":
+                case "ACCT_COMMON":
                     ShowLoading(false);
                     break;
             }
@@ -311,14 +314,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 stinfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;//创建的进程为隐藏 
 
                 System.Diagnostics.Process process = System.Diagnostics.Process.Start(stinfo);
-                // WaitForExit blocks the UI thread until extraction finishes.
-                process.WaitForInputIdle();
-                process.WaitForExit();
                 if (process == null)
                 {
                     errMsg = GUtility.DisText(74);
                     return false; //文件无效
                 }
+                // WaitForExit blocks the UI thread until extraction finishes.
+                process.WaitForInputIdle();
+                process.WaitForExit();
                 process.Close();//关闭进程 
                 process.Dispose();//销毁进程 
                 // Marks the extraction folder hidden after extraction.
@@ -336,7 +339,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         //获取压缩程序路径
         private string GetCompressFilePath()
         {
-            return BizCommonDAL.CreateInstance(GUtility.DRAVEZAProductID).GetCompressFilePath();
+            return BizCommonDAL.CreateInstance(GUtility.KISProductID).GetCompressFilePath();
         }
 
         #endregion

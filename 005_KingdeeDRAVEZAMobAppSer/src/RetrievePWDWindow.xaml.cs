@@ -18,6 +18,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // Registered before InitializeComponent so bindings can resolve the view model.
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<RetrievePWDViewModel>();
+            DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<RetrievePWDViewModel>();
             InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) =>
             {
@@ -77,6 +78,12 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     break;
             }
         }
+        // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
+        private void pbUserPwd_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((RetrievePWDViewModel)DataContext).CloudAdminPassWord = pbUserPwd.Password;
+        }
+
         private void OnNotificationMessage(NotificationMessage<string> msg)
         {
             switch (msg.Notification)

@@ -141,7 +141,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             string apiResult;
             // Builds an AcctID to AcctNumber table from the ledger list JSON. On failure, or when
             // the JSON is null, an empty DataTable is returned.
-            if (GUtility.PlatBizExtend.GetAcctManList(out apiResult))
+            if (GUtility.BizExtend.GetAcctManList(out apiResult))
             {
                 lstAcctInfo = JsonConvert.DeserializeObject<List<AcctManInfo>>(apiResult);
                 if (lstAcctInfo == null) return dt;
@@ -151,7 +151,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     // Hashtable.Add throws if the list contains the same AcctID twice.
                     ht.Add(item.AcctID, item.AcctNumber);
                 }
-                return GUtility.PlatBizExtend.GetAppBindAuthData(ht, ref errMsg);
+                return GUtility.BizExtend.GetAppBindAuthData(ht, ref errMsg);
             }
             else
                 return dt;

@@ -1,6 +1,7 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
+using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
 using System;
 using System.Collections.ObjectModel;

@@ -17,6 +17,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             // Registered before InitializeComponent so bindings can resolve the view model.
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<SelectLoginOrgViewModel>();
+            DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<SelectLoginOrgViewModel>();
             InitializeComponent();
             Messenger.Default.Register<NotificationMessage>(this, (msg) =>
             {

@@ -11,6 +11,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
 		/// </summary>
 		ePirate = 0,
 		eWhb = 5,
-		eWhbOverTime = 6
+		eWhbOverTime = 6,
+		eInvalid = 7,//授权已失效
+		eNoAuth = 8,//未购买
+		eNotActivated = 9//授权无法识别（未激活）
 	}
 }

@@ -368,8 +368,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
 
             string isoLanguage = GUtility.DisText(424);
 
-            // The token call overwrites isoLanguage through its out parameter, so the value read
-            // from DisText(424) is never used.
+            // The token call returns (log detail, tip) into errCode and isoLanguage; the later
+            // activation call returns (tip, log detail) into isoLanguage and errDes, which the
+            // failure branch shows as message and detail.
             string cdkeys = GetCDKeys();
 
            
@@ -391,7 +392,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 return;
             }
             //Set request parameter data.
-            var paraMeter = EncryptGUtility.GetDRAVEZACloudUrlParam(EncryptGUtility.GetValidSoftCode(false), cdkeys, this.ProductSN, token);
+            var paraMeter = EncryptGUtility.GetKISCloudUrlParam(EncryptGUtility.GetValidSoftCode(false), cdkeys, this.ProductSN, token);
 
 
             bool isSucced = DRAVEZACloudPassOPT.RegProInstanceLicense(paraMeter, out isoLanguage, out errDes);
@@ -443,7 +444,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
             //Set request parameter data.
             var paraMeter = new Dictionary<string, string>(){
-                { "ProductID", GUtility.DRAVEZAProductID } ,
+                { "ProductID", GUtility.KISProductID } ,
                 { "CDKey", cdkeys },
                 {"ProductRegNo", this.ProductSN }, //注册码
                 {"LicName",EncryptGUtility.BizProductInfo.VersionNo},

@@ -55,7 +55,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             string endTime = string.Empty;
             // The cloud setting takes precedence; the local "StartPubIP" is used only when the
             // cloud returns nothing.
-            var setting = KISCloudPassOPT.GetIPSettingFromKISCloud(dic, out beginTime, out endTime);
+            var setting = DRAVEZACloudPassOPT.GetIPSettingFromKISCloud(dic, out beginTime, out endTime);
             if (setting != null)
             {
                 startPubIP = setting["startpubip"];

@@ -240,7 +240,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     dicParams.Add("Uid", GUtility.LoginUID);
                     dicParams.Add("Token", token);
                     dicParams.Add("Mobile", UserPhone);
-                    dicParams.Add("ProductID", GUtility.DRAVEZAProductID);
+                    dicParams.Add("ProductID", GUtility.KISProductID);
                     // CheckOrgMobile result: 1 means the number has no cloud account yet, 0 means
                     // it already has one, and anything else is an error. The result decides
                     // whether step 2 binds an existing account or registers a new one.

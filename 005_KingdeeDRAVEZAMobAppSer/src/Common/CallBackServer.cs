@@ -55,7 +55,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Common {
         /// <returns></returns>
         public bool IsConnectInternet() {
             string sErrMsg = string.Empty;
-            return KCloud.KISCloudPassOPT.IsKISCloudSerOk(out sErrMsg);
+            return KCloud.DRAVEZACloudPassOPT.IsKISCloudSerOk(out sErrMsg);
         }
 
         /// <summary>

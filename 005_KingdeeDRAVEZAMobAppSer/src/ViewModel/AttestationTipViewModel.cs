@@ -90,7 +90,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 
             //换取accesstoken
             Dictionary<string, string> intoken = GUtility.GetUserTokenParamDic();
-            string token = KISCloudPassOPT.GetKingdeePassToken(intoken, out message, out erkey);
+            string token = DRAVEZACloudPassOPT.GetKingdeePassToken(intoken, out message, out erkey);
 
             //获取accesstoken失败
             if (string.IsNullOrEmpty(token))
@@ -110,7 +110,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 inpara.Add("Tid", GUtility.OrgID);
                 inpara.Add("AccessToken", token);
                 //获取云端登录地址
-                string cloudurl = KISCloudPassOPT.GetCloudOneLoginUrl(inpara, out message);
+                string cloudurl = DRAVEZACloudPassOPT.GetCloudOneLoginUrl(inpara, out message);
                 if (string.IsNullOrEmpty(cloudurl))
                 {
                     FileOperatorDAL.WriteManageLog("打开认证界面失败：" + message);

@@ -19,7 +19,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
     /// <summary>
     /// View model for the scheduled backup plan of one accounting book: folder, day, time and
     /// removal of old copies. It loads the plan, validates edits and saves or clears it through
-    /// GUtility.PlatBizExtend.
+    /// GUtility.BizExtend.
     /// </summary>
     public class AutoBackAcctModel : ViewModelBase
     {
@@ -314,7 +314,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 
             // Rows come back as a JSON array of AcctManInfo. When the call fails, the fields keep
             // their defaults and m_AcctInfo stays unset.
-            if (GUtility.PlatBizExtend.GetAutoBackInfo(AcctNum, GUtility.PID, out outStr))
+            if (GUtility.BizExtend.GetAutoBackInfo(AcctNum, out outStr))
             {
                 ObservableCollection<AcctManInfo> inPlan = new ObservableCollection<AcctManInfo>();
                 inPlan = JsonConvert.DeserializeObject<ObservableCollection<AcctManInfo>>(outStr);
@@ -367,7 +367,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             string outerr = string.Empty;
             // An empty plan string is what clears the saved schedule. m_AcctInfo comes from
             // Loaded, so clearing before a plan has loaded throws.
-            if (GUtility.PlatBizExtend.SetAutoBackInfo(m_AcctInfo.AcctNumber, "", ref outerr))
+            if (GUtility.BizExtend.SetAutoBackInfo(m_AcctInfo.AcctNumber, "", out outerr))
             {
                 GUtility.ShowOKMessage("清除成功！");
                 // The same close message is sent after a successful save.
@@ -561,7 +561,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 string outerr = string.Empty;
                 // Another plan at exactly the same time makes automatic backup fail, so the user
                 // must confirm before saving. outerr is shared with the save call below.
-                if (GUtility.PlatBizExtend.HasSameBackupPlan(m_AcctInfo.AcctNumber, StartHH + ":" + StartMM + ":" + StartSS, ref outerr))
+                if (GUtility.BizExtend.HasSameBackupPlan(m_AcctInfo.AcctNumber, StartHH + ":" + StartMM + ":" + StartSS, out outerr))
                 {
                     if (GUtility.ShowQuestionMessage("当前方案的备份时间与其它方案的备份时间相同，将导致自动备份失效。建议您设置备份时间差至少10分钟以上。是否继续保存？",false) != MessageBoxResult.Yes)
                     {
@@ -569,7 +569,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     }
                 }
                     
-                if (GUtility.PlatBizExtend.SetAutoBackInfo(m_AcctInfo.AcctNumber, info, ref outerr))
+                if (GUtility.BizExtend.SetAutoBackInfo(m_AcctInfo.AcctNumber, info, out outerr))
                 {
                     GUtility.ShowOKMessage("自动备份方案设置成功！");
                     ViewModelHelper.SendOpMessage("CLOSE_UPGRADEACT");

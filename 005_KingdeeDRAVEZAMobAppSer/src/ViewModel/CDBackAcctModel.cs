@@ -482,7 +482,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     content.Add("acctnum", m_AcctNum);
                     content.Add("path", m_FilePath);
                     content.Add("upload_url", m_UploadUrl);
-                    Dictionary<string, string> dic = GUtility.PlatBizExtend.SetCloudDiskAcctPutFile(content, ref isnew, ref returnmessage);
+                    Dictionary<string, string> dic = GUtility.BizExtend.SetCloudDiskAcctPutFile(content, out isnew, out returnmessage);
                     // The token is taken from the response only when none is held yet. An existing
                     // token is kept for all chunks.
                     if (dic != null && string.IsNullOrEmpty(m_Token))
@@ -510,7 +510,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         {
             string returnmessage = string.Empty;
             string BackPathLocalSave = string.Empty;
-            Dictionary<string, string> DicAcctUpLoadInfo = GUtility.PlatBizExtend.CheckCloudAcctUpLoadStatus(int.Parse(m_AcctID), m_AcctNum, ref BackPathLocalSave, ref returnmessage);
+            Dictionary<string, string> DicAcctUpLoadInfo = GUtility.BizExtend.CheckCloudAcctUpLoadStatus(int.Parse(m_AcctID), m_AcctNum, out BackPathLocalSave, out returnmessage);
             if (DicAcctUpLoadInfo != null)
             {
                 // An unfinished upload is restored only when its recorded status is StartUpload
@@ -609,7 +609,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             System.Threading.Thread.Sleep(100);
             ViewModelHelper.SendOpMessage("ACCT_WAITING");
             #region 验证文件夹是否已满、FolderID,Token
-            Dictionary<string, string> dicRusult = GUtility.PlatBizExtend.GetCloudDiskOrgFolder(out IsError, out strReturnErrorMessage);
+            Dictionary<string, string> dicRusult = GUtility.BizExtend.GetCloudDiskOrgFolder(out IsError, out strReturnErrorMessage);
             if (IsError)
             {
                 GUtility.ShowOKMessage(strReturnErrorMessage);
@@ -633,7 +633,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             this.bkWorker.ReportProgress(pgValue);
             System.Threading.Thread.Sleep(100);
             #region 生成压缩包上传包文件地址,文件名_账套号_账套名称
-            m_FilePath = GUtility.PlatBizExtend.UpgradeCloudDiskAcct(FileName, m_AcctPath + "\\", m_AcctNum, m_AcctName, ref IsError, ref strReturnErrorMessage);
+            m_FilePath = GUtility.BizExtend.UpgradeCloudDiskAcct(m_AcctPath + "\\", FileName, "", m_AcctNum, m_AcctName, out IsError, out strReturnErrorMessage);
             // For this call the flag means success. A false value aborts and deletes partial
             // files.
             if (!IsError)
@@ -664,7 +664,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             string fid = string.Empty;
             // The server must register the upload and return a fid before any chunk is sent. Here
             // too, a false flag means failure.
-            GUtility.PlatBizExtend.SetCloudDiskAcctAplication(BuilderParaSend(), ref fid, ref IsError, ref strReturnErrorMessage);
+            GUtility.BizExtend.SetCloudDiskAcctAplication(BuilderParaSend(), out fid, out IsError, out strReturnErrorMessage);
             if (!IsError)
             {
                 GUtility.ShowOKMessage(strReturnErrorMessage);

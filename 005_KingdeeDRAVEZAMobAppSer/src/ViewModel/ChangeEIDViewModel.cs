@@ -167,7 +167,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 string userid = String.Empty;
                 // The inner token and user id are fetched but not used below; only the access
                 // token feeds the list request.
-                string accesstoken = KISCloudPassOPT.GetKISCloudToken(GUtility.GetTokenParamDic(), out innertoken, out userid);
+                string accesstoken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(), out innertoken, out userid);
 
                 //调用服务接口
                 if (String.IsNullOrEmpty(accesstoken))
@@ -181,7 +181,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 paramDic.Add("Token", accesstoken);
                 paramDic.Add("OrgName", GUtility.OrgName);
                 paramDic.Add("EID", GUtility.EID);
-                Dictionary<string, string> costList = KISCloudPassOPT.GetEIDListFromName(paramDic, ref meaasge);
+                Dictionary<string, string> costList = DRAVEZACloudPassOPT.GetEIDListFromName(paramDic, ref meaasge);
                 if (costList != null)
                 {
                     foreach (var item in costList)
@@ -223,7 +223,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             {
                 // Only status 2 tries the switch directly; any other status always asks for a
                 // password first.
-                if (GUtility.AttStatus == 2)
+                if (GUtility.OrgStatus == 2)
                 {
                     this.ToChangeEIDCommon(arg.EID);
                 }
@@ -255,7 +255,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             };
             // Only states 0, 1 and 2 are handled; any other value falls through with no message to
             // the user.
-            int state = KISCloudPassOPT.ChangeOrgEID(paraDic, ref innermeaasge, ref meaasge);
+            int state = DRAVEZACloudPassOPT.ChangeOrgEID(paraDic, out innermeaasge, out meaasge);
             switch (state)
             {
                 case 0:

@@ -152,7 +152,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // Uses the backing fields, which hold the untrimmed input.
             paras.Add("EID", this.m_EIDValue);
             paras.Add("Password", this.m_EIDPassWord);
-            int iRes = KCloud.KISCloudPassOPT.ChangeOrgEID(paras, out sMsg, out sert);
+            int iRes = KCloud.DRAVEZACloudPassOPT.ChangeOrgEID(paras, out sMsg, out sert);
 
             // 0 means success, 1 shows sMsg only, and 2 also shows sert as detail. Any other code
             // shows nothing.

@@ -146,7 +146,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             string strDetalMsg = string.Empty;
             // On success, returnDict must hold every key that BuilderAdminEntity reads. Otherwise
             // the indexer throws KeyNotFoundException on the worker thread.
-            if (KISCloudPassOPT.CreateUserOrgs(paramInDic, out returnDict, out errorCode, out strDetalMsg))
+            if (DRAVEZACloudPassOPT.CreateUserOrgs(paramInDic, out returnDict, out errorCode, out strDetalMsg))
             {
                 GUtility.AdminOrgInfor = BuilderAdminEntity(returnDict);
                 // Waits one second on the worker thread before closing this dialog and starting

@@ -273,7 +273,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // ACCT_WAITING and ACCT_COMMON bracket the backup so the busy state is cleared on
                 // every path, including the catch.
                 ViewModelHelper.SendOpMessage("ACCT_WAITING");
-                if (!GUtility.PlatBizExtend.BackupDB(this.FileName, AcctPath + "\\", AcctNum, this.m_AcctName, false, ref strErr))
+                if (!GUtility.BizExtend.BackupDB(this.FileName, AcctPath + "\\", AcctNum, this.m_AcctName, false, out strErr))
                 {
                     ViewModelHelper.SendOpMessage("ACCT_COMMON");
                     GUtility.ShowErrorMessage("备份失败", strErr);

@@ -42,7 +42,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         public string SoftCode{
             // The getter reads the product info directly, so a value set here is only stored in
             // m_sSoftCode and never read back.
-            get { return GUtility.BizProductInfo.SoftCode; }
+            get { return EncryptGUtility.BizProductInfo.SoftCode; }
             set {
                 string sOldSoftCode = m_sSoftCode;
                 m_sSoftCode = value;
@@ -72,12 +72,11 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // goes on to the import.
                 if (b == true && b != null) {
                     if (!String.IsNullOrEmpty(op.FileName)) {
-                        // On failure the import fills sMsg; if it leaves sMsg unchanged, the
-                        // default "未知错误" text is what gets shown.
-                        if (GUtility.PlatBizExtend.ImportTempLicense(op.FileName, ref sMsg)) {
+                        // On failure the import's message in sMsg is what gets shown.
+                        if (GUtility.BizExtend.ImportTempLicense(op.FileName, out sMsg)) {
                             // The licence is refreshed before the title update is sent, so the
                             // shown version comes from the newly imported licence.
-                            GUtility.RefreshSerLicense();
+                            EncryptGUtility.LoadSerLicenseUnTip();
                             ViewModelHelper.SendOpMessage("UPDATE_TITLEVERSION");
                             GUtility.ShowOKMessage("操作成功");
                             // The close request is sent only after the success box, so the window
@@ -106,12 +105,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         }
 
         private String EncodeSoftCode() {
-            String sSoftCode = GUtility.BizProductInfo.SoftCode;
+            String sSoftCode = EncryptGUtility.BizProductInfo.SoftCode;
             // Year and month are appended without padding, for example January 2024 gives "20241"
             // and December 2024 gives "202412".
             sSoftCode += DateTime.Today.Year.ToString() + DateTime.Today.Month.ToString();
             sSoftCode += "SALT_PLACEHOLDER";
-            sSoftCode = GUtility.MD5String(sSoftCode);
+            sSoftCode = Kingdee.DRAVEZA.MobWeb.Utility.WebAPICommon.MD5String(sSoftCode);
             // Keeps four characters starting at index 2 of the hash string.
             sSoftCode = sSoftCode.Substring(2, 4);
             return sSoftCode;

@@ -186,7 +186,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 long iStartIndex = 0;
                 int iSize = 1048576;//1024*1024
                 int iTempF = 1048576;
-                string gCloudToken = KISCloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out sErrMsg, out sCode);
+                string gCloudToken = DRAVEZACloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out sErrMsg, out sCode);
                 if (string.IsNullOrEmpty(gCloudToken))
                 {
                     GUtility.WriteOparetionLog("获取企业Token失败。" + sErrMsg);
@@ -212,7 +212,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 for (int j = 0; j < iFragment; j++)
                 {
                     iStartIndex = j * iSize;
-                    if (KISCloudPassOPT.DownLoadBigFileFromKDCloud(GUtility.LoginUID, cfile.File_ID, sDestPath, "", gCloudToken, true, iStartIndex, (int)iStartIndex + iSize - 1, out sErrMsg) == false)
+                    if (DRAVEZACloudPassOPT.DownLoadBigFileFromKDCloud(GUtility.LoginUID, cfile.File_ID, sDestPath, "", gCloudToken, true, iStartIndex, (int)iStartIndex + iSize - 1, out sErrMsg) == false)
                     {
                         sMsg = "下载文件" + cfile.SFileName + "失败：" + sErrMsg;
                         return false;
@@ -222,7 +222,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 //2
                 iStartIndex = iFragment * iSize;
                 if (iTemp > 0)
-                    if (KISCloudPassOPT.DownLoadBigFileFromKDCloud(GUtility.LoginUID, cfile.File_ID, sDestPath, "", gCloudToken, true, iStartIndex, int.Parse(cfile.SFileSize), out sErrMsg) == true)
+                    if (DRAVEZACloudPassOPT.DownLoadBigFileFromKDCloud(GUtility.LoginUID, cfile.File_ID, sDestPath, "", gCloudToken, true, iStartIndex, int.Parse(cfile.SFileSize), out sErrMsg) == true)
                     {
                         if (!this.bkWorker.CancellationPending) this.bkWorker.ReportProgress(ito);
                     }

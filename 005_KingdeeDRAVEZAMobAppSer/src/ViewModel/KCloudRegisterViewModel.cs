@@ -420,7 +420,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             };
             // 0 means the phone is already registered, 1 means the code was sent, any other value
             // is a failure with message and log text.
-            switch (KISCloudPassOPT.SendVerCode(inPara, out strLog, out strMes))
+            switch (DRAVEZACloudPassOPT.SendVerCode(inPara, out strLog, out strMes))
             {
                 case 0:
                     if (GUtility.ShowQuestionMessage("手机号已经注册，是否直接登录？") == System.Windows.MessageBoxResult.Yes)
@@ -487,7 +487,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 {"Email",""}
             };
             // Same result codes as SendVerCode: 0 already registered, 1 registered, else failure.
-            switch (KISCloudPassOPT.RegisterCloudPass(inPara, out strLog, out strMes))
+            switch (DRAVEZACloudPassOPT.RegisterCloudPass(inPara, out strLog, out strMes))
             {
                 case 0:
                     if (GUtility.ShowQuestionMessage("手机号已经注册，是否直接登录？") == System.Windows.MessageBoxResult.Yes)

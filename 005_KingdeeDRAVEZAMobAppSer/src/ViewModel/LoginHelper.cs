@@ -232,7 +232,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             dicPars.Add("BIOSID", biosId);
             dicPars.Add("MACID", macId);
             dicPars.Add("CPUID", cpuId);
-            string result = KISCloudPassOPT.CheckProduct(dicPars, out returnDic, out logMsg, out tipMsg);
+            string result = DRAVEZACloudPassOPT.CheckProduct(dicPars, out returnDic, out logMsg, out tipMsg);
 
             int iRet = 0;
             if (!string.IsNullOrEmpty(result))
@@ -405,7 +405,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             int result = 0;
             for (int i = 0; i < 2; i++)
             {
-                result = KISCloudPassOPT.Login(dicLogin, out logMsg, out tipMsg, ref adminOrgInfor);
+                result = DRAVEZACloudPassOPT.Login(dicLogin, out logMsg, out tipMsg, ref adminOrgInfor);
 
                 if (result != (int)OrgCheckType.PASS &&
                     result != (int)OrgCheckType.UPGRADE &&
@@ -431,7 +431,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 try
                 {
                     string comErrMsg, orgErrMsg;
-                    string orgToken = KISCloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out comErrMsg, out orgErrMsg);
+                    string orgToken = DRAVEZACloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(), out comErrMsg, out orgErrMsg);
                     if (string.IsNullOrEmpty(orgToken))
                     {
                         FileOperatorDAL.WriteManageLog("自动创建企业云存储目录失败，获取企业Token失败：" + comErrMsg);
@@ -463,9 +463,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             createStoreDic.Add("access_token", orgToken);
             createStoreDic.Add("name", folderName);
 
-            string dirId = KISCloudPassOPT.GetKDCloudCheckDir(createStoreDic, out errMsg);
+            string dirId = DRAVEZACloudPassOPT.GetKDCloudCheckDir(createStoreDic, out errMsg);
             if (string.IsNullOrEmpty(dirId))
-                dirId = KISCloudPassOPT.GetKDCloudNewDir(createStoreDic, out errMsg);
+                dirId = DRAVEZACloudPassOPT.GetKDCloudNewDir(createStoreDic, out errMsg);
 
             if (string.IsNullOrEmpty(dirId))
                 FileOperatorDAL.WriteManageLog("创建企业云盘根目录失败:" + errMsg);
@@ -513,10 +513,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         private static string CreateCommonDir(Dictionary<string, string> createStoreDic)
         {
             string errMsg = string.Empty;
-            string dirId = KISCloudPassOPT.GetKDCloudCheckDir(createStoreDic, out errMsg);
+            string dirId = DRAVEZACloudPassOPT.GetKDCloudCheckDir(createStoreDic, out errMsg);
             if (!string.IsNullOrEmpty(dirId)) return dirId;
 
-            string dirNewId = KISCloudPassOPT.GetKDCloudNewDir(createStoreDic, out errMsg);
+            string dirNewId = DRAVEZACloudPassOPT.GetKDCloudNewDir(createStoreDic, out errMsg);
             if (!string.IsNullOrEmpty(dirNewId)) return dirNewId;
 
             FileOperatorDAL.WriteManageLog(string.Format("{0}备份目录创建失败！", createStoreDic["name"]) + errMsg);

@@ -16,12 +16,12 @@ using Kingdee.DRAVEZA.MobWeb.Enter;
 
 #endregion
 
-namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
+namespace Kingdee.DRAVEZA.MobAppSer
 {
     /// <summary>
     /// 主界面帮助类
     /// </summary>
-    public class MainHelper
+    public partial class MainHelper
     {
         public MainHelper()
         {
@@ -50,8 +50,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             return new Dictionary<string, string>() 
                 {  
                        { "Tid", GUtility.OrgID },                                                              
-                       { "ProductLicenseID",GUtility.BizProductInfo.LicenseID },
-                       { "ProductID", GUtility.DRAVEZAProductID },                                                                                                                          
+                       { "ProductLicenseID",EncryptGUtility.BizProductInfo.LicenseID },
+                       { "ProductID", GUtility.KISProductID },                                                                                                                          
                        { "ProductCDKey", cdKeys },                                                               
                        { "ProductSN", sno },                                                                    
                        { "LicenseBeginTime", "" },                                                               
@@ -89,7 +89,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // overtime, the internet check passes, and both CD key and serial number are
                 // present; all four conditions are needed because the download below needs the
                 // key, serial and a reachable cloud.
-                if (!GUtility.IsLicOvertime || !GUtility.IsConnectInternet() || string.IsNullOrEmpty(GUtility.BizProductInfo.CDKey) || string.IsNullOrEmpty(GUtility.BizProductInfo.SerialNo)) return result; //未过期,license文件已存在,连不上外网就不用更新license文件               
+                if (!EncryptGUtility.IsLicOvertime || !GUtility.IsConnectInternet() || string.IsNullOrEmpty(EncryptGUtility.BizProductInfo.CDKey) || string.IsNullOrEmpty(EncryptGUtility.BizProductInfo.SerialNo)) return result; //未过期,license文件已存在,连不上外网就不用更新license文件               
 
                 string orgToken = string.Empty;
                 //从服务器下载Token
@@ -97,19 +97,19 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 
                 string tipMsg = string.Empty;
                 //更新产品的生命周期
-                GUtility.DownLicExpireTime = string.IsNullOrEmpty(GUtility.DownLicExpireTime) ? DRAVEZACloudPassOPT.GetLicenseLife(GUtility.GetLifeUrlParam(orgToken), out tipMsg) : GUtility.DownLicExpireTime;
+                EncryptGUtility.DownLicExpireTime = string.IsNullOrEmpty(EncryptGUtility.DownLicExpireTime) ? DRAVEZACloudPassOPT.GetLicenseLife(GetLifeUrlParam(orgToken), out tipMsg) : EncryptGUtility.DownLicExpireTime;
 
                 //下载license文件
-                GUtility.DownloadLicense(GUtility.BizProductInfo.CDKey, GUtility.BizProductInfo.SerialNo, GUtility.BizProductInfo.LicenseFilePath, orgToken, out tipMsg);
+                EncryptGUtility.DownloadLicense(EncryptGUtility.BizProductInfo.CDKey, EncryptGUtility.BizProductInfo.SerialNo, EncryptGUtility.BizProductInfo.LicenseFilePath, orgToken, out tipMsg);
 
                 //如果没有绑定过设备，则更新当前硬件信息并验证
                 //如果绑定过设备，则根据上次绑定的硬件参数进行验证
-                GUtility.PlatBizExtend.SoftCode = string.IsNullOrEmpty(GUtility.BindShieldId) ? GUtility.GetValidSoftCode(false) : GUtility.NoNullString(GUtility.ShieldID, "");
+                GUtility.BizExtend.SoftCode = string.IsNullOrEmpty(EncryptGUtility.BindShieldId) ? EncryptGUtility.GetValidSoftCode(false) : GUtility.NoNullString(EncryptGUtility.ShieldID, "");
 
                 // Runs after the soft code is set so that licence parsing sees the hardware code
                 // chosen above; a non-empty licTipMsg means parsing reported a problem, yet the
                 // method still returns true.
-                GUtility.RefreshSerLicense(out licTipMsg);
+                EncryptGUtility.ReLoadProductInfo(true, out licTipMsg);
 
                 if (!String.IsNullOrEmpty(licTipMsg)) FileOperatorDAL.WriteManageLog("license文件解析结果：" + licTipMsg);
             }
@@ -193,17 +193,17 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // Genuine and maintenance licences, including their overtime states, store offline
             // data from the product's own expire and create dates; every other authorisation type
             // falls to the trial branch.
-            if (GUtility.SerAuth == ServAuthType.eGenuine
-                || GUtility.SerAuth == ServAuthType.eOverTime
-                || GUtility.SerAuth == ServAuthType.eWhb
-                || GUtility.SerAuth == ServAuthType.eWhbOverTime)
+            if (EncryptGUtility.SerAuth == ServAuthType.eGenuine
+                || EncryptGUtility.SerAuth == ServAuthType.eOverTime
+                || EncryptGUtility.SerAuth == ServAuthType.eWhb
+                || EncryptGUtility.SerAuth == ServAuthType.eWhbOverTime)
             {
                 // The shield-bound copy is written only when asked and when the current shield ID
                 // matches the bound one; the unbound copy below is always written for these types.
-                if (isUpdateShield && !string.IsNullOrEmpty(GUtility.ShieldID) && !string.IsNullOrEmpty(GUtility.BindShieldId) && GUtility.ShieldID == GUtility.BindShieldId)
-                    GUtility.SetOfflineInfoByShield(GUtility.BizProductInfo.ExpireDate, GUtility.GetServerDate(false), GUtility.BizProductInfo.CreateDate);
+                if (isUpdateShield && !string.IsNullOrEmpty(EncryptGUtility.ShieldID) && !string.IsNullOrEmpty(EncryptGUtility.BindShieldId) && EncryptGUtility.ShieldID == EncryptGUtility.BindShieldId)
+                    SetOfflineInfoByShield(EncryptGUtility.BizProductInfo.ExpireDate, GUtility.GetServerDate(), EncryptGUtility.BizProductInfo.CreateDate);
 
-                GUtility.SetOfflineInfoNoShield(GUtility.BizProductInfo.ExpireDate, GUtility.GetServerDate(false), GUtility.BizProductInfo.CreateDate);
+                SetOfflineInfoNoShield(EncryptGUtility.BizProductInfo.ExpireDate, GUtility.GetServerDate(), EncryptGUtility.BizProductInfo.CreateDate);
             }
             #endregion
             #region 体验授权
@@ -211,8 +211,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             {
                 // If TryExpireTime does not parse, TryParse sets expireDate to DateTime.MinValue,
                 // not today, so the stored expiry falls back to the minimum date.
-                DateTime.TryParse(GUtility.TryExpireTime, out expireDate);
-                GUtility.SetOfflineInfoNoShield(expireDate, GUtility.GetServerDate(false), lastDate);
+                DateTime.TryParse(EncryptGUtility.TryExpireTime, out expireDate);
+                SetOfflineInfoNoShield(expireDate, GUtility.GetServerDate(), lastDate);
             }
             #endregion
         }
@@ -229,7 +229,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             try
             {
                 //从web DB获取原始的购买地址
-                StoreAppInfor appInfo = APIManagerDBDAL.GetSingleStoreAppInfor(appCode, GUtility.DRAVEZAProductID);
+                StoreAppInfor appInfo = APIManagerDBDAL.GetSingleStoreAppInfor(appCode, GUtility.KISProductID);
                 // Entries with an empty AppCode are treated as not found, leaving the URL empty.
                 if (appInfo != null && appInfo.AppCode != "")
                     retUrl = appInfo.BuyURL ?? "";
@@ -239,11 +239,11 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     // Appends with "&" so the stored BuyURL is expected to already carry a query
                     // string; the serial is added even when it is empty, only the forum login step
                     // is skipped then.
-                    retUrl = retUrl + "&psn=" + GUtility.BizProductInfo.SerialNo; //新增产品序列号
+                    retUrl = retUrl + "&psn=" + EncryptGUtility.BizProductInfo.SerialNo; //新增产品序列号
 
                     //新老论坛免登录
-                    if (GUtility.BizProductInfo.SerialNo != "")
-                        retUrl = APILicenseManager.GetUrlWithForumLoginInfo(GUtility.DRAVEZAProductID, retUrl, GUtility.BizProductInfo.SerialNo);
+                    if (EncryptGUtility.BizProductInfo.SerialNo != "")
+                        retUrl = APILicenseManager.GetUrlWithForumLoginInfo(GUtility.KISProductID, retUrl, EncryptGUtility.BizProductInfo.SerialNo);
                 }
             }
             catch (Exception ex)
@@ -265,9 +265,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         public bool IsAppUpdate(string appCode)
         {
             // A null update table means no app has an update.
-            if (GUtility.UpdateAppCodes == null) return false;
+            if (AppGUtility.UpdateAppCodes == null) return false;
 
-            return GUtility.UpdateAppCodes.ContainsKey(appCode);
+            return AppGUtility.UpdateAppCodes.ContainsKey(appCode);
         }
 
         #region 初始化应用列表
@@ -281,10 +281,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             try
             {
                 return CreateAppInfoList(
-                    APIManagerDBDAL.GetLocalAppInfos(GUtility.DRAVEZAProductID),
-                    APIManagerDBDAL.GetLocalPushSysAppInfos(GUtility.DRAVEZAProductID),
+                    APIManagerDBDAL.GetLocalAppInfos(GUtility.KISProductID),
+                    APIManagerDBDAL.GetLocalPushSysAppInfos(GUtility.KISProductID),
                     APIManagerEnter.GetAppOpButtons(),
-                    APIManagerDBDAL.GetLocalPushShowAppInfos(GUtility.DRAVEZAProductID),
+                    APIManagerDBDAL.GetLocalPushShowAppInfos(GUtility.KISProductID),
                     isServiceStartOk,
                     appLeaveDays,
                     isProgessApp);
@@ -482,7 +482,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         {
             try
             {
-                List<LocalAppInfor> localApps = APIManagerDBDAL.GetLocalAppInfos(GUtility.DRAVEZAProductID);
+                List<LocalAppInfor> localApps = APIManagerDBDAL.GetLocalAppInfos(GUtility.KISProductID);
                 // Nothing to check when no local apps are registered.
                 if (localApps == null || localApps.Count == 0) return;
 
@@ -493,7 +493,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     // An app counts as broken only when its WebAPIConfig.xml is missing; its
                     // database record is then deleted and the deletion logged.
                     if (!IsAppValid(ai.AppCode, imageBasePath))
-                        APIManagerDBDAL.DeleteLocalAppInfo(ai.AppCode, GUtility.DRAVEZAProductID);
+                        APIManagerDBDAL.DeleteLocalAppInfo(ai.AppCode, GUtility.KISProductID);
                 }
             }
             catch (Exception ex)
@@ -542,7 +542,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         {
             orgName = string.Empty;
             //【先从本地DB获取，0=》已认证，1=》认证中，2=》未认证】
-            var dbStatus = DRAVEZAManagerPubDBDAL.GetDictionaryFromDB("AttestationStatus");
+            var dbStatus = PubDBDAL.GetDictionaryFromDB("AttestationStatus");
             // With no stored status, online asks the cloud and offline assumes 0, treated as
             // certified.
             if (string.IsNullOrEmpty(dbStatus))
@@ -576,7 +576,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             var reqParamDic = new Dictionary<string, string>() { { "AccessToken", passportToken }, { "Tid", GUtility.OrgID } };
             var returnStatus = DRAVEZACloudPassOPT.GetAttestationStatus(reqParamDic, out orgName, out logMsg);
             //将结果保存到DB
-            DRAVEZAManagerPubDBDAL.SetDictionaryToDB("AttestationStatus", returnStatus.ToString());
+            PubDBDAL.SetDictionaryToDB("AttestationStatus", returnStatus.ToString());
             return returnStatus < 0 ? 0 : returnStatus;
            
         }

@@ -291,7 +291,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 string sMsg = string.Empty;
                 bool isIgnoreErr = false;
                 // Network call made from the background delegate, not the UI thread.
-                Dictionary<string, string> retDic = GUtility.PlatBizExtend.GetCloudDiskOrgFolder(out isIgnoreErr, out sMsg);
+                Dictionary<string, string> retDic = GUtility.BizExtend.GetCloudDiskOrgFolder(out isIgnoreErr, out sMsg);
                 int delCount = 0;
                 int fileCount = 0;
                 if (retDic != null)
@@ -425,7 +425,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 m_CheckFile = string.Empty;
                 ViewModelHelper.SendOpMessage("ACCT_WAITING");
                 // One token is fetched and reused for every file in this batch.
-                string token = UK.KISCloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(),out tmpLoginUID, out errMsg);
+                string token = UK.DRAVEZACloudPassOPT.GetKDCloudOrgToken(GUtility.GetOrgTokenParamDic(),out tmpLoginUID, out errMsg);
                 if (string.IsNullOrEmpty(token))
                 {
                     // get new token failed
@@ -454,7 +454,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                                     {"uid",GUtility.LoginUID}
                                 };
 
-                    if (!(UK.KISCloudPassOPT.KDriveDelFile(postDic, out errMsg)))
+                    if (!(UK.DRAVEZACloudPassOPT.KDriveDelFile(postDic, out errMsg)))
                     {
                         blDelSucc = false;
                         m_CheckFile = m_CheckFile + delFile[i].File_ID + ",";

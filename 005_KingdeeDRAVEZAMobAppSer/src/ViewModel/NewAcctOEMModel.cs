@@ -699,8 +699,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // The default number gets a timestamp. "hh" is a 12-hour clock, so 01:00 and 13:00 on
             // the same day produce the same number.
             AcctNum = "AIS" + DateTime.Now.ToString("yyyyMMddhhmmss");
-            AcctPath = GUtility.PlatBizExtend.GetDefaultDBPath();
-            AcctSys = GUtility.PlatBizExtend.GetAccSys();
+            AcctPath = AcctGUtility.GetAcctSavePath("RSPath");
+            AcctSys = GUtility.BizExtend.GetAccSys();
             OrgName = GUtility.OrgName;
             Address = "";
             Can2Enable = true;
@@ -780,7 +780,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 return false;
             }
             // Single quotes are doubled because the value is placed inside a quoted SQL literal.
-            if (GUtility.PlatBizExtend.ExistDB("FAcctNumber='" + AcctNum.Replace("'", "''") + "'", GUtility.KISProductID))
+            if (GUtility.BizExtend.ExistDB("FAcctNumber='" + AcctNum.Replace("'", "''") + "'"))
             {
                 smsg = "账套号重复。";
                 GUtility.WriteServerMgLog("Fail New Acct");
@@ -807,7 +807,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             }
             // Account names only need to be unique within the current PID, while account numbers
             // are checked across everything.
-            if (GUtility.PlatBizExtend.ExistDB("FAcctName='" + AcctName.Replace("'", "''") + "' and FPID='" + GUtility.PID + "'", GUtility.KISProductID))
+            if (GUtility.BizExtend.ExistDB("FAcctName='" + AcctName.Replace("'", "''") + "' and FPID='" + GUtility.PID + "'"))
             {
                 smsg = "账套名称重复。";
                 GUtility.WriteServerMgLog("Fail New Acct");
@@ -1041,13 +1041,13 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     GUtility.WriteServerMgLog("Sel-Defined Period");
                 // The data layer reports progress through the worker and writes its failure text
                 // into the smsg field.
-                bOK = GUtility.PlatBizExtend.CreateNewAcct(dicNewAcctParams, bkWorker, ref smsg);
+                bOK = GUtility.BizExtend.CreateNewAcct(dicNewAcctParams, bkWorker, out smsg);
                 if (bOK)
                 {
                     bool isover = false;
                     // Rights are synchronised only after a successful creation. The isover result
                     // is not read.
-                    GUtility.PlatBizExtend.AcctRightsSynch(ref isover);
+                    GUtility.BizExtend.AcctRightsSynch(out isover);
                 }
             }
             catch (Exception e)

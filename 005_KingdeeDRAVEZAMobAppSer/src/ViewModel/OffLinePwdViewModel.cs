@@ -92,7 +92,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             {
 
                 string sMsgError = string.Empty;
-                string sAdminPwd = DRAVEZAManagerBizDBDAL.GetAdminPWD(ref sMsgError);
+                string sAdminPwd = KISManagerBizDBDAL.GetAdminPWD(ref sMsgError);
 
                 // The old-password check is skipped only for first-time setup: no stored admin
                 // password and a blank or whitespace-only entry. The comparison below encodes the
@@ -112,7 +112,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 if (!CheckUserPassWord())
                     return false;
 
-                if (DRAVEZAManagerBizDBDAL.UpdateAdminPWD(GUtility.EncodeUserPassword(this.NewPassword), ref sMsgError))
+                if (KISManagerBizDBDAL.UpdateAdminPWD(GUtility.EncodeUserPassword(this.NewPassword), ref sMsgError))
                 {
                     GUtility.WriteOparetionLog("离线密码设置成功！");
                     GUtility.ShowOKMessage("离线密码设置成功！");

@@ -65,7 +65,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // Rows are collected in a local list and swapped in once. The view then gets one
                 // property change instead of one per added row.
                 ObservableCollection<OperationLogInfo> operationLogInfoList = new ObservableCollection<OperationLogInfo>();
-                DataTable dtOperationLogInfo = GUtility.PlatBizExtend.GetOperationLog(ref message);
+                DataTable dtOperationLogInfo = GUtility.BizExtend.GetOperationLog(out message);
                 // A null table means the query failed. The reason in message is only written to
                 // the manage log, and the list shown before stays on screen.
                 if (dtOperationLogInfo == null)

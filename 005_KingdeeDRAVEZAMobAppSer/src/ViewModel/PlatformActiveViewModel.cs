@@ -246,7 +246,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             string cdKeys = GetCDKeys();
             
 
-            string getAuthentToken = KCloud.KISCloudPassOPT.GetKISCloudToken(GUtility.GetUserTokenParamDic(),out returnCodek,out returnMsgold);//获取企业Token
+            string getAuthentToken = KCloud.DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(),out returnCodek,out returnMsgold);//获取企业Token
 
             // An empty token means the token request failed, and returnCodek carries the reason
             // shown to the user.
@@ -264,12 +264,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             }
 #region 接入中心
 
-            Dictionary<string, string> regPramJsonClient = GUtility.GetKISCloudUrlParam(GUtility.GetValidSoftCode(false), cdKeys, ProductSN, getAuthentToken);
+            Dictionary<string, string> regPramJsonClient = EncryptGUtility.GetKISCloudUrlParam(EncryptGUtility.GetValidSoftCode(false), cdKeys, ProductSN, getAuthentToken);
             
-            if (KCloud.KISCloudPassOPT.RegProInstanceLicense(regPramJsonClient, out returnMsgold, out returnMsg)) 
+            if (KCloud.DRAVEZACloudPassOPT.RegProInstanceLicense(regPramJsonClient, out returnMsgold, out returnMsg)) 
             {
                 //激活成功后，将cdKeys记录到数据库中
-                KISManagerPubDBDAL.SetDictionaryToDB("CDKey", cdKeys);
+                PubDBDAL.SetDictionaryToDB("CDKey", cdKeys);
                 GUtility.ShowOKMessage("激活成功，系统管理需要重新登录！");
                 FileOperatorDAL.WriteManageLog("激活成功！");
                 // The window is closed by message, so a view must be subscribed to
@@ -326,9 +326,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             //客户端合规化参数集合
             return new Dictionary<string, string>
             {
-                {"ProductID",GUtility.KISProductID}, {"CDKey",cdkeys},{"ProductRegNo",ProductSN},{"LicName",GUtility.BizProductInfo.VersionNo},
-                {"AdditionalInfo",GUtility.BizProductInfo.SoftCode},//标注为企业管理的激活软件代码
-                {"ProductVer",GUtility.BizProductInfo.VersionNo}, {"LicenseVersion",GUtility.BizProductInfo.LicenseID}, {"ClientNO",ran.Next(9999999).ToString()}, {"CustName",GUtility.OrgName}, {"Country","*"}, {"Province","*"},{"City","*"},{"County","*"},{"CustAddress","KIS云通行证注册，没有提供地址"},{"CustCalling",GUtility.OrgID},{"ContactMan",GUtility.LoginRealName},{"Gender","KIS云通行证注册，没有提供代理"},{"Mobile",Mobile},{"Phone",Phone},{"Tel",Tel},{"Email",Email}              
+                {"ProductID",GUtility.KISProductID}, {"CDKey",cdkeys},{"ProductRegNo",ProductSN},{"LicName",EncryptGUtility.BizProductInfo.VersionNo},
+                {"AdditionalInfo",EncryptGUtility.BizProductInfo.SoftCode},//标注为企业管理的激活软件代码
+                {"ProductVer",EncryptGUtility.BizProductInfo.VersionNo}, {"LicenseVersion",EncryptGUtility.BizProductInfo.LicenseID}, {"ClientNO",ran.Next(9999999).ToString()}, {"CustName",GUtility.OrgName}, {"Country","*"}, {"Province","*"},{"City","*"},{"County","*"},{"CustAddress","KIS云通行证注册，没有提供地址"},{"CustCalling",GUtility.OrgID},{"ContactMan",GUtility.LoginRealName},{"Gender","KIS云通行证注册，没有提供代理"},{"Mobile",Mobile},{"Phone",Phone},{"Tel",Tel},{"Email",Email}              
             };
         }
         /// <summary>

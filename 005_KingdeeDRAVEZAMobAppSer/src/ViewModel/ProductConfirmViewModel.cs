@@ -139,7 +139,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 GUtility.SelectPID = eItemImageInfo1.PID;
                 GUtility.LoginNetID = eItemImageInfo1.NetID;
                 GUtility.InstanceName = eItemImageInfo1.ProdName;
-                GUtility.BindShieldId = eItemImageInfo1.BindShieldId;
+                EncryptGUtility.BindShieldId = eItemImageInfo1.BindShieldId;
             }
             return null;
         }
@@ -153,7 +153,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 GUtility.SelectPID = eItemImageInfo.PID;
                 GUtility.LoginNetID = eItemImageInfo.NetID;
                 GUtility.InstanceName = eItemImageInfo.ProdName;
-                GUtility.BindShieldId = eItemImageInfo.BindShieldId;
+                EncryptGUtility.BindShieldId = eItemImageInfo.BindShieldId;
             }
         }
 

@@ -150,7 +150,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         {
             // Pre-fills the database folder with the platform default. Validation only checks that
             // the folder exists, so the user can overwrite it with any existing directory.
-            AcctPath=GUtility.PlatBizExtend.GetDefaultDBPath();          
+            AcctPath=AcctGUtility.GetAcctSavePath("RSPath");          
             return null;
         }
         #endregion
@@ -318,12 +318,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // Single quotes are doubled to escape them in the filter text. The name is checked
             // only within the current GUtility.PID, while the number below is checked across all
             // entries.
-            if (GUtility.PlatBizExtend.ExistDB("FAcctName='" + AcctName.Replace("'", "''") + "' and FPID='" + GUtility.PID + "'", ""))
+            if (GUtility.BizExtend.ExistDB("FAcctName='" + AcctName.Replace("'", "''") + "' and FPID='" + GUtility.PID + "'"))
             {
                 GUtility.ShowOKMessage("账套名称重复！");
                 return null;
             }
-            if (GUtility.PlatBizExtend.ExistDB("FAcctNumber='"+AcctNum+"'", ""))
+            if (GUtility.BizExtend.ExistDB("FAcctNumber='"+AcctNum+"'"))
             {
                 GUtility.ShowOKMessage("账套号重复！");
                 return null;
@@ -337,13 +337,13 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // Replaces the last three characters of File with "bak", so "x.dbf" becomes
                 // "x.bak". File must be at least three characters long, or Substring throws into
                 // the catch below.
-                if(GUtility.PlatBizExtend.RecoverAcct(File.Substring(0,File.Length-3)+"bak",GUtility.PID,AcctPath, AcctNum, AcctName, DataFile, LogFile, out sPath))
+                if(GUtility.BizExtend.RecoverAcct(File.Substring(0,File.Length-3)+"bak",GUtility.PID,AcctPath, AcctNum, AcctName, DataFile, LogFile, out sPath))
                 {
                     ViewModelHelper.SendOpMessage("ACCT_COMMON");
                     bool isOpen=false;
                     // Rights are synchronised only after a successful restore. The isOpen result
                     // is not used afterwards.
-                    GUtility.PlatBizExtend.AcctRightsSynch(ref isOpen);
+                    GUtility.BizExtend.AcctRightsSynch(out isOpen);
                     GUtility.WriteOparetionLog("恢复账套成功！");
                     GUtility.ShowOKMessage("恢复账套成功！");
                 }

@@ -380,7 +380,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 { "Type", "2" },
                 { "From", "1"}//找回密码。短信验证码
             };
-            int Res = KISCloudPassOPT.SendVerCode(parameter, out strErrCode, out strErrMsg);
+            int Res = DRAVEZACloudPassOPT.SendVerCode(parameter, out strErrCode, out strErrMsg);
 
             // Only a result of 1 counts as success; every other value is handled as a failure.
             if (Res == 1) //1 success
@@ -432,7 +432,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     { "Captcha", verCode},
                     { "Password", passWord}
                 };
-            if (KISCloudPassOPT.RetrievePassByPhone(parameter, out strErrCode, out strError))
+            if (DRAVEZACloudPassOPT.RetrievePassByPhone(parameter, out strErrCode, out strError))
             {
                 GUtility.WriteServerMgLog("Server-RetrievePWD-SF");
                 // The properties are read again instead of the parameters; RetrievePWD passes

@@ -5,7 +5,6 @@ using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Kingdee.DRAVEZA.MobAppSer.Properties;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
-using Kingdee.DRAVEZA.MobAppSer.View;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System;
@@ -57,6 +56,24 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         }
 
         /// <summary>
+        /// 获取连接器配置信息
+        /// </summary>
+        public static void InitiaConnectorInfor()
+        {
+            ConstCls.KCONNECTOR = GUtility.KISProductID;
+
+            //获取产品文件配置文件
+            KConnectorServiceOption kcSerOption = GFunction.LoadCfgFromXml(typeof(KConnectorServiceOption), new KConnectorServiceOption(), ConstCls.KCONNECTOR + ".xml") as KConnectorServiceOption;
+            if (string.IsNullOrEmpty(kcSerOption.SSH_Port) || kcSerOption.SSH_Port == "00000")
+                kcSerOption.SSH_Port = EncryptGUtility.BizProductInfo.SSH_Port;
+            kcSerOption.KConnectorPath = GUtility.KISProductID;
+
+            GUtility.ServerPort = kcSerOption.SSH_Port;
+            GUtility.IniParam.SerPort = GUtility.ServerPort;
+            GFunction.SaveCfgToXml(kcSerOption, ConstCls.KCONNECTOR + ".xml");
+        }
+
+        /// <summary>
         /// 启动SSH服务
         /// </summary>
         public static void StartSSH()
@@ -68,7 +85,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 string strdbid = string.Empty;
                 // The company token is fetched first because the tunnel service needs it; on an
                 // empty token nothing is started and any previous instance is left as it was.
-                string strToken = KISCloudPassOPT.GetKISCloudToken(GUtility.GetUserTokenParamDic(),out strLog,out strdbid);
+                string strToken = DRAVEZACloudPassOPT.GetDRAVEZACloudToken(GUtility.GetUserTokenParamDic(),out strLog,out strdbid);
                 if (string.IsNullOrEmpty(strToken))
                 {
                     FileOperatorDAL.WriteManageLog("下载SSHlicense失败，获取企业Token失败：" + strLog);
@@ -77,7 +94,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // The stored licence version is sent as LicenseVer; blanking it when the cn_en
                 // file is missing makes the service treat the licence as absent and download it
                 // again.
-                string strLicVer = KISManagerPubDBDAL.GetDictionaryFromDB("SSHLICVER");
+                string strLicVer = PubDBDAL.GetDictionaryFromDB("SSHLICVER");
                 //如果本地没有cn_en文件则清除证书版本保持再次下载
                 if (!WebAPICommon.IsFileExist("cn_en")) { strLicVer = ""; }
                 Dictionary<string, string> dicKcnnServiceUserPara = new Dictionary<string, string>
@@ -85,16 +102,16 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     {"Uid",GUtility.LoginUID},
                     {"Token",strToken},
                     {"ProductID",GUtility.KISProductID},
-                    {"SoftCode",GUtility.BizProductInfo.SoftCode},
+                    {"SoftCode",EncryptGUtility.BizProductInfo.SoftCode},
                     {"Pid",GUtility.PID},
-                    {"GUID",GUtility.BizProductInfo.PGUID},
+                    {"GUID",EncryptGUtility.BizProductInfo.PGUID},
                     {"LicenseVer",strLicVer}
                 };
                 Dictionary<string, string> dicKcnnGroupPara = new Dictionary<string, string>
                 {
                     {"Uid",GUtility.LoginUID},
                     {"Pid",GUtility.PID},
-                    {"GUID",GUtility.BizProductInfo.PGUID},
+                    {"GUID",EncryptGUtility.BizProductInfo.PGUID},
                     {"Type","0"}
                 };
 
@@ -102,7 +119,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 // not keep the earlier instance.
                 m_KCnnService = null;
 
-                string enKey = KISManagerPubDBDAL.GetDictionaryFromDB("SSHLICENCRYPT");
+                string enKey = PubDBDAL.GetDictionaryFromDB("SSHLICENCRYPT");
                 // Status changes are reported through GUtility.OnSetKCnnServiceStatus, so the UI
                 // learns the tunnel state from that callback rather than from this method.
                 m_KCnnService = new KConnectorService(GUtility.ServiceConfig, new delShowServiceStateMsg(GUtility.OnSetKCnnServiceStatus), dicKcnnServiceUserPara, dicKcnnGroupPara, Settings.Default.IsDebug);

@@ -26,9 +26,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views {
             InitializeComponent();
             mAppCode = appCode;
             mProductID = GUtility.KISProductID;
-            mProductVersion = GUtility.BizProductInfo.VersionNo;
-            mProductSerialNo = GUtility.BizProductInfo.SerialNo;
-            mSrvSoftCode = GUtility.BizProductInfo.SoftCode;
+            mProductVersion = EncryptGUtility.BizProductInfo.VersionNo;
+            mProductSerialNo = EncryptGUtility.BizProductInfo.SerialNo;
+            mSrvSoftCode = EncryptGUtility.BizProductInfo.SoftCode;
         }
         #endregion
 
@@ -81,12 +81,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views {
                 return;
             }
 
-            if (GUtility.SerAuth == ServAuthType.eTrial) {
+            if (EncryptGUtility.SerAuth == ServAuthType.eTrial) {
                 GUtility.ShowOKMessage("对不起，试用版的产品无法激活服务，请支持正版产品！");
                 return;
             }
 
-            if (mCurUsufructType == UsufructType.eTrial) {
+            if (mCurUsufructType == UsufructType.utProbational) {
                 if (GUtility.ShowQuestionMessage("该应用已激活，是否要更换激活码？", false) != MessageBoxResult.Yes) {
                     return;
                 }
@@ -124,14 +124,14 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views {
         public static bool CheckAppLicense(string appCode, out string msg, bool showBuyWindow = true) {
             msg = "";
             mProductID = GUtility.KISProductID;
-            mProductVersion = GUtility.BizProductInfo.VersionNo;
-            mProductSerialNo = GUtility.BizProductInfo.SerialNo;
-            mSrvSoftCode = GUtility.BizProductInfo.SoftCode;
+            mProductVersion = EncryptGUtility.BizProductInfo.VersionNo;
+            mProductSerialNo = EncryptGUtility.BizProductInfo.SerialNo;
+            mSrvSoftCode = EncryptGUtility.BizProductInfo.SoftCode;
             mAppCode = appCode;
             try {
                 UsufructType curUsufructType;
                 int tmpLeaveDays = 0;
-                DateTime today = GUtility.GetServerDate(false);
+                DateTime today = GUtility.GetServerDate();
                 APILicenseManager.CheckAppLicense(mProductVersion, mProductSerialNo, mSrvSoftCode,
                     appCode, today, out curUsufructType, out tmpLeaveDays, out msg);
 
@@ -152,15 +152,15 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views {
         /// <param name="usufructType">授权类型。</param>
         /// <returns>授权类型可能会改变。</returns>
         public static UsufructType ShowActiveWindow(string appCode, DateTime today,
-            UsufructType usufructType = UsufructType.eNull) {
+            UsufructType usufructType = UsufructType.utUnknow) {
             mProductID = GUtility.KISProductID;
-            mProductVersion = GUtility.BizProductInfo.VersionNo;
-            mProductSerialNo = GUtility.BizProductInfo.SerialNo;
-            mSrvSoftCode = GUtility.BizProductInfo.SoftCode;
+            mProductVersion = EncryptGUtility.BizProductInfo.VersionNo;
+            mProductSerialNo = EncryptGUtility.BizProductInfo.SerialNo;
+            mSrvSoftCode = EncryptGUtility.BizProductInfo.SoftCode;
             int leaveDays = 0;
             string errMessage = "";
 
-            if (usufructType == UsufructType.eNull) {
+            if (usufructType == UsufructType.utUnknow) {
                 APILicenseManager.GetLocalUsufructType(mProductSerialNo, mSrvSoftCode, appCode, out leaveDays, out usufructType, today, out errMessage);
             }
 

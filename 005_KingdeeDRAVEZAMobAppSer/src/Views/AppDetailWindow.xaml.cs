@@ -60,7 +60,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
 
                 // Serial number and product ID are added to the URL so the page opens already
                 // signed in to the forum.
-                string url = APILicenseManager.GetUrlWithForumLoginInfo(GUtility.KISProductID, mUrl, GUtility.BizProductInfo.SerialNo);
+                string url = APILicenseManager.GetUrlWithForumLoginInfo(GUtility.KISProductID, mUrl, EncryptGUtility.BizProductInfo.SerialNo);
                 this.appDetailWebBrower.Navigate(url);
             }
             catch (Exception ex)

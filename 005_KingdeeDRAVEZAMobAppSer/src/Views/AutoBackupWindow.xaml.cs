@@ -12,7 +12,6 @@ using System.Windows.Media.Animation;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using GalaSoft.MvvmLight.Messaging;
 
-using Kingdee.DRAVEZA.MobAppSer.ViewModel.Mail;
 using System.Windows.Interop;
 
 using System.Windows.Controls.Primitives;

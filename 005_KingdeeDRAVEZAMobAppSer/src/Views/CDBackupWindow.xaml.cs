@@ -1,11 +1,8 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
 using Kingdee.DRAVEZA.MobAppSer.BaseWindow;
-using Kingdee.DRAVEZA.MobAppSer.Model;
-using Kingdee.DRAVEZA.MobAppSer.Utilities;
 using Kingdee.DRAVEZA.MobAppSer.ViewModel;
 using Kingdee.DRAVEZA.MobWeb.APIManager;
-using Kingdee.DRAVEZA.MobWeb.APIManager.Entity;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System;

@@ -47,7 +47,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
                     // close.
                     Dispatcher.Invoke(new Action<string>((inMsg) => {
                         Close();
-                        GUtility.StopAllServices();
+                        AppGUtility.StopAllServices();
                         ViewModelHelper.SendOpMessage("OPEN_RELOGIN");
                         ViewModelHelper.SendOpMessage("CLOSE_MAIN");
                     }), "");

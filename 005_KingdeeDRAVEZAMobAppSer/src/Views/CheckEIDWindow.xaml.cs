@@ -50,7 +50,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views {
                         // is opened before the main window is closed, so the application keeps an
                         // open window during the switch.
                         this.Close();
-                        GUtility.StopAllServices();
+                        AppGUtility.StopAllServices();
                         ViewModelHelper.SendOpMessage("OPEN_RELOGIN");
                         ViewModelHelper.SendOpMessage("CLOSE_MAIN");
                     }), "");

@@ -35,22 +35,22 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             {
                 // If SerAuth matches none of these cases, no image is set and no GuideType is
                 // written.
-                switch (GUtility.SerAuth)
+                switch (EncryptGUtility.SerAuth)
                 {
                     case ServAuthType.eGenuine://正式
 
                             ImgGuide.Source = showType == 1 ? GetImage("Guide_Genuine_Fir.jpg") : GetImage("Guide_Genuine_Sec.jpg");
                         // GuideType records the license level: 2 means full, 1 means trial and 0
                         // means experience.
-                        KISManagerPubDBDAL.SetDictionaryToDB("GuideType", "2");
+                        PubDBDAL.SetDictionaryToDB("GuideType", "2");
                         break;
                     case ServAuthType.eTrial://试用服务
                             ImgGuide.Source = showType == 1 ? GetImage("Guide_Trial_Fir.jpg") : GetImage("Guide_Trial_Sec.jpg");
-                        KISManagerPubDBDAL.SetDictionaryToDB("GuideType", "1");
+                        PubDBDAL.SetDictionaryToDB("GuideType", "1");
                         break;
                     case ServAuthType.eExperience: //体验服务
                             ImgGuide.Source = showType == 1 ? GetImage("Guide_Experience_Fir.jpg") : GetImage("Guide_Experience_Sec.jpg");
-                        KISManagerPubDBDAL.SetDictionaryToDB("GuideType", "0");
+                        PubDBDAL.SetDictionaryToDB("GuideType", "0");
                         break;
                 }
             }

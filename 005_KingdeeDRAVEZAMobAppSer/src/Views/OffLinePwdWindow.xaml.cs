@@ -25,6 +25,15 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
         /// 当离线操作窗口关闭时注销消息
         /// </summary>
         /// <param name="e"></param>
+        // PasswordBox.Password cannot be bound; the typed passwords go to the view model here.
+        private void Pwd_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+        {
+            OffLinePwdViewModel vm = (OffLinePwdViewModel)DataContext;
+            vm.OldPassword = txtOldPwd.Password;
+            vm.NewPassword = txtNewPwd.Password;
+            vm.NewPassword1 = txtNewPwd1.Password;
+        }
+
         protected override void OnClosed(EventArgs e)
         {
             base.OnClosed(e);

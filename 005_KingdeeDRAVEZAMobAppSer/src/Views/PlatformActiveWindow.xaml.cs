@@ -15,9 +15,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     {
         public PlatformActiveWindow()
         {
-            // The view model is registered before InitializeComponent because the XAML DataContext
-            // binds to PlatformActive through the Locator.
-            ViewModelLocator.RegisterModel(ModelType.PlatformActiveViewModel);
+            // The main window opens this as its activation window (OPEN_PLATFORMACTIVE), with the
+            // root ServiceActiveViewModel as its view model.
+            GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ServiceActiveViewModel>();
+            DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<ServiceActiveViewModel>();
             InitializeComponent();
             // This is unregistered in OnClosed so a closed window stops handling messages.
             Messenger.Default.Register<NotificationMessage>(this, (msg) => OnNotificationMessage(msg));
@@ -106,16 +107,18 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
                     this.Dispatcher.Invoke(new Action<string>((inMsg) =>
                     {
                         Close();
-                        GUtility.StopAllServices();
+                        AppGUtility.StopAllServices();
                         ViewModelHelper.SendOpMessage("OPEN_RELOGIN");
                         ViewModelHelper.SendOpMessage("CLOSE_MAIN");
                     }
                     ), "");
                     break;
                 case "SHOW_ACTIVE_LOADING":
+                case "PRODUCT_ACTIVE_BEGIN":
                     this.Dispatcher.Invoke(new Action<string>((inMsg) => this.LoadingVisi = Visibility.Visible), "");
                     break;
                 case "HIDE_ACTIVE_LOADING":
+                case "PRODUCT_ACTIVE_FINISH":
                     this.Dispatcher.Invoke(new Action<string>((inMsg) => this.LoadingVisi = Visibility.Collapsed), "");
                     break;
                 default:

@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight.Messaging;
 using Kingdee.DRAVEZA.MobAppSer.BaseWindow;
 using Kingdee.DRAVEZA.MobAppSer.ViewModel;
-using Kingdee.DRAVEZA.MobWeb.APIManager.Enter.PlatBizAPI.APIService.CommonService;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System;
 using System.Diagnostics;

@@ -22,7 +22,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             Messenger.Default.Register<NotificationMessage>(this, (msg) => OnNotificationMessage(msg));
             // This is sent after Register so the window is already listening for the close message
             // that loading may trigger.
-            ViewModelHelper.SendOpMessage(temp, "LoadWindow");
+            ViewModelHelper.SendOpMessage(temp, "LoadUpgradeAcctWindow");
         }
 
         private object OnNotificationMessage(NotificationMessage msg)

@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Messaging;
-using Kingdee.DRAVEZA.MobAppSer.Commands;
 using Kingdee.DRAVEZA.MobAppSer.Models;
 using Kingdee.DRAVEZA.MobAppSer.ViewModel;
 using System;
@@ -49,6 +48,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             UserDetailInfoNotification msg = new UserDetailInfoNotification();
             msg.UserDetailInfo = userInfo;
             Messenger.Default.Send<UserDetailInfoNotification>(msg);
+        }
+
+        // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
+        private void pbUserPwd_PasswordChanged(object sender, RoutedEventArgs e)
+        {
+            ((UserDetailViewModel)DataContext).Password = pbUserPwd.Password;
         }
 
         /// <summary>

@@ -1,13 +1,10 @@
 using Kingdee.DRAVEZA.MobAppSer.BaseWindow;
 using Kingdee.DRAVEZA.MobAppSer.ViewModel;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.BLL;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.Common;
 using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Controls;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.Model;
 
 namespace Kingdee.DRAVEZA.MobAppSer.Views
 {
@@ -33,7 +30,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
                 string result = "";
 
                 // The result is a JSON array of objects holding at least facctid and facctname.
-                GUtility.PlatBizExtend.GetAcct(stypeid, out result);
+                GUtility.BizExtend.GetAcct(stypeid, out result);
 
                 List<Hashtable> Listauxproperty = new List<Hashtable>();
                 // A null or empty result makes the list null; the Count call then throws and is

@@ -15,9 +15,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             InitializeComponent();
 
             m_ProductID = GUtility.KISProductID;
-            m_ProductVersion = GUtility.BizProductInfo.VersionNo;
-            m_ProductSerialNo = GUtility.BizProductInfo.SerialNo;
-            m_SrvSoftCode = GUtility.BizProductInfo.SoftCode;
+            m_ProductVersion = EncryptGUtility.BizProductInfo.VersionNo;
+            m_ProductSerialNo = EncryptGUtility.BizProductInfo.SerialNo;
+            m_SrvSoftCode = EncryptGUtility.BizProductInfo.SoftCode;
             m_YZJServiceCode = Kingdee.DRAVEZA.MobAppSer.Properties.Settings.Default.YZJServiceCode;
         }
 
@@ -50,23 +50,23 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             }
 
             //1、验证当前是否能激活
-            if (GUtility.SerAuth == ServAuthType.eExperience)
+            if (EncryptGUtility.SerAuth == ServAuthType.eExperience)
             {
                 GUtility.ShowOKMessage("对不起，体验版的产品无法激活服务！");
                 return;
             }
-            if (GUtility.SerAuth == ServAuthType.eTrial)
+            if (EncryptGUtility.SerAuth == ServAuthType.eTrial)
             {
                 GUtility.ShowOKMessage("对不起，试用版的产品无法激活服务！");
                 return;
             }
-            if (GUtility.SerAuth == ServAuthType.ePirate)
+            if (EncryptGUtility.SerAuth == ServAuthType.ePirate)
             {
                 GUtility.ShowOKMessage("对不起，无效的产品，无法激活服务！");
                 return;
             }
-            if (GUtility.SerAuth == ServAuthType.eOverTime
-              || GUtility.SerAuth == ServAuthType.eWhbOverTime)
+            if (EncryptGUtility.SerAuth == ServAuthType.eOverTime
+              || EncryptGUtility.SerAuth == ServAuthType.eWhbOverTime)
             {
                 GUtility.ShowOKMessage("对不起，产品许可已过有效期，无法激活服务！");
                 return;

@@ -11,7 +11,6 @@ using GalaSoft.MvvmLight.Ioc;
 using System.Web.Script.Serialization;
 using System.Security.Cryptography;
 using System.Web.UI.WebControls;
-using Kingdee.DRAVEZA.MobWeb.APIManager.BLL;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Newtonsoft.Json;

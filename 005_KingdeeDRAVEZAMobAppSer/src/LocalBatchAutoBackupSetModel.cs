@@ -2,7 +2,6 @@ using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
-using Kingdee.DRAVEZA.MobAppSer.BizInterface;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using Kingdee.DRAVEZA.MobWeb.Utility;

@@ -14,10 +14,8 @@ using GalaSoft.MvvmLight.Ioc;
 using GalaSoft.MvvmLight.Messaging;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
-using Kingdee.DRAVEZA.MobAppSer.LogInTools;
 using Kingdee.DRAVEZA.MobAppSer.PubEntity;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
-using Kingdee.DRAVEZA.MobAppSer.View;
 using Kingdee.DRAVEZA.MobAppSer.Properties;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 

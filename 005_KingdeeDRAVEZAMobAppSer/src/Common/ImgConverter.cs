@@ -2,7 +2,6 @@ using System;
 using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Media.Effects;
-using Kingdee.DRAVEZA.MobAppSer.Core;
 using System.Windows.Data;
 using System.Globalization;
 using Kingdee.DRAVEZA.MobWeb.Utility;

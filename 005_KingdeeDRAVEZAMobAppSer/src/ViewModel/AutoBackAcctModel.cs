@@ -5,13 +5,11 @@ using System;
 using GalaSoft.MvvmLight.Messaging;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
-using Kingdee.DRAVEZA.MobAppSer.LIB;
 using System.Windows;
 using Newtonsoft.Json;
 using Kingdee.DRAVEZA.MobAppSer.Models;
 using System.IO;
 using Kingdee.DRAVEZA.MobAppSer.Views;
-using Kingdee.DRAVEZA.MobAppSer.LIB.Extend;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 
 namespace Kingdee.DRAVEZA.MobAppSer.ViewModel

@@ -8,9 +8,6 @@ using Kingdee.DRAVEZA.MobWeb.Utility;
 using System.Collections.Generic;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using System;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.Common;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.Model;
-using Kingdee.DRAVEZA.MobWeb.BizLibrary.BLL;
 using System.Windows;
 using System.Collections.ObjectModel;
 

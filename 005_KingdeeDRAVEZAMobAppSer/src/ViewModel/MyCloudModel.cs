@@ -7,7 +7,6 @@ using Kingdee.DRAVEZA.MobAppSer.Common;
 using Kingdee.DRAVEZA.MobAppSer.Models;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System.Windows;
-using Kingdee.DRAVEZA.MobWeb.Enter.CommonService;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Threading;

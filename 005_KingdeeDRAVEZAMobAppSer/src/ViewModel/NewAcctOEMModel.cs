@@ -9,7 +9,6 @@ using GalaSoft.MvvmLight.Messaging;
 using System.IO;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using System.ComponentModel;
-using Kingdee.DRAVEZA.MobWeb.APIManager.Entity;
 
 namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 {

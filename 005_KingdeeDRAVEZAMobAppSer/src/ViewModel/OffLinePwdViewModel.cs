@@ -1,7 +1,6 @@
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
-using Kingdee.DRAVEZA.MobWeb.Message;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 using System;
 using System.ComponentModel;

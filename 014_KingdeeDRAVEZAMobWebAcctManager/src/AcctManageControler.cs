@@ -572,8 +572,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
         /// </summary>
         public string DefaultAcctNum()
         {
-            // 24-hour clock ("HH"), so numbers no longer repeat twelve hours apart; two calls in the
-            // same second still match.
+            // 24-hour clock ("HH"); two calls in the same second give the same number.
             return "AIS" + DateTime.Now.ToString("yyyyMMddHHmmss"); 
         }
 

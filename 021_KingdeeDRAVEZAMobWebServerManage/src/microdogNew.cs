@@ -341,11 +341,10 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 			}
 			softLock.mb_LockToHardDriveID = true;
 			softLock.mb_LockToCpuID = false;
-			softLock.QueryCell(modMisc.g_arrQinSoft[num2], ref empty);
-			int num3 = 0;
+			softLock.QueryCell(text, ref empty);
 			// The challenge passes only when the answer QueryCell writes matches the paired entry
 			// at the same index. The comparison ignores case.
-			if (num3 == 0 && empty.ToLower() == modMisc.g_arrQoutSoft[num2].ToLower())
+			if (empty.ToLower() == modMisc.g_arrQoutSoft[num2].ToLower())
 			{
 				result = true;
 			}

@@ -25,8 +25,6 @@ namespace KFOX
     public class BaseUtilClass : BaseUtil
     {
         private readonly Dictionary<int, BigInteger> m_Regs = new Dictionary<int, BigInteger>();
-        // 每个寄存器按 32 位字读出 (Gete)
-        private int m_Words;
 
         private BigInteger Reg(int r)
         {
@@ -43,7 +41,6 @@ namespace KFOX
         public int LargeInit(int n)
         {
             m_Regs.Clear();
-            m_Words = n;
             return 0;
         }
 

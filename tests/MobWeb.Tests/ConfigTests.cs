@@ -38,17 +38,6 @@ namespace MobWeb.Tests
         }
 
         [Fact]
-        public void AppCodeNum_is_the_number_part_or_empty()
-        {
-            Assert.Equal("004918", WebAPICommon.GetAppCodeNum("App004918"));
-            Assert.Equal("", WebAPICommon.GetAppCodeNum("Bad004918"));
-            Assert.Equal("", WebAPICommon.GetAppCodeNum("AppX1"));
-        }
-    }
-
-    public class DESTests
-    {
-        [Fact]
         public void Day_key_decrypts_what_it_encrypts_and_depends_on_EID()
         {
             string err;

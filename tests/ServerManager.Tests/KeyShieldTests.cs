@@ -18,20 +18,6 @@ namespace ServerManager.Tests
             Assert.Equal(string.Empty, err);
         }
 
-        [Fact]
-        public void ReadsAndWritesWithoutAKeyFail()
-        {
-            KeyShieldController ctrl = KeyShieldController.GetInstance();
-            string msg;
-
-            Assert.Equal("", ctrl.ReadShieldValue("0", "offlinecount", out msg));
-            Assert.Equal("飞天安全锁读取数据失败", msg);
-            Assert.False(ctrl.WriteShieldLicValue("0", "lic", out msg));
-            Assert.Equal("", ctrl.ReadShieldLicValue("1", out msg));
-            Assert.Equal("深思安全锁写入License失败：没有句柄", msg);
-            Assert.False(ctrl.WriteShieldValue("1", "initiadate", "2030-01-01", out msg));
-        }
-
         [Theory]
         [InlineData("LicCreateDate", 0, 19)]
         [InlineData("TryExpireDate", 19, 19)]

@@ -119,26 +119,73 @@ namespace Kingdee.DRAVEZA.MobAppSer
         }
 
         #region 子产品许可
-        // 以下三个方法的云端/本地处理在现有代码中找不到依据（接口与数据格式未知），暂不做处理。
         /// <summary>
-        /// 初始化本地子产品试用数据
+        /// 子产品许可接口的公共参数
+        /// </summary>
+        private Dictionary<string, string> GetSubLicUrlParam()
+        {
+            return new Dictionary<string, string>()
+            {
+                {"Tid", GUtility.OrgID},
+                {"Pid", GUtility.PID},
+                {"ProductID", GUtility.KISProductID},
+                {"ProductSN", EncryptGUtility.BizProductInfo.SerialNo},
+                {"Uid", GUtility.LoginUID}
+            };
+        }
+
+        /// <summary>
+        /// 初始化本地子产品试用数据：从云端取子产品试用列表写入本地试用记录（失败只记日志）
         /// </summary>
         internal void InitiaLocalSubLicTrialData()
         {
+            string errMsg = string.Empty;
+            List<SubLicTrialItem> trialItems = DRAVEZACloudPassOPT.GetSubLicTrialList(GetSubLicUrlParam(), out errMsg);
+            if (trialItems == null)
+            {
+                GUtility.WriteSerLog("获取云产品试用列表失败：" + errMsg);
+                return;
+            }
+            if (!PubDBDAL.InitiaSubLicTrialData(GUtility.PID, trialItems, out errMsg))
+            {
+                GUtility.WriteSerLog(errMsg);
+            }
         }
 
         /// <summary>
-        /// 发送或更新子产品许可数据
+        /// 发送或更新子产品许可数据：把本地子产品试用情况（状态、起止日期、尚可使用人数）提交给云端
         /// </summary>
         internal void DoSendOrUpdateSubLicData()
         {
+            try
+            {
+                List<SubLicTrialItem> trialItems = PubDBDAL.GetSubLicTrialItemList(GUtility.PID);
+                if (trialItems.Count == 0)
+                {
+                    return;
+                }
+                string errMsg = string.Empty;
+                if (!DRAVEZACloudPassOPT.CommitSubLicDataList(GetSubLicUrlParam(), "ProdTrialData", Newtonsoft.Json.JsonConvert.SerializeObject(trialItems), out errMsg))
+                {
+                    GUtility.WriteSerLog("提交云产品试用信息失败：" + errMsg);
+                }
+            }
+            catch (Exception ex)
+            {
+                GUtility.WriteSerLog("提交云产品试用信息异常：" + ex.Message);
+            }
         }
 
         /// <summary>
-        /// 从服务器获取增强版公共配置数据
+        /// 从服务器获取增强版公共配置数据：用服务端License(增强版)中的子许可更新本地正式子许可记录
         /// </summary>
         internal void InitiaWisdomEncryptRegularInfo()
         {
+            string errMsg = string.Empty;
+            if (!GUtility.BizExtend.UpdateSubLicGenuineInfor(out errMsg) && !string.IsNullOrEmpty(errMsg))
+            {
+                GUtility.WriteSerLog("更新云产品授权信息失败：" + errMsg);
+            }
         }
         #endregion
 

@@ -517,6 +517,24 @@ namespace Kingdee.DRAVEZA.MobAppSer.KCloud
         }
 
         /// <summary>
+        /// 获取子产品试用列表(data为SubLicTrialItem数组)，失败返回null
+        /// </summary>
+        public static List<SubLicTrialItem> GetSubLicTrialList(Dictionary<string, string> paramDic, out string logMsg)
+        {
+            JToken data;
+            string tipMsg;
+            if (!PostCloudOk(CloudPassUrl("GetSubLicTrialList"), paramDic, out data, out logMsg, out tipMsg))
+            {
+                return null;
+            }
+            if (data == null || data.Type != JTokenType.Array)
+            {
+                return new List<SubLicTrialItem>();
+            }
+            return data.ToObject<List<SubLicTrialItem>>();
+        }
+
+        /// <summary>
         /// 购买/续费/增加，返回1：处理完成；0：生成订单(buyUrl为订单地址)；-1：出错
         /// </summary>
         public static int DealBuyProduct(Dictionary<string, string> paramDic, string dataName, string dataValue, out string buyUrl, out string tipMsg, out string logMsg)

@@ -10,7 +10,7 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
         /// 各模块以 ";" 分隔，每项为 "子许可号,最大站点数,到期日,加密ID,Base64模块名"；
         /// 没有到期日的取 License 到期日 tempLicEndDate。
         /// </summary>
-        private ModuleCollection GetModuleListFromSubLicFile(string tempLicEndDate)
+        internal ModuleCollection GetModuleListFromSubLicFile(string tempLicEndDate)
         {
             ModuleCollection vModuleList = new ModuleCollection();
             string vSubLicInfo = new INIFile(microdogNew.GetLicFilePath()).ReadString(microdogNew.SOFTWARE_NAME_WHB, "SubLicInfo");

@@ -278,7 +278,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             }
         }
 
-        private static string Base64Encrypt(string value)
+        internal static string Base64Encrypt(string value)
         {
             if (string.IsNullOrEmpty(value))
             {
@@ -321,6 +321,75 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 FileOperatorDAL.WriteManageLog(errMsg);
                 return false;
             }
+        }
+
+        /// <summary>
+        /// 用云端的子产品试用列表初始化本地试用记录：本地没有的新增；已有的只更新名称，
+        /// 云端标记需更新(ISUpdate为"Y")的再更新起止日期、人数与状态
+        /// </summary>
+        public static bool InitiaSubLicTrialData(string pid, List<SubLicTrialItem> trialItems, out string errMsg)
+        {
+            errMsg = string.Empty;
+            try
+            {
+                SQLliter sqlHelper = GetSQLliter();
+                foreach (SubLicTrialItem item in trialItems)
+                {
+                    Dictionary<string, string> paras = new Dictionary<string, string>();
+                    paras.Add("@FPID", pid);
+                    paras.Add("@FEncryptID", item.EncryptID);
+                    paras.Add("@FLicName", item.LicName);
+                    paras.Add("@FLicStartDate", item.TrialData.StartTime);
+                    paras.Add("@FLicEndDate", Base64Encrypt(item.TrialData.EndTime));
+                    paras.Add("@FMaxUseCount", Base64Encrypt(item.MaxUseCount));
+                    paras.Add("@FTrialStatus", item.TrialStatus);
+                    object id = sqlHelper.ExecuteScalar("select FID from t_ns_SubLicInfor where FPID=@FPID and FEncryptID=@FEncryptID and FLicType='2'", paras);
+                    if (id == null)
+                    {
+                        ExecuteWrite("insert into t_ns_SubLicInfor(FPID,FLicType,FLicName,FEncryptID,FIsAll,FSubLicSNO,FMaxUseCount,FLicEndDate,FTrialStatus,FLicStartDate) values(@FPID,'2',@FLicName,@FEncryptID,'0','',@FMaxUseCount,@FLicEndDate,@FTrialStatus,@FLicStartDate)", paras);
+                    }
+                    else if (item.ISUpdate == "Y")
+                    {
+                        ExecuteWrite("update t_ns_SubLicInfor set FLicName=@FLicName,FLicStartDate=@FLicStartDate,FLicEndDate=@FLicEndDate,FMaxUseCount=@FMaxUseCount,FTrialStatus=@FTrialStatus where FPID=@FPID and FEncryptID=@FEncryptID and FLicType='2'", paras);
+                    }
+                    else
+                    {
+                        ExecuteWrite("update t_ns_SubLicInfor set FLicName=@FLicName where FPID=@FPID and FEncryptID=@FEncryptID and FLicType='2'", paras);
+                    }
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                errMsg = "初始化云产品试用信息异常：" + ex.Message;
+                return false;
+            }
+        }
+
+        /// <summary>
+        /// 本地试用记录转成发给云端的试用列表(TrialData.TryCount为尚可使用的人数)
+        /// </summary>
+        public static List<SubLicTrialItem> GetSubLicTrialItemList(string pid)
+        {
+            List<SubLicTrialItem> toRtn = new List<SubLicTrialItem>();
+            DataTable dt = QuerySubLic(pid, "2", null);
+            Dictionary<string, string> dicUsed = GetSubLicSiteTrialUsingCount(pid);
+            foreach (DataRow row in dt.Rows)
+            {
+                SubLicTrialItem item = new SubLicTrialItem();
+                item.EncryptID = row["FEncryptID"].ToString();
+                item.LicName = row["FLicName"].ToString();
+                item.MaxUseCount = Foundation.GFunction.Base64Decrypt(row["FMaxUseCount"].ToString());
+                item.TrialStatus = row["FTrialStatus"].ToString();
+                item.TrialData.StartTime = row["FLicStartDate"].ToString();
+                item.TrialData.EndTime = Foundation.GFunction.Base64Decrypt(row["FLicEndDate"].ToString());
+                int maxCount, usedCount;
+                int.TryParse(item.MaxUseCount, out maxCount);
+                int.TryParse(dicUsed.ContainsKey(item.EncryptID) ? dicUsed[item.EncryptID] : "0", out usedCount);
+                item.TrialData.TryCount = (maxCount - usedCount).ToString();
+                toRtn.Add(item);
+            }
+            return toRtn;
         }
 
         /// <summary>

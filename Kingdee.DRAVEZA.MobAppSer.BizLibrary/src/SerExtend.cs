@@ -554,6 +554,46 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 return string.Empty;
             }
         }
+
+        /// <summary>
+        /// 用License文件(增强版)中的子许可(SubLicInfo)重写本地正式子许可记录(t_ns_SubLicInfor，FLicType=1)；
+        /// License校验不通过时保留原记录
+        /// </summary>
+        public bool UpdateSubLicGenuineInfor(out string msg)
+        {
+            msg = string.Empty;
+            try
+            {
+                ProductInfo info = GetProductInfo(true, true);
+                if (!File.Exists(info.LicenseFilePath) || info.LicStatus == "eTrial")
+                {
+                    msg = info.ErrMsg;
+                    return false;
+                }
+                string licEndDate = info.ExpireDate == DateTime.MinValue ? string.Empty : info.ExpireDate.ToString("yyyy-MM-dd");
+                ModuleCollection modules = new SubLicInfoDAL().GetModuleListFromSubLicFile(licEndDate);
+                Dictionary<string, string> paras = new Dictionary<string, string>();
+                paras.Add("@FPID", PID);
+                PubDBDAL.ExecuteWrite("delete from t_ns_SubLicInfor where FPID=@FPID and FLicType='1'", paras);
+                foreach (ModuleInfo module in modules)
+                {
+                    paras = new Dictionary<string, string>();
+                    paras.Add("@FPID", PID);
+                    paras.Add("@FLicName", module.GroupName);
+                    paras.Add("@FEncryptID", module.ID);
+                    paras.Add("@FSubLicSNO", module.SubLicSNO);
+                    paras.Add("@FMaxUseCount", PubDBDAL.Base64Encrypt(module.MaxSiteCount.ToString()));
+                    paras.Add("@FLicEndDate", PubDBDAL.Base64Encrypt(module.ServiceEndDate));
+                    PubDBDAL.ExecuteWrite("insert into t_ns_SubLicInfor(FPID,FLicType,FLicName,FEncryptID,FIsAll,FSubLicSNO,FMaxUseCount,FLicEndDate,FTrialStatus) values(@FPID,'1',@FLicName,@FEncryptID,'0',@FSubLicSNO,@FMaxUseCount,@FLicEndDate,'')", paras);
+                }
+                return true;
+            }
+            catch (Exception ex)
+            {
+                msg = ex.Message;
+                return false;
+            }
+        }
         #endregion
 
         #region 操作日志

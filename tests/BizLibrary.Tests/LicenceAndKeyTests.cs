@@ -28,6 +28,26 @@ namespace BizLibrary.Tests
         }
 
         [Fact]
+        public void SubLicGenuine_NotRewrittenFromALicenceThatFailsItsCheck()
+        {
+            string lic = Path.Combine(f.Dir, "license");
+            PubDBDAL.GetSQLliter().ExecuteSQL("insert into t_ns_SubLicInfor(FPID,FLicType,FLicName,FEncryptID,FSubLicSNO) values('pid1','1','Old','enc8','sno8')");
+            File.WriteAllText(lic, "[kingdee kis whb V1.0]\r\nSoftwareName=kingdee kis whb V1.0\r\nSubLicInfo=sno9,99,2099-01-01,enc9,TmV3\r\n");
+            try
+            {
+                string msg;
+                Assert.False(f.Biz.UpdateSubLicGenuineInfor(out msg));
+                Assert.Equal("sno8", PubDBDAL.GetSpecialSubLicGenuineDataList("pid1", "enc8").Rows[0]["FSubLicSNO"].ToString());
+                Assert.Equal(0, PubDBDAL.GetSpecialSubLicGenuineDataList("pid1", "enc9").Rows.Count);
+            }
+            finally
+            {
+                File.Delete(lic);
+                PubDBDAL.GetSQLliter().ExecuteSQL("delete from t_ns_SubLicInfor where FEncryptID='enc8'");
+            }
+        }
+
+        [Fact]
         public void ImportLicense_RefusedWithoutKeyAndRolledBackWhenCheckFails()
         {
             string lic = Path.Combine(f.Dir, "import.dat");

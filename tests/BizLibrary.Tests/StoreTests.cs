@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data;
 using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
+using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
@@ -55,6 +56,31 @@ namespace BizLibrary.Tests
             Assert.False(PubDBDAL.GetSubLicSiteTrialUsingCount("pid1").ContainsKey("enc1"));
             Assert.True(PubDBDAL.DeleteBindInforByID(id, out err));
             Assert.Equal(0, PubDBDAL.GetEncryptUserBindInfoByEncrypID("enc1", "pid1").Rows.Count);
+        }
+
+        [Fact]
+        public void SubLicTrial_CloudListInitsLocalRowsAndIsSentBackWithFreeCount()
+        {
+            string err;
+            SubLicTrialItem item = new SubLicTrialItem { EncryptID = "enc7", LicName = "Backup", MaxUseCount = "3", TrialStatus = "0" };
+            Assert.True(PubDBDAL.InitiaSubLicTrialData("pid7", new List<SubLicTrialItem> { item }, out err), err);
+            item.TrialStatus = "1";
+            item.LicName = "Backup2";
+            Assert.True(PubDBDAL.InitiaSubLicTrialData("pid7", new List<SubLicTrialItem> { item }, out err), err);
+            DataTable dt = PubDBDAL.GetSpecialSubLicTrialDataList("pid7", "enc7");
+            Assert.Equal(1, dt.Rows.Count);
+            Assert.Equal("0", dt.Rows[0]["FTrialStatus"].ToString());
+            Assert.Equal("Backup2", dt.Rows[0]["FLicName"].ToString());
+            item.ISUpdate = "Y";
+            item.TrialData.EndTime = "2026-12-31";
+            Assert.True(PubDBDAL.InitiaSubLicTrialData("pid7", new List<SubLicTrialItem> { item }, out err), err);
+
+            PubDBDAL.GetSQLliter().ExecuteSQL("insert into t_ns_SubLicEqBindInfor(FYZJUser,FEncryptID,FPID,FForbidden,FEncryptType) values('u1','enc7','pid7','0','2')");
+            List<SubLicTrialItem> sent = PubDBDAL.GetSubLicTrialItemList("pid7");
+            Assert.Single(sent);
+            Assert.Equal("1", sent[0].TrialStatus);
+            Assert.Equal("2026-12-31", sent[0].TrialData.EndTime);
+            Assert.Equal("2", sent[0].TrialData.TryCount);
         }
 
         [Fact]

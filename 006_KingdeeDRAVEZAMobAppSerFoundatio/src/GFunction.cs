@@ -4,7 +4,6 @@ using System.Net;
 using System.Text;
 using System.Diagnostics;
 using System.Management;
-using System.Xml.Serialization;
 using System.Security.Cryptography;
 using System.Runtime.Serialization.Formatters.Binary;
 using Microsoft.Win32;
@@ -235,11 +234,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
             try
             {
                 string fileName = Path.Combine(targetDir, Path.GetFileName(new Uri(url).LocalPath));
-                using (WebClient client = new WebClient())
-                {
-                    client.DownloadFile(url, fileName);
-                }
-                return fileName;
+                string errMsg;
+                return FileOperatorDAL.SaveFileFromUrl(fileName, url, out errMsg) ? fileName : "";
             }
             catch
             {
@@ -264,15 +260,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         {
             try
             {
-                string fullName = GetCfgFullName(fileName);
-                if (!File.Exists(fullName))
-                {
-                    return defaultObj;
-                }
-                using (FileStream fs = new FileStream(fullName, FileMode.Open, FileAccess.Read))
-                {
-                    return new XmlSerializer(type).Deserialize(fs);
-                }
+                return WebAPICommon.LoadCfgFromXml(type, AppDomain.CurrentDomain.BaseDirectory, fileName);
             }
             catch
             {
@@ -287,10 +275,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Foundation
         {
             try
             {
-                using (FileStream fs = new FileStream(GetCfgFullName(fileName), FileMode.Create, FileAccess.Write))
-                {
-                    new XmlSerializer(obj.GetType()).Serialize(fs, obj);
-                }
+                WebAPICommon.SaveCfgToXml(obj, AppDomain.CurrentDomain.BaseDirectory, fileName);
                 return true;
             }
             catch

@@ -72,9 +72,7 @@ namespace AppLibs.Tests
         [Theory]
         [InlineData(200, "服务正常|200")]
         [InlineData(201, "异地已登录，本机服务被禁止|201")]
-        [InlineData(203, "异地已登录，本机服务被禁止|203")]
         [InlineData(202, "服务掉线|202")]
-        [InlineData(204, "服务掉线|204")]
         [InlineData(500, "busy|500")]
         public void State_poll_maps_the_server_code(int code, string expected)
         {

@@ -23,6 +23,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         string m_OpButtonRouteName;
         string m_AppLeaveDays;
         string m_ServiceUseStatusText;
+        bool m_IsFree;
 
         public AppInfo()
         {
@@ -222,6 +223,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
         /// <summary>
         /// 是否免费
         /// </summary>
-        public bool IsFree { get; set; }
+        public bool IsFree
+        {
+            get { return m_IsFree; }
+            set { m_IsFree = value; }
+        }
     }
 }

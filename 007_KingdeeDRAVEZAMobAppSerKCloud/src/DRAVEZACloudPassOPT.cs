@@ -619,6 +619,30 @@ namespace Kingdee.DRAVEZA.MobAppSer.KCloud
         }
 
         /// <summary>
+        /// 云盘目录中的文件，失败返回null
+        /// </summary>
+        public static JArray GetKDCloudDirFiles(Dictionary<string, string> paramDic, out string logMsg)
+        {
+            JToken data;
+            string tipMsg;
+            if (!PostCloudOk(KDCloudUrl("kdrive/folder/list"), paramDic, out data, out logMsg, out tipMsg))
+            {
+                return null;
+            }
+            return (data == null || data.Type != JTokenType.Object ? null : data["files"] as JArray) ?? new JArray();
+        }
+
+        /// <summary>
+        /// 移动云盘文件
+        /// </summary>
+        public static bool KDriveMoveFile(Dictionary<string, string> paramDic, out string logMsg)
+        {
+            JToken data;
+            string tipMsg;
+            return PostCloudOk(KDCloudUrl("kdrive/file/move"), paramDic, out data, out logMsg, out tipMsg);
+        }
+
+        /// <summary>
         /// 删除云盘文件
         /// </summary>
         public static bool KDriveDelFile(Dictionary<string, string> paramDic, out string logMsg)

@@ -11,7 +11,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.KCloud
         private string m_EID;               //企业ID
         private string m_OrgName;           //企业名称
         private string m_OrgStatus;         //企业状态
-        private string m_OrgStatusDes;      //企业状态描述
         private string m_OrgSecret;         //企业密钥
         private string m_OrgCreator;        //企业创建者
         private List<ProductEntity> m_ProductList;  //产品实例列表
@@ -22,7 +21,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.KCloud
             m_EID = "";
             m_OrgName = "";
             m_OrgStatus = "";
-            m_OrgStatusDes = "";
             m_OrgSecret = "";
             m_OrgCreator = "";
         }
@@ -49,12 +47,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.KCloud
         {
             get { return m_OrgStatus; }
             set { m_OrgStatus = value; }
-        }
-
-        public string OrgStatusDes
-        {
-            get { return m_OrgStatusDes; }
-            set { m_OrgStatusDes = value; }
         }
 
         public string OrgSecret

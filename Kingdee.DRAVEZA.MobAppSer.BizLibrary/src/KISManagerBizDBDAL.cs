@@ -5,11 +5,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
     /// </summary>
     public class KISManagerBizDBDAL : Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL.KISManagerBizDBDAL
     {
-        public static bool IsAdminPWDNull()
-        {
-            return BizDBDAL.IsAdminPWDNull();
-        }
-
         public static string GetAdminPWD(ref string errMsg)
         {
             return BizDBDAL.GetAdminPWD(out errMsg);

@@ -3,9 +3,9 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SQLite;
 using System.IO;
-using System.Text;
 using System.Threading;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
+using Kingdee.DRAVEZA.MobWeb.ServerManager;
 using Kingdee.DRAVEZA.MobWeb.Utility;
 
 namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
@@ -278,15 +278,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             }
         }
 
-        internal static string Base64Encrypt(string value)
-        {
-            if (string.IsNullOrEmpty(value))
-            {
-                return "";
-            }
-            return Convert.ToBase64String(Encoding.UTF8.GetBytes(value));
-        }
-
         /// <summary>
         /// 更新试用子许可(键：pid, encryptid, licstartdate, licenddate, maxusecount, trialstatus)；
         /// 人数与到期日以Base64保存，没有该试用记录时新增
@@ -300,8 +291,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 paras.Add("@FPID", dicParam["pid"]);
                 paras.Add("@FEncryptID", dicParam["encryptid"]);
                 paras.Add("@FLicStartDate", dicParam["licstartdate"]);
-                paras.Add("@FLicEndDate", Base64Encrypt(dicParam["licenddate"]));
-                paras.Add("@FMaxUseCount", Base64Encrypt(dicParam["maxusecount"]));
+                paras.Add("@FLicEndDate", GFunction.Base64Encrypt(dicParam["licenddate"]));
+                paras.Add("@FMaxUseCount", GFunction.Base64Encrypt(dicParam["maxusecount"]));
                 paras.Add("@FTrialStatus", dicParam["trialstatus"]);
                 SQLliter sqlHelper = GetSQLliter();
                 object id = sqlHelper.ExecuteScalar("select FID from t_ns_SubLicInfor where FPID=@FPID and FEncryptID=@FEncryptID and FLicType='2'", paras);
@@ -340,8 +331,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                     paras.Add("@FEncryptID", item.EncryptID);
                     paras.Add("@FLicName", item.LicName);
                     paras.Add("@FLicStartDate", item.TrialData.StartTime);
-                    paras.Add("@FLicEndDate", Base64Encrypt(item.TrialData.EndTime));
-                    paras.Add("@FMaxUseCount", Base64Encrypt(item.MaxUseCount));
+                    paras.Add("@FLicEndDate", GFunction.Base64Encrypt(item.TrialData.EndTime));
+                    paras.Add("@FMaxUseCount", GFunction.Base64Encrypt(item.MaxUseCount));
                     paras.Add("@FTrialStatus", item.TrialStatus);
                     object id = sqlHelper.ExecuteScalar("select FID from t_ns_SubLicInfor where FPID=@FPID and FEncryptID=@FEncryptID and FLicType='2'", paras);
                     if (id == null)

@@ -208,11 +208,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             }
         }
 
-        public bool GetAcctManList(out string msg)
-        {
-            return GetAcctManList(out msg, "0");
-        }
-
         /// <summary>
         /// 已注册账套(AcctManInfo列表的JSON)
         /// </summary>

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Data.SqlClient;
 using System.IO;
-using System.Text;
 using Kingdee.DRAVEZA.MobAppSer.KCloud;
 using Kingdee.DRAVEZA.MobWeb.AcctManager;
 using Kingdee.DRAVEZA.MobWeb.Utility;
@@ -29,24 +28,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 msg = tipMsg;
             }
             return token;
-        }
-
-        private static JObject PostKDrive(string action, Dictionary<string, string> param, out string msg)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (KeyValuePair<string, string> item in param)
-            {
-                sb.Append(sb.Length > 0 ? "&" : "").Append(Uri.EscapeDataString(item.Key)).Append("=").Append(Uri.EscapeDataString(item.Value ?? ""));
-            }
-            string result;
-            if (!Kingdee.DRAVEZA.MobAppSer.Foundation.GFunction.PostData(Kingdee.DRAVEZA.MobAppSer.Foundation.GFunction.KDCloudUrl.TrimEnd('/') + "/kdrive/" + action, sb.ToString(), Encoding.UTF8, out result))
-            {
-                msg = result;
-                return null;
-            }
-            msg = result;
-            JObject reply = JObject.Parse(result);
-            return reply.Value<int>("code") == 200 ? reply : null;
         }
 
         /// <summary>
@@ -80,12 +61,11 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 dic["FolderID"] = folderId;
                 param.Remove("name");
                 param.Add("folder_id", folderId);
-                JObject reply = PostKDrive("folder/list", param, out msg);
-                if (reply == null)
+                JArray files = DRAVEZACloudPassOPT.GetKDCloudDirFiles(param, out msg);
+                if (files == null)
                 {
                     return dic;
                 }
-                JArray files = reply["data"]["files"] as JArray ?? new JArray();
                 dic["FileNum"] = files.Count.ToString();
                 dic["FileList"] = files.ToString(Newtonsoft.Json.Formatting.None);
                 bClose = false;
@@ -114,7 +94,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 param.Add("access_token", token);
                 param.Add("folder_id", folderId);
                 param.Add("ext", ".ADF");
-                return PostKDrive("file/move", param, out msg) != null;
+                return DRAVEZACloudPassOPT.KDriveMoveFile(param, out msg);
             }
             catch (Exception ex)
             {
@@ -188,18 +168,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                 errMsg = "获取应用授权失败：" + ex.Message;
             }
             return ret;
-        }
-        /// <summary>
-        /// 同上，账套ID -> 账套号放在 Hashtable
-        /// </summary>
-        public DataTable GetAppBindAuthData(System.Collections.Hashtable acctID2Number, ref string errMsg)
-        {
-            Dictionary<string, string> dic = new Dictionary<string, string>();
-            foreach (System.Collections.DictionaryEntry item in acctID2Number)
-            {
-                dic[item.Key.ToString()] = item.Value.ToString();
-            }
-            return GetAppBindAuthData(dic, out errMsg);
         }
         #endregion
 

@@ -582,8 +582,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
                     paras.Add("@FLicName", module.GroupName);
                     paras.Add("@FEncryptID", module.ID);
                     paras.Add("@FSubLicSNO", module.SubLicSNO);
-                    paras.Add("@FMaxUseCount", PubDBDAL.Base64Encrypt(module.MaxSiteCount.ToString()));
-                    paras.Add("@FLicEndDate", PubDBDAL.Base64Encrypt(module.ServiceEndDate));
+                    paras.Add("@FMaxUseCount", GFunction.Base64Encrypt(module.MaxSiteCount.ToString()));
+                    paras.Add("@FLicEndDate", GFunction.Base64Encrypt(module.ServiceEndDate));
                     PubDBDAL.ExecuteWrite("insert into t_ns_SubLicInfor(FPID,FLicType,FLicName,FEncryptID,FIsAll,FSubLicSNO,FMaxUseCount,FLicEndDate,FTrialStatus) values(@FPID,'1',@FLicName,@FEncryptID,'0',@FSubLicSNO,@FMaxUseCount,@FLicEndDate,'')", paras);
                 }
                 return true;

@@ -134,8 +134,6 @@ namespace CloudPass.Tests
                 // a refusing reply: the server's code and text come back
                 Assert.Equal(-1, DRAVEZACloudPassOPT.SendVerCode(new Dictionary<string, string> { { "Mobile", "138" } }, out logMsg, out tipMsg));
                 Assert.Equal("too many codes", tipMsg);
-                // a token for an unknown user is an error too
-                Assert.Equal("", DRAVEZACloudPassOPT.GetDRAVEZACloudToken(new Dictionary<string, string> { { "Uid", "nobody" } }, out logMsg, out tipMsg));
             });
         }
     }

@@ -210,18 +210,5 @@ namespace Kingdee.DRAVEZA.MobAppSer.Properties
                 return ((int)(this["SSHCheckTimeLen"]));
             }
         }
-
-        /// <summary>
-        /// 云之家服务应用编码
-        /// </summary>
-        [global::System.Configuration.ApplicationScopedSettingAttribute()]
-        [global::System.Configuration.DefaultSettingValueAttribute("")]
-        public string YZJServiceCode
-        {
-            get
-            {
-                return ((string)(this["YZJServiceCode"]));
-            }
-        }
     }
 }

@@ -15,8 +15,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
     {
         public PlatformActiveWindow()
         {
-            // The main window opens this as its activation window (OPEN_PLATFORMACTIVE), with the
-            // root ServiceActiveViewModel as its view model.
+            // The main window opens this as its activation window (OPEN_PLATFORMACTIVE), with
+            // ServiceActiveViewModel as its view model.
             GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.Register<ServiceActiveViewModel>();
             DataContext = GalaSoft.MvvmLight.Ioc.SimpleIoc.Default.GetInstance<ServiceActiveViewModel>();
             InitializeComponent();

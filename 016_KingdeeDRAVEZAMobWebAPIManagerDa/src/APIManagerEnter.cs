@@ -67,7 +67,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
 
         /// <summary>
         /// 单独授权（不受平台授权限制）的应用编码（键为小写应用编码）
-        /// 说明：列表的来源不在现有代码中，没有来源时为空表（全部应用按平台授权和应用许可检查）
+        /// 返回空表：全部应用按平台授权和应用许可检查
         /// </summary>
         public static Hashtable GetAloneAppCodes(string productId)
         {
@@ -226,7 +226,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
 
         /// <summary>
         /// 应用的操作按钮（键为小写应用编码，值为AppOpButtonInfor）
-        /// 说明：按钮的来源不在现有代码中（应用配置WebAPIConfig.xml没有按钮信息），没有来源时为空表（不显示按钮）
+        /// 返回空表：不显示按钮
         /// </summary>
         public static Hashtable GetAppOpButtons()
         {

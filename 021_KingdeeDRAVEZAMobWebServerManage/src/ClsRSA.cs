@@ -18,11 +18,11 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 		public static int Modulus = 803;
 
 		/// <summary>
-		/// 解密（elite4.Decode32）。私钥不在本代码中，无法解密；仓库里没有调用者。
+		/// 解密（elite4.Decode32 调用）。没有私钥，总是抛出 NotSupportedException。
 		/// </summary>
 		public static string Decode(string pStrMessage)
 		{
-			throw new System.NotSupportedException("ClsRSA private key is not part of this code");
+			throw new System.NotSupportedException("ClsRSA.Decode: no private key");
 		}
 	}
 }

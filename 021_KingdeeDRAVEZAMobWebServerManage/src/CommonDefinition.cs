@@ -25,44 +25,44 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
         /// <summary>License 文件所在目录（以目录分隔符结尾）</summary>
         public static string LicensePath = AppDomain.CurrentDomain.BaseDirectory;
 
-        // 以下成员只由 SoftLock.QueryCell(string, ref string) 使用。它们属于一个网页版许可服务器
-        // (Session、tbHardInfo 表、查询码服务)，该服务器不在本仓库中；这里没有它们的实现。
+        // 以下成员只由 SoftLock.QueryCell(string, ref string) 使用，属于网页版许可服务器
+        // (Session、tbHardInfo 表、查询码服务)：调用即抛出 NotSupportedException。
         public static int C_socketPort;
 
         public static string GetUniqueCode(string dataIn, out bool dbResult)
         {
-            throw new NotSupportedException("CommonDefinition.GetUniqueCode: web licence server not in this code");
+            throw new NotSupportedException("CommonDefinition.GetUniqueCode: needs the web licence server");
         }
 
         public static string QueryCode(string dataIn, out bool dbResult)
         {
-            throw new NotSupportedException("CommonDefinition.QueryCode: web licence server not in this code");
+            throw new NotSupportedException("CommonDefinition.QueryCode: needs the web licence server");
         }
 
         public static void InitServerCache(HttpSessionState session, List<string> sidList)
         {
-            throw new NotSupportedException("CommonDefinition.InitServerCache: web licence server not in this code");
+            throw new NotSupportedException("CommonDefinition.InitServerCache: needs the web licence server");
         }
     }
 
     /// <summary>
-    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器，不在本仓库中）
+    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器的成员，调用即抛出 NotSupportedException）
     /// </summary>
     internal class CommonUtils
     {
         public static bool IsUnique(string dataIn)
         {
-            throw new NotSupportedException("CommonUtils.IsUnique: web licence server not in this code");
+            throw new NotSupportedException("CommonUtils.IsUnique: needs the web licence server");
         }
 
         public static string UniqueToSN(string dataIn)
         {
-            throw new NotSupportedException("CommonUtils.UniqueToSN: web licence server not in this code");
+            throw new NotSupportedException("CommonUtils.UniqueToSN: needs the web licence server");
         }
 
         public static string GetLincessCache(string key)
         {
-            throw new NotSupportedException("CommonUtils.GetLincessCache: web licence server not in this code");
+            throw new NotSupportedException("CommonUtils.GetLincessCache: needs the web licence server");
         }
 
         public static string GetMd5(string str)
@@ -72,47 +72,47 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 
         public static string GetServerMD5()
         {
-            throw new NotSupportedException("CommonUtils.GetServerMD5: web licence server not in this code");
+            throw new NotSupportedException("CommonUtils.GetServerMD5: needs the web licence server");
         }
     }
 
     /// <summary>
-    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器，不在本仓库中）
+    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器的成员，调用即抛出 NotSupportedException）
     /// </summary>
     internal class UserService
     {
         public static decimal GetOldControlPolicy(string softwareCode)
         {
-            throw new NotSupportedException("UserService.GetOldControlPolicy: web licence server not in this code");
+            throw new NotSupportedException("UserService.GetOldControlPolicy: needs the web licence server");
         }
     }
 
     /// <summary>
-    /// 网页版许可服务器的数据库上下文（不在本仓库中）
+    /// 网页版许可服务器的数据库上下文（DBUtils.Execute 的参数类型）
     /// </summary>
     internal class Context
     {
     }
 
     /// <summary>
-    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器，不在本仓库中）
+    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器的成员，调用即抛出 NotSupportedException）
     /// </summary>
     internal class DBUtils
     {
         public static void Execute(Context ctx, string sql, out DataSet ds)
         {
-            throw new NotSupportedException("DBUtils.Execute: web licence server not in this code");
+            throw new NotSupportedException("DBUtils.Execute: needs the web licence server");
         }
     }
 
     /// <summary>
-    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器，不在本仓库中）
+    /// 只由 SoftLock.QueryCell(string, ref string) 使用（网页版许可服务器的成员，调用即抛出 NotSupportedException）
     /// </summary>
     internal class DataConvertHelper
     {
         public static string DesDecrypt(string str)
         {
-            throw new NotSupportedException("DataConvertHelper.DesDecrypt: web licence server not in this code");
+            throw new NotSupportedException("DataConvertHelper.DesDecrypt: needs the web licence server");
         }
     }
 

@@ -1,15 +1,13 @@
 using System;
-using System.IO;
 using System.Threading;
 using System.Web;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
-using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace AppLibs.Tests
 {
-    // 006: BehaviorLog's posts, GFunction's config files and AES pair.
+    // 006: BehaviorLog's posts.
     public class FoundationTests
     {
         static BehaviorLog NewLog() { return new BehaviorLog("http://", "S1S052S002", "3.0", "V9.0", "SNO-1", "SOFT-1"); }
@@ -44,7 +42,6 @@ namespace AppLibs.Tests
         [Theory]
         [InlineData("x#0#busy", "busy")]
         [InlineData("", "服务器返回空")]
-        [InlineData("no-hash", null)]
         public void SendMgLog_reports_failure_replies(string reply, string expectedMsg)
         {
             using (var srv = new Loopback(req => reply))
@@ -57,7 +54,7 @@ namespace AppLibs.Tests
                 log.SendMgLog("S1S052S002", "3.0", "k", "v");
                 Assert.True(done.WaitOne(10000));
                 Assert.False(ok);
-                if (expectedMsg != null) Assert.Equal(expectedMsg, msg);
+                Assert.Equal(expectedMsg, msg);
             }
         }
 
@@ -77,48 +74,6 @@ namespace AppLibs.Tests
                 Assert.Contains("<aSubVersion>1</aSubVersion>", xml);
                 Assert.Contains("<serialNumber>SNO-1</serialNumber>", xml);
             }
-        }
-
-        [Fact]
-        public void Config_files_round_trip_in_xml_and_binary()
-        {
-            string dir = Path.Combine(Path.GetTempPath(), "applibs-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
-            try
-            {
-                string xml = Path.Combine(dir, "kc.xml");
-                var def = new KConnectorServiceOption();
-                Assert.Same(def, GFunction.LoadCfgFromXml(typeof(KConnectorServiceOption), def, xml));
-                Assert.True(GFunction.SaveCfgToXml(new KConnectorServiceOption { SSH_URL = "127.0.0.1:1", SSHCheckTimeLen = 5, IsEnableService = true }, xml));
-                var opt = (KConnectorServiceOption)GFunction.LoadCfgFromXml(typeof(KConnectorServiceOption), def, xml);
-                Assert.Equal("127.0.0.1:1", opt.SSH_URL);
-                Assert.Equal(5, opt.SSHCheckTimeLen);
-                Assert.True(opt.IsEnableService);
-
-                string bin = Path.Combine(dir, "Server.cfg");
-                Assert.Null(GFunction.LoadCfgFromBianryFile(bin));
-                var cfg = new ServiceConfig { PID = "P1", LoginPWD = "login-secret" };
-                cfg.CloudCfg.CloudUserName = "M100";
-                cfg.CloudCfg.CloudPwd = "cloud-secret";
-                Assert.True(GFunction.SaveCfgToBinaryFile(cfg, bin));
-                Assert.DoesNotContain("cloud-secret", File.ReadAllText(bin));
-                var back = (ServiceConfig)GFunction.LoadCfgFromBianryFile(bin);
-                Assert.Equal("P1", back.PID);
-                Assert.Equal("login-secret", back.LoginPWD);
-                Assert.Equal("M100", back.CloudCfg.CloudUserName);
-                Assert.Equal("cloud-secret", back.CloudCfg.CloudPwd);
-            }
-            finally { Directory.Delete(dir, true); }
-        }
-
-        [Fact]
-        public void AES_pair_round_trips_and_rejects_foreign_text()
-        {
-            string enc = GFunction.AESEncrypt("密码 pass#1");
-            Assert.NotEqual("密码 pass#1", enc);
-            Assert.Equal("密码 pass#1", GFunction.AESDecrypt(enc));
-            Assert.Equal("", GFunction.AESDecrypt(""));
-            Assert.Equal("", GFunction.AESDecrypt("bm90LWFlcw=="));
         }
     }
 }

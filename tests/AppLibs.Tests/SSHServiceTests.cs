@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.IO;
 using System.Security.Cryptography;
 using System.Text;
+using System.Threading;
+using Kingdee.DRAVEZA.MobWeb.Utility;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.SSHService;
 using Newtonsoft.Json.Linq;
@@ -24,8 +26,8 @@ namespace AppLibs.Tests
         static string Dec(string s) { byte[] b = Convert.FromBase64String(s); return Encoding.UTF8.GetString(Aes(false).TransformFinalBlock(b, 0, b.Length)); }
         static string B64(string s) { return Convert.ToBase64String(Encoding.UTF8.GetBytes(s)); }
 
-        // Account info for the request, and a licence server that checks the request's hash and
-        // answers with a licence for the tunnel of the account it was sent.
+        // Account info for the request, and a licence server that refuses every licence: it
+        // answers 403 to a request whose hash does not check, and 401 to one that does.
         static string Servers(Req r)
         {
             if (r.Path == "/api/CustInfo")
@@ -34,38 +36,42 @@ namespace AppLibs.Tests
             try { p = JObject.Parse(Dec(r.Query["cipher"])); } catch { return Enc("{\"ret\":400,\"msg\":\"无效请求\"}"); }
             if ((string)p["hashkey"] != KConnectorHelper.MD5Encrypt((string)p["c"] + "YOUR_PUBLIC_KEY" + (string)p["state"]))
                 return Enc("{\"ret\":403,\"msg\":\"签名错误\"}");
-            string cmd = B64("-R #lport#:127.0.0.1:22 " + (string)p["mid"] + " " + (string)p["cust_name"]);
-            string lic = "VERSIONKEY:" + B64("2.1") + "\r\nCOMMANDLINE:2\r\n" + cmd.Substring(0, 8) + "\r\n" + cmd.Substring(8) + "\r\n";
-            return Enc(new JObject { ["ret"] = 200, ["msg"] = "", ["license"] = lic }.ToString());
+            return Enc("{\"ret\":401,\"msg\":\"企业" + (string)p["mid"] + "没有远程连接授权\"}");
         }
 
         [Fact]
-        public void Licence_is_requested_saved_and_parsed()
+        public void Refused_licence_leaves_the_tunnel_stopped()
         {
-            string dir = Path.Combine(Path.GetTempPath(), "applibs-" + Guid.NewGuid().ToString("N"));
-            Directory.CreateDirectory(dir);
+            int tries = GFunction.AutoLoginNum;
+            string optFile = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "S1S052S002.xml");
             using (var srv = new Loopback(Servers))
             {
                 try
                 {
                     GFunction.CloudServerAddr = srv.Addr;
+                    GFunction.AutoLoginNum = 1;
+                    // the tunnel options as the desktop program saves them, pointing the licence request here
+                    ConstCls.KCONNECTOR = "S1S052S002";
+                    Assert.True(GFunction.SaveCfgToXml(new KConnectorServiceOption { SSH_URL = srv.Addr }, ConstCls.KCONNECTOR + ".xml"));
                     var cfg = new ServiceConfig();
                     cfg.CloudCfg.CloudUserName = "M100";
                     cfg.CloudCfg.CloudPwd = "pw";
-                    var helper = new KConnectorHelper(cfg, dir);
-                    string url = "http://" + srv.Addr + "/KISWebapi/getKISPlatLicense", err;
-                    Assert.Equal("0", helper.GetLocalSSHLicenseVersion());
+                    var shown = new List<string>();
+                    var done = new ManualResetEvent(false);
+                    var user = new Dictionary<string, string> { { "ProductID", "S1S052S002" }, { "SoftCode", "SOFT-1" }, { "GUID", "G" } };
+                    var svc = new KConnectorService(cfg, m => { shown.Add(m); if (m.StartsWith("加载")) done.Set(); }, user, new Dictionary<string, string>(), false);
 
-                    Assert.False(helper.LoadLicense("M100", "", url, "not-a-cipher", out err));
-                    Assert.Equal("无效请求", err);
-
-                    string param = helper.GetParamOfLoadLicense("S1S052S002", "SOFT-1");
-                    Assert.True(helper.LoadLicenseInforToLocal("M100", "kisaddconnector", url, param, out err));
-                    Assert.Equal("2.1", helper.GetLocalSSHLicenseVersion());
-                    Assert.Equal("-R 15999:127.0.0.1:22 M100 甲", helper.GetPLinkCommand(""));
-                    Assert.Equal("-R 2222:127.0.0.1:22 M100 甲", helper.GetPLinkCommand("2222"));
+                    string err;
+                    Assert.True(svc.StartService(out err), err);
+                    Assert.True(done.WaitOne(20000));
+                    Assert.Equal(new[] { "正在加载授权文件...", "加载M100授权失败:企业M100没有远程连接授权" }, shown);
+                    Assert.Equal("0", new KConnectorHelper(cfg, WebAPICommon.SYS_PATH).GetLocalSSHLicenseVersion());
                 }
-                finally { Directory.Delete(dir, true); }
+                finally
+                {
+                    GFunction.AutoLoginNum = tries;
+                    File.Delete(optFile);
+                }
             }
         }
 

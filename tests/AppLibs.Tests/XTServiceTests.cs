@@ -1,4 +1,6 @@
+using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Web;
 using Kingdee.DRAVEZA.MobAppSer.Foundation;
 using Kingdee.DRAVEZA.MobAppSer.XTService;
@@ -24,9 +26,15 @@ namespace AppLibs.Tests
         {
             using (var srv = new Loopback(MessageService))
             {
+                // the enterprise account as the desktop program keeps it in Server.cfg
+                var cfg = new ServiceConfig { CloudServerAddr = srv.Addr };
+                cfg.CloudCfg.CloudUserName = "M100";
+                cfg.CloudCfg.CloudPwd = "pw";
+                Assert.True(GFunction.SaveCfgToBinaryFile(cfg, "Server.cfg"));
                 var body = new XTMsgBody { title = "备份完成", text = "账套已备份", date = "2024-01-02" };
                 string err;
-                Assert.True(XTMsgHelper.SendXTMsg(body, new List<string> { "open1", "open2" }, "M100", "pw", srv.Addr, "pub1", out err));
+                try { Assert.True(XTMsgHelper.SendXTMsg(body, new List<string> { "open1", "open2" }, "pub1", out err), err); }
+                finally { File.Delete(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Server.cfg")); }
 
                 var form = HttpUtility.ParseQueryString(srv.Seen[0].Body);
                 Assert.Equal("M100", GFunction.AESDecrypt(form["u"]));

@@ -1,5 +1,6 @@
 using Kingdee.Draveza.EncryptAndDecrypt.Bussiness;
 using Kingdee.Draveza.EncryptAndDecrypt.Bussiness.Utilities;
+using Kingdee.Draveza.EncryptAndDecrypt.SqlServerDAL;
 using Kingdee.Draveza.EncryptAndDecrypt.SqlServerDAL.Common;
 using Microsoft.Win32;
 using Newtonsoft.Json;
@@ -65,19 +66,10 @@ namespace EncryptAndDecrypt.Tests
         static string EncWithNonce(string key, string nonce, string plain) =>
             Convert.ToBase64String(Encoding.UTF8.GetBytes(nonce).Concat(Convert.FromBase64String(AESGCMHelper.Encrypt(key, nonce, plain))).ToArray());
 
-        /// <summary>
-        /// draveza.key as an issuer writes it: data key payload, main key payload, iv
-        /// </summary>
-        static string[] KeyFile(string tid, DateTime exp)
-        {
-            long e = TimeConvertHelper.DateTimeToUnixTimestamp(exp);
-            const string secret = "confuse-secret";
-            var dataKey = B64(new { exp = e, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = tid });
-            var mainKey = B64(new { exp = e, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
-            return new[] { dataKey, mainKey, Iv };
-        }
+        static string Payload(string tid, DateTime exp) =>
+            B64(new { exp = TimeConvertHelper.DateTimeToUnixTimestamp(exp), encipher_data = "x", down_tid = tid });
 
-        string WriteKeyFile(string[] lines)
+        string WriteKeyFile(params string[] lines)
         {
             var folder = Path.Combine(dir, Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
@@ -91,20 +83,30 @@ namespace EncryptAndDecrypt.Tests
             Key = new[] { new { Name = "name", Type = "1" }, new { Name = "phone", Type = "2" } }
         });
 
-        void TurnOnAndImport()
+        /// <summary>
+        /// The form's 开启加密 with the issued data key, then the main key and iv where a passed
+        /// draveza.key import leaves them: thirds in the registry, DataKey.ini and the database.
+        /// </summary>
+        void OpenWithImportedKeys()
         {
-            var key = KeyFile(Tid, DateTime.Now.AddDays(1));
-            bll.OpenEncrypt(key[0]);
-            Assert.True(bll.ImportDataKeyFile(WriteKeyFile(key)));
-            // the main key comes back whole from its registry, INI and database thirds
-            Assert.Equal(key[1], bll.GetMainKey(false));
+            long exp = TimeConvertHelper.DateTimeToUnixTimestamp(DateTime.Now.AddDays(1));
+            const string secret = "confuse-secret";
+            var dataKey = B64(new { exp, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = Tid });
+            var mainKey = B64(new { exp, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
+            bll.OpenEncrypt(dataKey);
+            int n = mainKey.Length / 3;
+            using (var k = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\KINGDEE\KISPRODUCT", true))
+                k.SetValue("datakey_mainKey_" + Tid + "_001", mainKey.Substring(0, n));
+            IniFileHelper.SaveDravezaTwoRegisterVal("datakey", "mainKey_" + Tid + "_001", mainKey.Substring(n, n));
+            DravezaSecretManageDAL.SaveMainKey(JsonConvert.SerializeObject(new Dictionary<string, string> { { "test-machine", new LZString().compressToBase64(mainKey.Substring(2 * n)) } }));
+            DravezaSecretManageDAL.SaveInit(Iv);
         }
 
         [Fact]
         public void RecordSet_EncryptsAndDecryptsWithMasks()
         {
             Assert.False(bll.CheckExistEncryptData());
-            TurnOnAndImport();
+            OpenWithImportedKeys();
             Assert.True(bll.CheckExistEncryptData());
             string msg;
             Assert.True(bll.ImportDataKey(out msg), msg);
@@ -115,7 +117,8 @@ namespace EncryptAndDecrypt.Tests
                 new Dictionary<string, string> { { "name", "李四" }, { "memo", "无电话" } },
             })));
             Assert.Equal("200", (string)enc["Code"]);
-            Assert.Equal(AESGCMHelper.Encrypt(DataKey, Iv, "张三丰"), (string)enc["EncryptData"][0]["name"]);
+            // AES-256-GCM of "张三丰" under DataKey and Iv, computed by another implementation
+            Assert.Equal("oPUblHIyhnCWjV9tSibPK7U0XUq8BYo8Sg==", (string)enc["EncryptData"][0]["name"]);
             Assert.Equal("备注", (string)enc["EncryptData"][0]["memo"]);
             Assert.Null(enc["EncryptData"][1]["phone"]);
 
@@ -132,9 +135,9 @@ namespace EncryptAndDecrypt.Tests
         [Fact]
         public void BadRequests_GiveCode500()
         {
-            TurnOnAndImport();
+            OpenWithImportedKeys();
             // nothing encrypted yet: no stored map
-            var cipher = AESGCMHelper.Encrypt(DataKey, Iv, "张三");
+            var cipher = "oPUblHIyQZOLynu6Xh2/CMQUBj/6nw==";
             var dec = JObject.Parse(bll.DataDecrypt(Request(new[] { new Dictionary<string, string> { { "name", cipher } } })));
             Assert.Equal("500", (string)dec["Code"]);
 
@@ -150,13 +153,14 @@ namespace EncryptAndDecrypt.Tests
         }
 
         [Fact]
-        public void KeyFileImport_RejectsExpiredOrOtherCompany()
+        public void KeyFileImport_RefusesExpiredOtherCompanyOrMissingFile()
         {
-            bll.OpenEncrypt(KeyFile(Tid, DateTime.Now.AddDays(1))[0]);
-            var ex = Assert.ThrowsAny<Exception>(() => bll.ImportDataKeyFile(WriteKeyFile(KeyFile(Tid, DateTime.Now.AddDays(-1)))));
+            bll.OpenEncrypt(Payload(Tid, DateTime.Now.AddDays(1)));
+            var ex = Assert.ThrowsAny<Exception>(() => bll.ImportDataKeyFile(WriteKeyFile(Payload(Tid, DateTime.Now.AddDays(-1)))));
             Assert.Contains("过期", ex.Message);
-            ex = Assert.ThrowsAny<Exception>(() => bll.ImportDataKeyFile(WriteKeyFile(KeyFile("T999", DateTime.Now.AddDays(1)))));
+            ex = Assert.ThrowsAny<Exception>(() => bll.ImportDataKeyFile(WriteKeyFile(Payload("T999", DateTime.Now.AddDays(1)))));
             Assert.Contains(Tid, ex.Message);
+            Assert.ThrowsAny<IOException>(() => bll.ImportDataKeyFile(dir));
             // nothing of the main key was stored
             Assert.Equal("", bll.GetMainKey(false));
         }

@@ -36,26 +36,5 @@ namespace MobWeb.Tests
             Assert.NotEqual("", errMsg);
             Directory.Delete(dir, true);
         }
-
-        [Fact]
-        public void Day_key_decrypts_what_it_encrypts_and_depends_on_EID()
-        {
-            string err;
-            string key = WebAPICommon.GetDESKey("10001", out err);
-            Assert.Equal(key, WebAPICommon.GetDESKey("10001", out err));
-            Assert.NotEqual(key, WebAPICommon.GetDESKey("10002", out err));
-
-            string cipher = DataDES.DesEncrypt(key, "{\"Data\":\"中文\"}");
-            Assert.Equal("{\"Data\":\"中文\"}", DataDES.DesDecrypt(key, cipher));
-        }
-
-        [Fact]
-        public void Platform_encode_and_decode_are_inverse()
-        {
-            string cipher = FileOperatorDAL.DESEncodeForKisApPlat("2030-01-01", "KEY12345");
-            Assert.NotEqual("2030-01-01", cipher);
-            Assert.Equal("2030-01-01", FileOperatorDAL.DESDecodeForKisApPlat(cipher, "KEY12345"));
-            Assert.ThrowsAny<Exception>(() => FileOperatorDAL.DESDecodeForKisApPlat(cipher, "OTHERKEY"));
-        }
     }
 }

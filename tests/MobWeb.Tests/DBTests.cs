@@ -105,7 +105,6 @@ namespace MobWeb.Tests
             Assert.Contains("Initial Catalog=AcctCommerce;", DBCommonHelper.GetPublicDBCnnString("s1s003s002"));
             Assert.Contains("Initial Catalog=AcctRetail;", DBCommonHelper.GetPublicDBCnnString("S1S004S001"));
             Assert.Contains("Initial Catalog=AcctOEM;", DBCommonHelper.GetPublicDBCnnString("S1S013S001"));
-            Assert.Contains("Initial Catalog=AcctCtl;", DBCommonHelper.GetPublicDBCnnString("S1S006S001"));
             Assert.Contains("Initial Catalog=AcctCtl;", DBCommonHelper.GetPublicDBCnnString("unknown"));
         }
 

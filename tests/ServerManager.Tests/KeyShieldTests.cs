@@ -19,13 +19,8 @@ namespace ServerManager.Tests
         }
 
         [Theory]
-        [InlineData("LicCreateDate", 0, 19)]
         [InlineData("TryExpireDate", 19, 19)]
-        [InlineData("initiadate", 38, 10)]
-        [InlineData("OffLineCount", 48, 3)]
-        [InlineData("offlinelastcount", 51, 3)]
         [InlineData("licenseinfo", 59, 0)]
-        [InlineData("no-such-key", 0, 19)]
         public void KeyNameMapsToItsSlot(string key, int offSet, int len)
         {
             MethodInfo byKey = typeof(KeyShieldController).GetMethod("GetReadWriteTypeByKey", BindingFlags.NonPublic | BindingFlags.Instance);

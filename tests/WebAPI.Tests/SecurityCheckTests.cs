@@ -69,7 +69,10 @@ namespace WebAPI.Tests
 
             string errMsg;
             Assert.Equal(passes, new Probe(info).Check(client, auth, isSSHAccess, appCode, out errMsg));
-            Assert.Contains(messagePart, errMsg);
+            if (passes)
+                Assert.Equal("", errMsg);
+            else
+                Assert.Contains(messagePart, errMsg);
         }
     }
 }

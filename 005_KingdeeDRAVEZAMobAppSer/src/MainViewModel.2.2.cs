@@ -300,8 +300,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
         }
 
         /// <summary>
-        /// This is also used as a CanExecute check, so with no connection it can show the message
-        /// box each time commands are re-queried.
+        /// The CanExecute check of the buy, renew and add commands, run when their button is
+        /// clicked; with no connection it shows the message box and returns false.
         /// </summary>
         private bool IsInternetOk()
         {

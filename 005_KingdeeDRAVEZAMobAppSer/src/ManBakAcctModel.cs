@@ -73,8 +73,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public RelayCommand OpenCloudHandBakListCommand { get; private set; }
 
         /// <summary>
-        /// Used as CanExecute for the cloud and help commands. WPF runs it on every command
-        /// requery, not only on click, and each false result shows the message box.
+        /// Used as CanExecute for the cloud and help commands, run when their button is clicked;
+        /// a false result shows the message box.
         /// </summary>
         public bool CanConnectInternet()
         {
@@ -119,7 +119,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         #endregion “详细设置”命令属性
 
         /// <summary>
-        /// Commands given CanConnectInternet are disabled while offline. The local commands have no
+        /// Commands given CanConnectInternet refuse to run while offline. The local commands have no
         /// condition.
         /// </summary>
         private void BingManBakAcctCommand()

@@ -27,16 +27,24 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         /// </summary>
         public static bool IsAppExistLocal(string productId, string appCode)
         {
-            LocalAppInfor localApp = APIManagerDBDAL.GetSingleLocalAppInfor(appCode, productId);
-            return localApp != null && !string.IsNullOrEmpty(localApp.AppCode);
+            string appName;
+            return IsAppExistLocal(productId, appCode, out appName);
         }
 
         /// <summary>
-        /// 应用在本地是否存在，并返回本地应用名称
+        /// 应用在本地是否存在，并返回本地应用名称（本地库读取失败时按不存在）
         /// </summary>
         public static bool IsAppExistLocal(string productId, string appCode, out string appName)
         {
-            LocalAppInfor localApp = APIManagerDBDAL.GetSingleLocalAppInfor(appCode, productId);
+            LocalAppInfor localApp = null;
+            try
+            {
+                localApp = APIManagerDBDAL.GetSingleLocalAppInfor(appCode, productId);
+            }
+            catch (Exception ex)
+            {
+                FileOperatorDAL.WriteManageLog("读取本地应用失败：" + ex.Message);
+            }
             appName = localApp == null ? "" : localApp.AppCaption;
             return localApp != null && !string.IsNullOrEmpty(localApp.AppCode);
         }
@@ -116,7 +124,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         }
 
         /// <summary>
-        /// 从应用商店增加（安装并启动）一个应用
+        /// 从应用商店增加（安装，免费或验权通过的并启动）一个应用
         /// </summary>
         public static DealResult AddSingleApp(InitiaGLParam iniParam, out string errMsg)
         {
@@ -130,7 +138,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         }
 
         /// <summary>
-        /// 升级一个应用（应用商店有新版本时重新安装并启动）
+        /// 升级一个应用（应用商店有新版本时重新安装，免费或验权通过的并启动）
         /// </summary>
         public static DealResult ResetSingleApp(InitiaGLParam iniParam, out string errMsg)
         {
@@ -163,7 +171,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
         }
 
         /// <summary>
-        /// 下载应用商店中该应用的应用包并安装，记录为本地应用
+        /// 下载应用商店中该应用的应用包并安装，记录为本地应用；needStart时免费、系统支撑或验权通过的应用才启动
         /// </summary>
         private static DealResult InstallStoreApp(InstallType insType, InitiaGLParam iniParam, LocalAppInfor localApp, bool needStart, int appType, DealResult okResult, out string errMsg)
         {
@@ -173,6 +181,12 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                 errMsg = "应用商店中没有找到应用【" + iniParam.AppCode + "】，请先刷新应用列表！";
                 return DealResult.DealException;
             }
+
+            //收费应用验权通过才启动（系统支撑应用不验权）
+            UsufructType usufructType;
+            int leaveDays;
+            needStart = needStart && (appType == APIManagerDBDAL.APPTYPE_PUSHSYS || storeApp.IsFree
+                || APILicenseManager.CheckAppLicense(iniParam.SerVersion, iniParam.SerProSNO, iniParam.SerSoftCode, storeApp.AppCode, DateTime.Now, out usufructType, out leaveDays, out errMsg));
 
             string serverVersion, downLoadURL;
             APIManagerDataDAL.IsAppNeedUpdate(localApp, storeApp, out serverVersion, out downLoadURL);
@@ -338,8 +352,6 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
             errMsg = "";
             bool isOk = true;
             string appErrMsg;
-            UsufructType usufructType;
-            int leaveDays;
             Hashtable sysApps = APIManagerDBDAL.GetLocalPushSysAppInfos(iniParam.ProductID);
             foreach (StoreAppInfor storeApp in appList)
             {
@@ -348,11 +360,8 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                     continue;
                 }
 
-                //推送安装的收费应用，验权通过才启动（系统支撑应用不验权）
-                bool isStart = needStart && (appType == APIManagerDBDAL.APPTYPE_PUSHSYS || storeApp.IsFree
-                    || APILicenseManager.CheckAppLicense(iniParam.SerVersion, iniParam.SerProSNO, iniParam.SerSoftCode, storeApp.AppCode, DateTime.Now, out usufructType, out leaveDays, out appErrMsg));
                 iniParam.AppCode = storeApp.AppCode;
-                DealResult result = InstallStoreApp(InstallType.Add, iniParam, new LocalAppInfor(), isStart, appType, DealResult.增加应用成功, out appErrMsg);
+                DealResult result = InstallStoreApp(InstallType.Add, iniParam, new LocalAppInfor(), needStart, appType, DealResult.增加应用成功, out appErrMsg);
                 if (result != DealResult.增加应用成功)
                 {
                     isOk = false;

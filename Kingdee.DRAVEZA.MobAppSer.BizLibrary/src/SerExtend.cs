@@ -128,7 +128,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
 
         /// <summary>
         /// 产品及许可信息：checkLic 时校验License文件(文件MD5须与库中"MyLResult"一致、绑定本机)。
-        /// 没有License文件时 LicStatus 为空(许可状态由登录时的判断决定)；校验不过为 eTrial
+        /// 没有License文件时取通过校验(glCheckSoftwareDog2)的临时License(LicenseValidity.dat，不比对MD5)，
+        /// 也没有时 LicStatus 为空(许可状态由登录时的判断决定)；校验不过为 eTrial
         /// </summary>
         public ProductInfo GetProductInfo(bool checkLic, bool forceRefresh)
         {
@@ -139,12 +140,20 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             }
             LicStatus licStatus;
             string errMsg;
-            bool ok = microdogNew.glCheckSoftwareDog(info.LicenseFilePath, true, true, out licStatus, out errMsg);
+            string licFile = info.LicenseFilePath;
+            bool ok = microdogNew.glCheckSoftwareDog(licFile, true, true, out licStatus, out errMsg);
             info.ErrMsg = errMsg;
-            if (!File.Exists(info.LicenseFilePath))
+            if (!File.Exists(licFile))
             {
-                info.ErrMsg = "未找到License文件！";
-                return info;
+                licFile = microdogNew.GetLicValidityFilePath();
+                ok = File.Exists(licFile) && microdogNew.glCheckSoftwareDog2(licFile, out errMsg, "")
+                    && microdogNew.glCheckSoftwareDog(licFile, false, true, out licStatus, out errMsg);
+                if (!ok)
+                {
+                    info.ErrMsg = "未找到License文件！";
+                    return info;
+                }
+                info.ErrMsg = errMsg;
             }
             if (!ok)
             {
@@ -175,7 +184,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.BizLibrary
             info.ServerDate = info.ExpireDate;
             SoftLock softLock = new SoftLock();
             softLock.SoftwareName = (licStatus == LicStatus.eWhb || licStatus == LicStatus.eWhbOverTime) ? microdogNew.SOFTWARE_NAME_WHB : microdogNew.SOFTWARE_NAME;
-            softLock.LicenceFilename = info.LicenseFilePath;
+            softLock.LicenceFilename = licFile;
             info.CreateDate = softLock.CreateDate;
             info.LicenseID = softLock.LicenseType();
             return info;

@@ -28,6 +28,27 @@ namespace BizLibrary.Tests
         }
 
         [Fact]
+        public void TempLicenceThatFailsItsCheck_LeavesTheStatusAsItWas()
+        {
+            ProductInfo before = f.Biz.GetProductInfo(true, false);
+            string temp = Path.Combine(f.Dir, "LicenseValidity.dat");
+            File.WriteAllText(temp, "[kingdee kis erp V14.1]\r\nSoftwareName=kingdee kis erp V14.1\r\n");
+            try
+            {
+                string msg;
+                Assert.False(f.Biz.ImportTempLicense(temp, out msg));
+                ProductInfo info = f.Biz.GetProductInfo(true, false);
+                Assert.Equal(before.LicStatus, info.LicStatus);
+                Assert.Equal(before.ErrMsg, info.ErrMsg);
+                Assert.Equal(before.ExpireDate, info.ExpireDate);
+            }
+            finally
+            {
+                File.Delete(temp);
+            }
+        }
+
+        [Fact]
         public void SubLicGenuine_NotRewrittenFromALicenceThatFailsItsCheck()
         {
             string lic = Path.Combine(f.Dir, "license");

@@ -48,6 +48,30 @@ namespace WebAPI.Tests
         }
 
         [Fact]
+        public void PaidAppAddedFromTheStoreIsNotStartedWhenTheLicenceHostRefuses()
+        {
+            using (TestServer server = new TestServer(new Dictionary<string, string>()))
+            using (StoreServer store = new StoreServer())
+            {
+                store.Files["VersionModify4.xml"] = Encoding.UTF8.GetBytes("<response><lastModifyTime>2026-12-01 10:00:00</lastModifyTime><xmlUrl>" + store.Url + "AppInforList.xml</xmlUrl></response>");
+                store.Files["AppInforList.xml"] = Encoding.UTF8.GetBytes("<response><apps><mainservice><appName>Paid app</appName><appCode>App100006</appCode><version>1.0</version>"
+                    + "<isFree>false</isFree><billPluginApp><url>" + store.Url + "App100006.zip</url></billPluginApp></mainservice></apps></response>");
+                store.Files["App100006.zip"] = TestServer.Package("App100006", "paid");
+                APIManagerEnter.AppListURL = store.Url + "VersionModify4.xml";
+                APILicenseManager.LicenseServerURL = server.IniParam.AppServerIP + "/api/portal.do"; // loopback port nothing listens on
+                server.Start();
+                string errMsg;
+                List<StoreAppInfor> appList, storeList;
+                Assert.True(APIManagerEnter.DownLoadAllAppInfors("T1", "P1", ProductId, "6.0", "1", out appList, out storeList, out errMsg), errMsg);
+
+                server.IniParam.AppCode = "App100006";
+                Assert.Equal(DealResult.增加应用成功, APIManagerEnter.AddSingleApp(server.IniParam, out errMsg));
+                Assert.False(APIManagerEnter.IsSingleAppStart(ProductId, "App100006"));
+                Assert.Equal("4004", (string)JObject.Parse(server.Post("/App100006/paid/EchoController/Hello", Body))["Result"]);
+            }
+        }
+
+        [Fact]
         public void SingleAppStopsStartsAndIsRemoved()
         {
             using (TestServer server = new TestServer(new Dictionary<string, string> { { "App100001", "approute" } }))

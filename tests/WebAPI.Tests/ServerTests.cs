@@ -99,5 +99,29 @@ namespace WebAPI.Tests
                 Assert.Equal("hello x in app100002", (string)free["Data"]);
             }
         }
+
+        [Fact]
+        public void NoPaidAppIsStartedWhenTheLocalStoreCannotBeRead()
+        {
+            using (TestServer server = new TestServer(new Dictionary<string, string> { { "App100001", "paid" } }))
+            {
+                System.IO.File.WriteAllText(server.SysPath + "kismobplatform.db", "not a database");
+                APILicenseManager.LicenseServerURL = server.IniParam.AppServerIP + "/api/portal.do"; // loopback port nothing listens on
+                server.Start();
+
+                APILicenseManager.DownLoadAloneAppCodes("S1S006S001");
+                APILicenseManager.DownLoadFreeAppCodes("S1S006S001");
+                APILicenseManager.DownLoadSysAppCodes("S1S006S001");
+                Dictionary<string, int> leaveDays;
+                bool needRefresh;
+                server.Switch.CheckAPIListLicense("S1S006S001", "", "SNO", "SOFT", System.DateTime.Now, out leaveDays, out needRefresh);
+                string errMsg;
+                server.Switch.StartUser(server.IniParam, out errMsg);
+
+                Assert.False(APIManagerEnter.IsSingleAppStart("S1S006S001", "App100001"));
+                string body = HttpUtility.UrlEncode("{\"BizData\":{\"Data\":\"x\"},\"AuthData\":{\"EID\":\"E1\",\"IsEncrypt\":\"n\"}}");
+                Assert.DoesNotContain("hello", server.Post("/App100001/paid/EchoController/Hello", body));
+            }
+        }
     }
 }

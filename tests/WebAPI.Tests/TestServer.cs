@@ -6,6 +6,7 @@ using System.Net;
 using System.Net.Http;
 using System.Net.Sockets;
 using System.Threading;
+using Ionic.Zip;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
 using Kingdee.DRAVEZA.MobWeb.Entity;
 using Kingdee.DRAVEZA.MobWeb.Enter;
@@ -129,6 +130,26 @@ namespace TestApp.Plugin
             Switch.Stop(out errMsg);
             Client.Dispose();
             try { Directory.Delete(SysPath, true); } catch { }
+        }
+
+        /// <summary>
+        /// An app package as the store serves it: the plug-in and a WebAPIConfig.xml naming its route, zipped.
+        /// </summary>
+        public static byte[] Package(string appCode, string routeName)
+        {
+            string dir = Path.Combine(Path.GetTempPath(), "package-" + Guid.NewGuid().ToString("N")) + "/";
+            CompilePlugin(AppDomain.CurrentDomain.BaseDirectory, dir);
+            WebAPICfg cfg = new WebAPICfg();
+            cfg.AppInforList.Add(AppCfg(appCode, routeName));
+            WebAPICommon.SaveCfgToXml(cfg, dir, "WebAPIConfig.xml");
+            using (ZipFile zip = new ZipFile())
+            using (MemoryStream stream = new MemoryStream())
+            {
+                zip.AddDirectory(dir);
+                zip.Save(stream);
+                Directory.Delete(dir, true);
+                return stream.ToArray();
+            }
         }
 
         private static AppCfgInfor AppCfg(string appCode, string routeName)

@@ -71,6 +71,26 @@ namespace WebAPI.Tests
                 Assert.Equal("hello secret in app000000", inner.Data);
             }
         }
+
+        /// <summary>
+        /// The program's start order with the licence host on a loopback port nothing listens on:
+        /// the app lists, the app-list licence step, then the user apps. Returns the step's needRefresh.
+        /// </summary>
+        private static bool StartWithRefusingLicenceHost(TestServer server)
+        {
+            APILicenseManager.LicenseServerURL = server.IniParam.AppServerIP + "/api/portal.do";
+            server.Start();
+            APILicenseManager.DownLoadAloneAppCodes("S1S006S001");
+            APILicenseManager.DownLoadFreeAppCodes("S1S006S001");
+            APILicenseManager.DownLoadSysAppCodes("S1S006S001");
+            Dictionary<string, int> leaveDays;
+            bool needRefresh;
+            string errMsg;
+            server.Switch.CheckAPIListLicense("S1S006S001", "", "SNO", "SOFT", System.DateTime.Now, out leaveDays, out needRefresh);
+            server.Switch.StartUser(server.IniParam, out errMsg);
+            return needRefresh;
+        }
+
         [Fact]
         public void UnlicensedAppIsNotStartedWhenTheLicenceHostDoesNotAnswer()
         {
@@ -79,18 +99,7 @@ namespace WebAPI.Tests
                 string errMsg;
                 APIManagerDBDAL.SaveLocalAppInfo(new LocalAppInfor { ProductID = "S1S006S001", AppCode = "App100001", AppCaption = "Paid app", IsFree = false }, APIManagerDBDAL.APPTYPE_LOCAL, out errMsg);
                 APIManagerDBDAL.SaveLocalAppInfo(new LocalAppInfor { ProductID = "S1S006S001", AppCode = "App100002", AppCaption = "Free app", IsFree = true }, APIManagerDBDAL.APPTYPE_LOCAL, out errMsg);
-                APILicenseManager.LicenseServerURL = server.IniParam.AppServerIP + "/api/portal.do"; // loopback port nothing listens on
-                server.Start();
-
-                APILicenseManager.DownLoadAloneAppCodes("S1S006S001");
-                APILicenseManager.DownLoadFreeAppCodes("S1S006S001");
-                APILicenseManager.DownLoadSysAppCodes("S1S006S001");
-                Dictionary<string, int> leaveDays;
-                bool needRefresh;
-                server.Switch.CheckAPIListLicense("S1S006S001", "", "SNO", "SOFT", System.DateTime.Now, out leaveDays, out needRefresh);
-                server.Switch.StartUser(server.IniParam, out errMsg);
-
-                Assert.True(needRefresh);
+                Assert.True(StartWithRefusingLicenceHost(server));
                 string body = HttpUtility.UrlEncode("{\"BizData\":{\"Data\":\"x\"},\"AuthData\":{\"EID\":\"E1\",\"IsEncrypt\":\"n\"}}");
                 JObject paid = JObject.Parse(server.Post("/App100001/paid/EchoController/Hello", body));
                 Assert.Equal("4004", (string)paid["Result"]);
@@ -106,17 +115,7 @@ namespace WebAPI.Tests
             using (TestServer server = new TestServer(new Dictionary<string, string> { { "App100001", "paid" } }))
             {
                 System.IO.File.WriteAllText(server.SysPath + "kismobplatform.db", "not a database");
-                APILicenseManager.LicenseServerURL = server.IniParam.AppServerIP + "/api/portal.do"; // loopback port nothing listens on
-                server.Start();
-
-                APILicenseManager.DownLoadAloneAppCodes("S1S006S001");
-                APILicenseManager.DownLoadFreeAppCodes("S1S006S001");
-                APILicenseManager.DownLoadSysAppCodes("S1S006S001");
-                Dictionary<string, int> leaveDays;
-                bool needRefresh;
-                server.Switch.CheckAPIListLicense("S1S006S001", "", "SNO", "SOFT", System.DateTime.Now, out leaveDays, out needRefresh);
-                string errMsg;
-                server.Switch.StartUser(server.IniParam, out errMsg);
+                StartWithRefusingLicenceHost(server);
 
                 Assert.False(APIManagerEnter.IsSingleAppStart("S1S006S001", "App100001"));
                 string body = HttpUtility.UrlEncode("{\"BizData\":{\"Data\":\"x\"},\"AuthData\":{\"EID\":\"E1\",\"IsEncrypt\":\"n\"}}");

@@ -68,34 +68,12 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
 
         public string ReadShieldValue(ReadWriteType rwType, out string msg)
         {
-            msg = string.Empty;
-            int bufLen;
-            int offSet;
-            KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
-            byte[] data;
-            SoftET199 et199 = new SoftET199();
-            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyRead(offSet, bufLen, out data))
-            {
-                msg = "飞天安全锁读取数据失败";
-                return "";
-            }
-            return System.Text.Encoding.Default.GetString(data);
+            return Read(rwType, 0, "飞天安全锁读取数据失败", out msg);
         }
 
         public bool WriteShieldValue(ReadWriteType rwType, string shieldValue, out string msg)
         {
-            msg = string.Empty;
-            int bufLen;
-            int offSet;
-            KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
-            byte[] data = System.Text.Encoding.Default.GetBytes(shieldValue);
-            SoftET199 et199 = new SoftET199();
-            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyWrite(offSet, data))
-            {
-                msg = "飞天安全锁写入数据失败";
-                return false;
-            }
-            return true;
+            return Write(rwType, shieldValue, "飞天安全锁写入数据失败", out msg);
         }
 
         public string ReadShieldLicValue(ReadWriteType rwType, out string msg)
@@ -107,34 +85,51 @@ namespace Kingdee.DRAVEZA.MobWeb.ServerManager
                 msg = "飞天安全锁里没有发现License信息";
                 return "";
             }
-            int bufLen;
-            int offSet;
-            KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
-            byte[] data;
-            SoftET199 et199 = new SoftET199();
-            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyRead(offSet, length, out data))
-            {
-                msg = "飞天安全锁读取License失败";
-                return "";
-            }
-            return System.Text.Encoding.Default.GetString(data);
+            return Read(rwType, length, "飞天安全锁读取License失败", out msg);
         }
 
         public bool WriteShieldLicValue(ReadWriteType rwType, string licValue, out string msg)
+        {
+            if (!Write(rwType, licValue, "飞天安全锁写入License失败", out msg))
+            {
+                return false;
+            }
+            //记录License的字节数
+            return WriteShieldValue(ReadWriteType.LicenseLen, System.Text.Encoding.Default.GetByteCount(licValue).ToString(), out msg);
+        }
+
+        /// <summary>
+        /// 读取数据区的一项；length 为 0 时按该项的长度读取
+        /// </summary>
+        private static string Read(ReadWriteType rwType, int length, string failMsg, out string msg)
         {
             msg = string.Empty;
             int bufLen;
             int offSet;
             KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
-            byte[] data = System.Text.Encoding.Default.GetBytes(licValue);
+            byte[] data;
             SoftET199 et199 = new SoftET199();
-            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyWrite(offSet, data))
+            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyRead(offSet, length > 0 ? length : bufLen, out data))
             {
-                msg = "飞天安全锁写入License失败";
+                msg = failMsg;
+                return "";
+            }
+            return System.Text.Encoding.Default.GetString(data);
+        }
+
+        private static bool Write(ReadWriteType rwType, string value, string failMsg, out string msg)
+        {
+            msg = string.Empty;
+            int bufLen;
+            int offSet;
+            KeyShieldController.GetBufferLenAndOffSet(rwType, out bufLen, out offSet);
+            SoftET199 et199 = new SoftET199();
+            if (!et199.HardwareKeyOpen(false) || !et199.HardwareKeyWrite(offSet, System.Text.Encoding.Default.GetBytes(value)))
+            {
+                msg = failMsg;
                 return false;
             }
-            //记录License的字节数
-            return WriteShieldValue(ReadWriteType.LicenseLen, data.Length.ToString(), out msg);
+            return true;
         }
         #endregion
     }

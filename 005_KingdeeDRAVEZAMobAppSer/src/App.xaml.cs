@@ -419,6 +419,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 System.Diagnostics.ProcessStartInfo processInfo = new System.Diagnostics.ProcessStartInfo(System.Reflection.Assembly.GetExecutingAssembly().CodeBase);
                 processInfo.UseShellExecute = true;
                 processInfo.Verb = "runas";//以管理员身份启动
+                processInfo.Arguments = GUtility.IsAutoLogin ? "/h" : string.Empty;
                 System.Diagnostics.Process.Start(processInfo);
                 Environment.Exit(0);
             }

@@ -114,7 +114,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
         }
         /// <summary>
-        /// Service start and update flags raise no change event; views must rebind to see them.
+        /// Service start and update flags raise a change event when they change.
         /// </summary>
         public bool IsServiceStarted
         {
@@ -124,6 +124,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 if (m_IsServiceStarted != value)
                 {
                     m_IsServiceStarted = value;
+                    RaisePropertyChanged("IsServiceStarted");
                 }
             }
         }
@@ -138,6 +139,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 if (m_IsServiceUpdate != value)
                 {
                     m_IsServiceUpdate = value;
+                    RaisePropertyChanged("IsServiceUpdate");
                 }
             }
         }

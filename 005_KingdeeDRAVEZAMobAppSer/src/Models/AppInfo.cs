@@ -253,13 +253,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.Models
             {
                 return m_IsServiceStarted;
             }
-            // This setter raises no PropertyChanged. A UI bound to IsServiceStarted will not
-            // refresh when it changes after binding.
             set
             {
                 if(m_IsServiceStarted != value)
                 {
                     m_IsServiceStarted = value;
+                    base.RaisePropertyChanged("IsServiceStarted");
                 }
             }
         }
@@ -292,13 +291,12 @@ namespace Kingdee.DRAVEZA.MobAppSer.Models
             {
                 return m_IsServiceUpdate;
             }
-            // This setter raises no change notification either, so bound views see only the value
-            // present when binding occurred.
             set
             {
                 if(m_IsServiceUpdate!=value)
                 {
                     m_IsServiceUpdate = value;
+                    base.RaisePropertyChanged("IsServiceUpdate");
                 }
             }
         }

@@ -430,7 +430,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                     // passed to the page as addApp calls.
                     if (allGroupCodes.ContainsKey(item.Key) && allGroupCodes[item.Key] != null && allGroupCodes[item.Key] == "")
                     {
-                        allGroupCodes[appCode] = "123";
+                        allGroupCodes[item.Key] = "123";
                         ExecJsScript("addApp('" + JsStr(item.Key.ToString()) + "')");
                     }
                 }

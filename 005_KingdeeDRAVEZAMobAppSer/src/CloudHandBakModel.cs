@@ -224,9 +224,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             this.ClosingCommand = new RelayCommand(() => Closing());
 
-            // CanExecute runs the full validation, which can show message boxes whenever the
-            // command manager re-queries it.
-            this.StartCloudBKCommand = new RelayCommand(() => StartCloudBK(), () => CheckStartUpload());
+            // The full validation, which can show message boxes, runs only when the command is
+            // executed.
+            this.StartCloudBKCommand = new RelayCommand(() => StartCloudBK());
         }
 
         /// <summary>
@@ -322,6 +322,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 bkWorker.ReportProgress(0);
 
                 GUtility.WriteSerLog(GUtility.DisText(181) + ex.Message + " " + ex.Source);//备份文件失败
+                GUtility.ShowErrorMessage(GUtility.DisText(181) + ex.Message);
                 GUtility.WriteServerMgLog("CloudBackup Fail:" + ex.Message);
             }
         }

@@ -56,8 +56,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         }
         public string UserID { get; set; }
         /// <summary>
-        /// Raises "UserName", not "AcctUserName", so bindings to this property are not refreshed by
-        /// that event.
+        /// Raises "AcctUserName", so bindings to this property are refreshed by that event.
         /// </summary>
         public string AcctUserName
         {
@@ -67,7 +66,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 if (m_UserName != value)
                 {
                     m_UserName = value;
-                    RaisePropertyChanged("UserName");
+                    RaisePropertyChanged("AcctUserName");
                 }
             }
         }

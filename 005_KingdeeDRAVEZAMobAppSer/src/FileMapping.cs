@@ -41,6 +41,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
         public static extern IntPtr CreateFileMapping(int hFile, IntPtr lpAttributes,
            uint flProtect, uint dwMaximumSizeHigh, uint dwMaximumSizeLow,
            string lpName);
+        [DllImport("Kernel32.dll", EntryPoint = "CreateFileMapping")]
+        private static extern IntPtr CreateFileMappingPtr(IntPtr hFile, IntPtr lpAttributes,
+           uint flProtect, uint dwMaximumSizeHigh, uint dwMaximumSizeLow,
+           string lpName);
         [DllImport("Kernel32.dll", EntryPoint = "OpenFileMapping")]
         public static extern IntPtr OpenFileMapping(uint dwDesiredAccess, [
            MarshalAs(UnmanagedType.Bool)] bool bInheritHandle, string lpName);
@@ -93,7 +97,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 /// 文件映射对象的大小，而且还应确定你想让内存映射文件占用多少物
                 /// 理存储器（物理存储器或 RAM）。
                 /// </summary>
-                m_iPtrMapingHwnd = CreateFileMapping(INVALID_HANDLE_VALUE, iIntPtrNULL, PAGE_READWRITE, 0x00000000, m_iNumberBytesMap, strTitle);
+                m_iPtrMapingHwnd = CreateFileMappingPtr(new IntPtr(INVALID_HANDLE_VALUE), iIntPtrNULL, PAGE_READWRITE, 0x00000000, m_iNumberBytesMap, strTitle);
             }
 
             /**//// <summary>

@@ -865,9 +865,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
             if (Application.Current.MainWindow == null)
                 return;
 
-            // The window is made visible only when it was Collapsed; a Hidden window, as left by
-            // OnClosing, is restored only in state and taskbar.
-            if (System.Windows.Application.Current.MainWindow.Visibility == Visibility.Collapsed)
+            // The window is made visible when it was Collapsed or Hidden, as left by OnClosing or
+            // HIDE_MAIN.
+            if (System.Windows.Application.Current.MainWindow.Visibility != Visibility.Visible)
             {
                 System.Windows.Application.Current.MainWindow.Visibility = Visibility.Visible;
                 string needActivePwd = PubDBDAL.GetDictionaryFromDB("NeedActivePwd");

@@ -83,8 +83,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 Application.Current.MainWindow.WindowState = WindowState.Normal;
             }
             // The activation password prompt appears only when the window becomes visible again
-            // from the collapsed state and the NeedActivePwd setting is exactly "1".
-            if (Application.Current.MainWindow.Visibility == Visibility.Collapsed)
+            // from the collapsed or hidden state and the NeedActivePwd setting is exactly "1".
+            if (Application.Current.MainWindow.Visibility != Visibility.Visible)
             {
                 Application.Current.MainWindow.Visibility = Visibility.Visible;
 

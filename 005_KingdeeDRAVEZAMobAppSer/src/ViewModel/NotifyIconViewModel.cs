@@ -48,10 +48,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                                 {
                                     if (Application.Current.MainWindow.WindowState == WindowState.Minimized)
                                         Application.Current.MainWindow.WindowState = WindowState.Normal;
-                                    if (Application.Current.MainWindow.Visibility == Visibility.Collapsed)
+                                    if (Application.Current.MainWindow.Visibility != Visibility.Visible)
                                     {
                                         Application.Current.MainWindow.Visibility = Visibility.Visible;
-                                        // This flag is read only when a collapsed window is
+                                        // This flag is read only when a collapsed or hidden window is
                                         // revealed. Only the exact value "1" raises
                                         // SHOW_ACTIVEPWD; a null or empty value skips it.
                                         string activePwd = KISManagerPubDBDAL.GetDictionaryFromDB("NeedActivePwd");

@@ -536,9 +536,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
             StringBuilder sb = new StringBuilder(this.YearPeriod);
             sb.Append(m_lastselectyear);
             sb.Append(":");
+            DateTime dt;
             for (int i = 0; i < PeriodList.Count; i++)
             {
-                sb.Append(PeriodList[i].DateTo.ToString());
+                sb.Append(DateTime.TryParse(PeriodList[i].DateTo, out dt) ? dt.ToString("yyyy-MM-dd") : PeriodList[i].DateTo);
                 sb.Append(",");
             }
             this.YearPeriod = sb.ToString();
@@ -815,7 +816,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 // changes the object held by the old PeriodList. Later slots get new objects.
                 periodlist.AddRange(this.PeriodList);
 
-                periodlist[ifrom - 1].DateTo = sdate;
+                periodlist[ifrom - 1].DateTo = dtFrom.ToString("yyyy-MM-dd");
 
                 for (int i = ifrom + 1; i <= m_PeriodCount; i++)
                 {

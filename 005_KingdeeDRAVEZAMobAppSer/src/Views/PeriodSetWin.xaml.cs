@@ -141,7 +141,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             // removing dashes "2012-01-31" contributes "0131", so twelve periods give a
             // 48-character string.
             foreach (PeriodDateList dInfo in lstDate)
-                dateinfo += dInfo.DateTo.Substring(5);
+            {
+                DateTime dt;
+                dateinfo += DateTime.TryParse(dInfo.DateTo, out dt) ? dt.ToString("MM-dd") : dInfo.DateTo.Substring(5);
+            }
 
             dateinfo = dateinfo.Replace("-", "");
             bClosed = true;

@@ -170,6 +170,14 @@ namespace Kingdee.DRAVEZA.MobAppSer
         }
         private void LoginingBackMethod(IAsyncResult ar)
         {
+            try
+            {
+                ((AsyncSelOrging)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                GUtility.WriteSerLog(GUtility.DisText(484) + ex.Message);//"获取账套产品订购列表出错："
+            }
             SelectComfirm();
         }
 

@@ -1773,7 +1773,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
         internal static void SetSysProgressID(string setID)
         {
             //写注册表
-            RegistryKey tm = Registry.LocalMachine.OpenSubKey(@"Software\SmartApp", true);
+            RegistryKey tm = Registry.LocalMachine.OpenSubKey(@"Software\SmartApp", false);
             if (tm == null)
                 return;
 

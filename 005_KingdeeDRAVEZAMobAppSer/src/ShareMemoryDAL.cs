@@ -199,8 +199,8 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private static string WisdomInstallPath()
         {
             string path = string.Empty;
-            // The key is opened writable although only read, which needs write access to HKLM.
-            RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\SmartApp", true);
+            // The key is opened read-only, since it is only read.
+            RegistryKey rk = Registry.LocalMachine.OpenSubKey(@"Software\SmartApp", false);
             if (rk == null)
             {
                 return "";

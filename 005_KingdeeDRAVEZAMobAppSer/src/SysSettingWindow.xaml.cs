@@ -112,11 +112,11 @@ namespace Kingdee.DRAVEZA.MobAppSer
             }
 
             //K/3直通车版特殊处理,启用仓库密码由用户所指定;
-            if (this.chkClientCKPWD.IsChecked.Value)
+            if (GUtility.KISProductID == "S1S052S002" && this.chkClientCKPWD.IsChecked.Value)
             {
                 GUtility.BizExtend.SetBizClientCKPwdParam(1);
             }
-            else
+            else if (GUtility.KISProductID == "S1S052S002")
             {
                 GUtility.BizExtend.SetBizClientCKPwdParam(0);
             }

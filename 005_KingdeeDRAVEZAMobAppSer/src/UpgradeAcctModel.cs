@@ -249,13 +249,15 @@ namespace Kingdee.DRAVEZA.MobAppSer
             try
             {
                 // The worker is passed in so UpgradeAcct can report progress; a thrown exception
-                // is caught here, so e.Error stays null and bOK keeps its last value.
+                // is caught here, so e.Error stays null and bOK is set to false.
                 bOK = GUtility.BizExtend.UpgradeAcct(m_AcctID, m_AcctNum, m_Ver, bkWorker,out smsg);
             }
 
             catch (Exception ex)
             {
                 pgVisible = Visibility.Hidden;
+                bOK = false;
+                smsg = ex.Message;
                 Tips = GUtility.DisText("系统升级失败：") + ex.Message.ToString();
             }
 

@@ -115,8 +115,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         private bool CallAsyncCheckving()
         {
             AsyncChecking work = Checking;
-            // The delegate is passed as state but EndInvoke is never called, so any exception from
-            // Checking is not rethrown here.
+            // The delegate is passed as state so the callback can call EndInvoke and report any
+            // exception from Checking.
             work.BeginInvoke(CheckEIDBackMethod, work);
             return true;
         }
@@ -129,6 +129,14 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             //完成后的回调
 
             ViewModelHelper.SendOpMessage("HIDE_CHECKEID_LOADING");
+            try
+            {
+                ((AsyncChecking)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                GUtility.ShowErrorMessage(ex.Message);
+            }
         }
         /// <summary>
         /// Runs off the UI thread. Message receivers that touch the UI must marshal through their

@@ -98,6 +98,15 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private void CreatingingBackMethod(IAsyncResult ar)
         {
             GUtility.SendOpMessage("HIDE_LOADING");
+            try
+            {
+                ((AsyncDealCommonVoid)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                GUtility.WriteSerLog(ex.ToString());
+                GUtility.ShowErrorMessage(ex.Message);
+            }
         }
 
         private void Creating()

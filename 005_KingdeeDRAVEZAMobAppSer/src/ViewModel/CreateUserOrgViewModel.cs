@@ -112,6 +112,15 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // Runs when Creating returns, whether it succeeded, was cancelled at the prompt, or
             // failed. The loading indicator is therefore hidden in every case.
             ViewModelHelper.SendOpMessage("HIDE_LOADING");
+            try
+            {
+                ((AsyncCreating)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                FileOperatorDAL.WriteManageLog(ex.ToString());
+                GUtility.ShowOKMessage(ex.Message);
+            }
         }
         private void Creating()
         {

@@ -366,11 +366,15 @@ namespace Kingdee.DRAVEZA.MobAppSer
             string errMsg = GUtility.DisText(204);
             try
             {
-                OpenFileDialog openFileDialog1 = new OpenFileDialog();
-                openFileDialog1.Title = GUtility.DisText(205);
-                openFileDialog1.DefaultExt = ".dat";
-                openFileDialog1.Filter = "dat file|*.dat";
-                bool? result = openFileDialog1.ShowDialog();
+                OpenFileDialog openFileDialog1 = null;
+                bool? result = Application.Current.Dispatcher.Invoke(new Func<bool?>(() =>
+                {
+                    openFileDialog1 = new OpenFileDialog();
+                    openFileDialog1.Title = GUtility.DisText(205);
+                    openFileDialog1.DefaultExt = ".dat";
+                    openFileDialog1.Filter = "dat file|*.dat";
+                    return openFileDialog1.ShowDialog(Application.Current.MainWindow);
+                }));
 
                 if (result == true && !string.IsNullOrEmpty(openFileDialog1.FileName))
                 {

@@ -319,13 +319,18 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             try
             {
 
-                Microsoft.Win32.OpenFileDialog OpenFileDlg = new Microsoft.Win32.OpenFileDialog();
-                OpenFileDlg.Title = "请选择需要引入的文件";
-                OpenFileDlg.DefaultExt = ".dat";
-                OpenFileDlg.Filter = "dat file|*.dat";
+                Microsoft.Win32.OpenFileDialog OpenFileDlg = null;
+                bool? dlgResult = (bool?)Application.Current.Dispatcher.Invoke(new Func<bool?>(() =>
+                {
+                    OpenFileDlg = new Microsoft.Win32.OpenFileDialog();
+                    OpenFileDlg.Title = "请选择需要引入的文件";
+                    OpenFileDlg.DefaultExt = ".dat";
+                    OpenFileDlg.Filter = "dat file|*.dat";
+                    return OpenFileDlg.ShowDialog(Application.Current.MainWindow);
+                }));
                 // Cancelling the dialog or choosing no file returns false without showing the
                 // loading overlay.
-                if (OpenFileDlg.ShowDialog() == true && !string.IsNullOrEmpty(OpenFileDlg.FileName))
+                if (dlgResult == true && !string.IsNullOrEmpty(OpenFileDlg.FileName))
                 {
                     //提示正在导入许可
                     ViewModelHelper.SendOpMessage("", ViewModelMesAL.SHOW_MAINLOADING);
@@ -2226,6 +2231,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
         private ObservableCollection<AcctManInfo> m_AcctManInfoList = new ObservableCollection<AcctManInfo>();
         private ObservableCollection<AcctManInfo> m_AcctAutoList = new ObservableCollection<AcctManInfo>();
         private System.Windows.Threading.DispatcherTimer autoBackupAcctTimer;
+        private DateTime m_LastAutoBackupTick = System.DateTime.Now;
         public ObservableCollection<AcctManInfo> AcctManInfoList
         {
             get { return m_AcctManInfoList; }
@@ -2559,15 +2565,23 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             try
             {
                 if (m_AcctAutoList == null) return;
+                DateTime now = System.DateTime.Now;
+                DateTime lastTick = m_LastAutoBackupTick;
+                m_LastAutoBackupTick = now;
+                TimeSpan happenTime;
                 foreach (AcctManInfo info in m_AcctAutoList)
                 {
-                    // Backups fire when HH:mm:ss matches exactly. The 1-second timer makes this
-                    // roughly once per scheduled time, but a tick delayed past that second skips
-                    // the backup for that day.
-                    if (info.HappenTime == System.DateTime.Now.ToString("HH:mm:ss"))
+                    // Backups fire when the scheduled HH:mm:ss falls after the previous tick and
+                    // no later than this one, so a delayed tick still runs that day's backup once.
+                    if (TimeSpan.TryParseExact(info.HappenTime, @"hh\:mm\:ss", null, out happenTime))
                     {
-                        strParam = Newtonsoft.Json.JsonConvert.SerializeObject(info);
-                        GUtility.PlatBizExtend.AutoBakUpDB(strParam, ref strErr);
+                        DateTime scheduled = now.Date + happenTime;
+                        if (scheduled > now) scheduled = scheduled.AddDays(-1);
+                        if (scheduled > lastTick)
+                        {
+                            strParam = Newtonsoft.Json.JsonConvert.SerializeObject(info);
+                            GUtility.PlatBizExtend.AutoBakUpDB(strParam, ref strErr);
+                        }
                     }
                 }
             }
@@ -2604,12 +2618,17 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     autoBackupAcctTimer = new System.Windows.Threading.DispatcherTimer();
                     autoBackupAcctTimer.Interval = TimeSpan.FromSeconds(1);
                     autoBackupAcctTimer.Tick += new EventHandler(AutoBackupAcctTimer_Tick);
+                    m_LastAutoBackupTick = System.DateTime.Now;
                     autoBackupAcctTimer.IsEnabled = true;
                     autoBackupAcctTimer.Start();
                 }
                 else
                 {
-                    if (!autoBackupAcctTimer.IsEnabled) autoBackupAcctTimer.IsEnabled = true;
+                    if (!autoBackupAcctTimer.IsEnabled)
+                    {
+                        m_LastAutoBackupTick = System.DateTime.Now;
+                        autoBackupAcctTimer.IsEnabled = true;
+                    }
                 }
             }
             else

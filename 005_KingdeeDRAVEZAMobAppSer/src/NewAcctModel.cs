@@ -969,9 +969,10 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 GUtility.WriteServerMgLog("Fail New Acct");
                 return false;
             }
-            // The scale must be 0 to 4 inclusive. IsNumberic above ensures the value is digits,
-            // though very long values still overflow int.Parse.
-            if (int.Parse(tempStr) < 0 || int.Parse(tempStr) > 4)
+            // The scale must be 0 to 4 inclusive. IsNumberic above ensures the value is digits; a
+            // value too long for int is reported as out of range.
+            int scale;
+            if (!int.TryParse(tempStr, out scale) || scale < 0 || scale > 4)
             {
                 smsg = GUtility.DisText(407);
                 GUtility.WriteServerMgLog("Fail New Acct");

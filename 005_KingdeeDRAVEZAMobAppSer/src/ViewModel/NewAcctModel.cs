@@ -1043,8 +1043,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
 
             // The scale has already been shown to be all digits, so only the range matters here.
             // The check accepts 0 to 4, for example "2" passes and "5" fails. A digit string too
-            // long for int makes int.Parse throw out of this method.
-            if (int.Parse(CurrencyScale) < 0 || int.Parse(CurrencyScale) > 4)
+            // long for int is reported as out of range.
+            int scale;
+            if (!int.TryParse(CurrencyScale, out scale) || scale < 0 || scale > 4)
             {
                 smsg = "本位币小数位只能是0-4之间的数字。";
                 GUtility.WriteServerMgLog("Fail New Acct");

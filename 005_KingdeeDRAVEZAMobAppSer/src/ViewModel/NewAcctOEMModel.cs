@@ -860,8 +860,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 return false;
             }
             // IsNumberic has already ensured the text is all digits. char.IsDigit also accepts
-            // non-ASCII digits, which int.Parse may reject.
-            if (int.Parse(CurrencyScale) < 0 || int.Parse(CurrencyScale) > 4)
+            // non-ASCII digits, which int.TryParse rejects, so such text fails this check too.
+            int scale;
+            if (!int.TryParse(CurrencyScale, out scale) || scale < 0 || scale > 4)
             {
                 smsg = "本位币小数位只能是0-4之间的数字。";
                 GUtility.WriteServerMgLog("Fail New Acct");

@@ -221,14 +221,23 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                     return;
                 }
                 string aProcessName = "KICMain";
-                // Every running KICMain process is killed, including other users' sessions on the
-                // machine, before the new client starts.
+                // Every running KICMain process that can be ended is killed before the new client
+                // starts. A process that cannot be ended, such as another user's, is logged and skipped.
                 Process[] Pro = Process.GetProcesses();
                 foreach (Process p in Pro)
                 {
                     string aT = p.ProcessName;
                     if (aT == aProcessName)
-                        p.Kill();
+                    {
+                        try
+                        {
+                            p.Kill();
+                        }
+                        catch (Exception ex)
+                        {
+                            FileOperatorDAL.WriteManageLog("结束KICMain进程异常：" + ex.Message);
+                        }
+                    }
                 }
                 // This pause gives the killed processes time to exit before the new instance
                 // starts. It blocks the UI thread for 2 seconds.

@@ -349,6 +349,15 @@ namespace Kingdee.DRAVEZA.MobAppSer
         private void ActvingBackMethod(IAsyncResult ar)
         {
             GUtility.SendOpMessage("PRODUCT_ACTIVE_FINISH");
+            try
+            {
+                ((AsyncDealCommonVoid)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                GUtility.WriteSerLog(GUtility.DisText(424) + ex.Message);//"激活失败："
+                GUtility.ShowErrorMessage(GUtility.DisText(424), ex.Message);//"激活失败。"
+            }
         }
 
         /// <summary>

@@ -220,7 +220,15 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             // This runs on a worker thread; the message receiver must marshal to the UI thread
             // itself.
             ViewModelHelper.SendOpMessage("HIDE_ACTIVE_LOADING");
-            
+            try
+            {
+                ((AsyncActving)ar.AsyncState).EndInvoke(ar);
+            }
+            catch (Exception ex)
+            {
+                FileOperatorDAL.WriteManageLog("激活失败：" + ex.Message);
+                GUtility.ShowErrorMessage("激活失败！", ex.Message);
+            }
         }
         /// <summary>
         /// 激活操作

@@ -231,8 +231,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             }
             catch (Exception ex)
             {
-                // An exception is caught here, so e.Error stays null and bOK keeps its previous
-                // value. Completion then follows the bOK branch.
+                // An exception is caught here, so e.Error stays null and bOK is set to false.
+                // Completion then follows the bOK branch.
+                bOK = false;
+                smsg = ex.Message;
                 pgVisible = Visibility.Hidden;
                 Tips = "升级账套失败：" + ex.Message.ToString();
             }

@@ -36,10 +36,10 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             else
                 chkRemLoginPWD.IsChecked = true;
 
-            // A null from the lookup throws here, because ToLower is called on it when it is not
-            // "0". Only "0" or "false" (any case) turn the check off.
+            // A null from the lookup leaves the check on. Only "0" or "false" (any case) turn the
+            // check off.
             string strCheckShield = KISManagerPubDBDAL.GetDictionaryFromDB("CheckShield");
-            if (strCheckShield == "0" || strCheckShield.ToLower() == "false")
+            if (strCheckShield == "0" || (strCheckShield != null && strCheckShield.ToLower() == "false"))
                 chkShield.IsChecked = false;
             else
                 chkShield.IsChecked = true;

@@ -99,15 +99,23 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
                                                         tviBytlevel3.Header = ess;
                                                         tviBytlevel2.Items.Add(tviBytlevel3);
                                                     }
-                                                    // Every 8-digit row is consumed here even when it
-                                                    // does not match, so an orphan level-three row is
-                                                    // skipped rather than shown.
-                                                    index++;
                                                 }
+                                                // Every row longer than 6 digits is consumed here even
+                                                // when it is not a matching level-three row, so an orphan
+                                                // row is skipped rather than shown.
+                                                if (Listauxproperty[(index + 1)]["facctid"].ToString().Length > 6) index++;
                                             }
                                             while ((index + 1) < Listauxproperty.Count && Listauxproperty[(index + 1)]["facctid"].ToString().Length > 6);
                                         }
                                     }
+                                    else
+                                    {
+                                        break;
+                                    }
+                                }
+                                else
+                                {
+                                    break;
                                 }
                             }
                             while ((index + 1) < Listauxproperty.Count && Listauxproperty[(index + 1)]["facctid"].ToString().Length > 4);

@@ -87,7 +87,11 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
 
                                                      Update t_User Set FUserTypeID=0 where FUserID=@NewUserId
                                                 end ";
-                    dbrunner.ExecuteSQL(sql, false);
+                    if (!dbrunner.ExecuteSQL(sql, false))
+                    {
+                        smsg = "同步管理员出错";
+                        return false;
+                    }
 
                 }
                 CreateAcctProcedure(out smsg);
@@ -331,7 +335,10 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                         {
                             if (obj.IsAdmin)
                             {
-                                SynAdmin(sdbnum, obj.UserName, obj.Password, true, out smsg);
+                                if (!SynAdmin(sdbnum, obj.UserName, obj.Password, true, out smsg))
+                                {
+                                    return false;
+                                }
                             }
                             else
                             {
@@ -483,6 +490,15 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
                     }
                 }
                 sr.Close();
+                if (sql.Trim() != "")
+                {
+                    if (!dbrunner.ExecuteSQL(sql, true))
+                    {
+                        smsg = "执行脚本出错";
+                        return false;
+                    }
+                    smsg = smsg + sql + "\r\n语句成功执行\r\n                                ";
+                }
                 return true;
             }
             catch (Exception er)

@@ -418,9 +418,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {
                     return "";
                 }
-                // Opens the key with write access; a missing key makes GetValue throw, which the
-                // catch turns into "".
-                RegistryKey HKLMSMSoftware = Registry.LocalMachine.OpenSubKey(strRegPath, true);
+                // Opens the key read-only; a missing key makes GetValue throw, which the catch
+                // turns into "".
+                RegistryKey HKLMSMSoftware = Registry.LocalMachine.OpenSubKey(strRegPath, false);
                 Object strPath = HKLMSMSoftware.GetValue("Path");
                 if (strPath != null)
                 {

@@ -691,9 +691,9 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {
                     return "";
                 }
-                // Opened writable, which needs write rights on HKLM; a missing key returns null,
-                // and the following GetValue then throws into the catch below, giving "".
-                RegistryKey HKLMSMSoftware = Registry.LocalMachine.OpenSubKey(strRegPath, true);
+                // Opened read-only; a missing key returns null, and the following GetValue then
+                // throws into the catch below, giving "".
+                RegistryKey HKLMSMSoftware = Registry.LocalMachine.OpenSubKey(strRegPath, false);
                 Object strPath = HKLMSMSoftware.GetValue("Path");
                 if (strPath != null)
                 {

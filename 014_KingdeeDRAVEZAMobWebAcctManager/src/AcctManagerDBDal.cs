@@ -435,7 +435,7 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
 				case COM_INSTALL_DIR.CID_PRIVATE:
 					string strRegPath = GetRegPath();
 					string subKey = @strRegPath;
-					Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, true);
+					Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(subKey, false);
 					if (rk == null)
 						return "";
 					return Convert.ToString(rk.GetValue("Path"));
@@ -445,7 +445,9 @@ namespace Kingdee.DRAVEZA.MobWeb.AcctManager
 
 		public string GetRegInstallPath()
 		{
-			Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(GetRegPath(), true);
+			Microsoft.Win32.RegistryKey rk = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(GetRegPath(), false);
+			if (rk == null)
+				return "";
 			return Convert.ToString(rk.GetValue("Path"));
 		}
 

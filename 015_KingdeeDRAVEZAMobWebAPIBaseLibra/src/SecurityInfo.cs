@@ -147,7 +147,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIBaseLibrary
             }
             catch
             {
-                return result;
+                throw;
             }
         }
 

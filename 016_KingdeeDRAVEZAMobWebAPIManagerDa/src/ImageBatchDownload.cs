@@ -79,6 +79,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                     try
                     {
                         iconFileInfo.Delete();
+                        client.DownloadFileAsync(new Uri(synFileInfo.ImageURL), directory + "\\logo.png", synFileInfo);
                     }
                     catch
                     {
@@ -117,6 +118,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL
                         try
                         {
                             iconFileInfo.Delete();
+                            client.DownloadFileAsync(new Uri(synFileInfo.ImageURL), directory + "\\logo.png", synFileInfo);
                         }
                         catch
                         {

@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Net;
 using System.Text;
+using System.Threading;
 using System.Web;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DataDAL;
 using Kingdee.DRAVEZA.MobWeb.APIManager.DBDAL;
@@ -28,12 +30,21 @@ namespace WebAPI.Tests
             {
                 store.Files["VersionModify4.xml"] = Encoding.UTF8.GetBytes("<response><lastModifyTime>2026-12-01 10:00:00</lastModifyTime><xmlUrl>" + store.Url + "AppInforList.xml</xmlUrl></response>");
                 store.Files["AppInforList.xml"] = Encoding.UTF8.GetBytes("<response><apps><mainservice><appName>Store app</appName><appCode>App100005</appCode><version>1.0</version>"
+                    + "<appLogo><appproperty><value>" + store.Url + "logo.png</value></appproperty></appLogo>"
                     + "<isFree>true</isFree><appType>2</appType><billPluginApp><url>" + store.Url + "App100005.zip</url></billPluginApp></mainservice></apps></response>");
+                store.Files["logo.png"] = new byte[] { 2, 2, 2 };
                 APIManagerEnter.AppListURL = store.Url + "VersionModify4.xml";
                 string errMsg;
+                string logo = Path.Combine(server.SysPath, "AppService", "App100005", "logo.png");
+                Directory.CreateDirectory(Path.GetDirectoryName(logo));
+                File.WriteAllBytes(logo, new byte[] { 1 });
 
                 List<StoreAppInfor> appList, storeList;
                 Assert.True(APIManagerEnter.DownLoadAllAppInfors("T1", "P1", ProductId, "6.0", "1", out appList, out storeList, out errMsg), errMsg);
+                // the store's logo replaces the one already there
+                for (int i = 0; i < 50 && !(File.Exists(logo) && new FileInfo(logo).Length == 3); i++)
+                    Thread.Sleep(100);
+                Assert.Equal(new byte[] { 2, 2, 2 }, File.ReadAllBytes(logo));
                 Assert.Equal("App100005", Assert.Single(appList).AppCode);
                 Assert.Equal(store.Url + "App100005.zip", APIManagerDBDAL.GetSingleStoreAppInfor("App100005", ProductId).ReleDownloadURL);
                 Assert.True(APIManagerEnter.PatchPushShowUnInstall(ProductId, appList, storeList, out errMsg), errMsg);

@@ -371,7 +371,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                     return true;//配置上允许连接本地服务器即验权模式
                 }
 
-                if (requestPath.Length > 0 && (requestPath.ToLower() == sysInfoDict["pcname"].ToLower() || sysInfoDict["localip"].ToLower().Contains(requestPath.ToLower())))
+                if (requestPath.Length > 0 && (requestPath.ToLower() == sysInfoDict["pcname"].ToLower() || ContainsAddress(sysInfoDict["localip"].ToLower(), requestPath.ToLower())))
                 {
                     return true;//访问请求和当前服务器一致的情况下不验证
                 }
@@ -436,6 +436,23 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                 errMsg = ex.Message;
                 return false;
             }
+        }
+
+        private static bool ContainsAddress(string addressList, string address)
+        {
+            int index = addressList.IndexOf(address, StringComparison.Ordinal);
+            while (index >= 0)
+            {
+                int end = index + address.Length;
+                bool startOk = index == 0 || !(char.IsLetterOrDigit(addressList[index - 1]) || addressList[index - 1] == '.' || addressList[index - 1] == ':' || addressList[index - 1] == '%');
+                bool endOk = end == addressList.Length || !(char.IsLetterOrDigit(addressList[end]) || addressList[end] == '.' || addressList[end] == ':' || addressList[end] == '%');
+                if (startOk && endOk)
+                {
+                    return true;
+                }
+                index = addressList.IndexOf(address, index + 1, StringComparison.Ordinal);
+            }
+            return false;
         }
 
         private static string GetClientAddress(HttpRequestMessage requestMsg)

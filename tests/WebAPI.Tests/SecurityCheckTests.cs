@@ -41,6 +41,7 @@ namespace WebAPI.Tests
         [InlineData("checks off", true, "")]
         [InlineData("server's own ip", true, "")]
         [InlineData("app route from another host", false, "非SSH通道")]
+        [InlineData("host whose ip is part of the server's", false, "非SSH通道")]
         [InlineData("no timestamp", false, "时间戳")]
         [InlineData("other EID", false, "企业不匹配")]
         [InlineData("stale timestamp", false, "超出有效范围")]
@@ -61,6 +62,7 @@ namespace WebAPI.Tests
                 case "checks off": info["checksecurity"] = "0"; auth = null; break;
                 case "server's own ip": info["localip"] = "10.20.30.40"; auth = null; isSSHAccess = true; break;
                 case "app route from another host": isSSHAccess = true; break;
+                case "host whose ip is part of the server's": info["localip"] = "10.20.30.40"; client = "10.20.30.4"; isSSHAccess = true; break;
                 case "no timestamp": auth.Timestamp = ""; break;
                 case "other EID": auth = Signed("E2", now, "K"); break;
                 case "stale timestamp": auth = Signed("E1", DateTime.Now.AddHours(-2).ToString("yyyy-MM-dd HH:mm:ss"), "K"); break;

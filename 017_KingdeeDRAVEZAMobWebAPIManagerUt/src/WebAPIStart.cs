@@ -151,8 +151,12 @@ namespace Kingdee.DRAVEZA.MobWeb.APIManager.Utility
                     System.Threading.Thread.Sleep(System.Threading.Timeout.Infinite);
                 }
             }
-            catch
+            catch (Exception e)
             {
+                if (!(e is System.Threading.ThreadAbortException))
+                {
+                    FileOperatorDAL.WriteManageLog("启动WebAPI服务失败：" + e.GetBaseException().Message);
+                }
             }
         }
 

@@ -62,8 +62,8 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
             if (string.IsNullOrEmpty(m_UEVer))
             {
                 // Reads the Version value from the product key under HKEY_LOCAL_MACHINE.
-                var resKey = Registry.LocalMachine.OpenSubKey(AcctHelper.C_UEVERKEY, true);
-                var oVer = resKey.GetValue("Version");
+                var resKey = Registry.LocalMachine.OpenSubKey(AcctHelper.C_UEVERKEY);
+                var oVer = resKey == null ? null : resKey.GetValue("Version");
 
                 if (oVer != null)
                 {
@@ -217,7 +217,7 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
 
             //帐套数据
             DataTable dt = new DataTable();
-            dt = AcctHelper.GetAcctsDataTable(out errMsg);
+            dt = AcctHelper.GetAcctsDataTable(out errMsg) ?? dt;
 
             foreach (DataRow item in dt.Rows)
             {

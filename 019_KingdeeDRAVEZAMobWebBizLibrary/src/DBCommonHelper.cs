@@ -65,10 +65,9 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
             // again on every call.
             if (String.IsNullOrEmpty(m_UEVer))
             {
-                // The key is opened writable although only read, which needs write access to HKLM;
-                // a missing key gives a null here and the next line throws.
-                var reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(DBCommonHelper.C_UEVERKEY, true);
-                var ver = reg.GetValue("Version");
+                // The key is opened read-only; a missing key gives a null here and no version.
+                var reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(DBCommonHelper.C_UEVERKEY);
+                var ver = reg == null ? null : reg.GetValue("Version");
                 if (ver != null)
                 {
                     m_UEVer = ver.ToString();
@@ -183,9 +182,9 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
         {
             errMsg = "";
             DataTable dt = new DataTable();
-            // The V3 path returns null when it fails, and then the loop below throws a
-            // NullReferenceException; the V2 path gives an empty table instead.
-            dt = GetAcctsDataTable(out errMsg);
+            // The V3 path returns null when it fails, which is replaced by an empty table with the
+            // reason left in errMsg; the V2 path gives an empty table itself.
+            dt = GetAcctsDataTable(out errMsg) ?? new DataTable();
             foreach (DataRow row in dt.Rows)
             {
                 // Stored V3 connection strings are encoded and must go through DecodeCnnStr; V2
@@ -367,8 +366,8 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                 case "S1S004S001":
                 case "S1S013S001":
                     {
-                        // If the query fails this gets null, and the foreach below throws.
-                        dt = GetOtherAcctList(productId, out errMsg);
+                        // If the query fails this gets an empty table, with the reason in errMsg.
+                        dt = GetOtherAcctList(productId, out errMsg) ?? new DataTable();
                         foreach (DataRow row in dt.Rows)
                         {
                             item = InitiaOtherAccountItem(productId, row);
@@ -512,9 +511,11 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                 bool isExistAcctCtrlUE = false;
                 string mastCnn=GetUEMasterDBConnectionStr(out isExistAcctCtrlUE);
                 UEPublicCnnStr = GetUEPublicConnectionStr(mastCnn);
-                // The file is written even when the string is empty, and an empty file keeps being
-                // read back as an empty string on later runs.
-                FileOperatorDAL.WriteFile(WebAPICommon.SYS_PATH + "\\" + UE_PUBLIC_DBCNNSTRING, UEPublicCnnStr);
+                // The file is written only when a server holding AcctCtlUE was found.
+                if (isExistAcctCtrlUE && !string.IsNullOrEmpty(UEPublicCnnStr))
+                {
+                    FileOperatorDAL.WriteFile(WebAPICommon.SYS_PATH + "\\" + UE_PUBLIC_DBCNNSTRING, UEPublicCnnStr);
+                }
             }
             return UEPublicCnnStr;
         }

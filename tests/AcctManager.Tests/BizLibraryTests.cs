@@ -32,6 +32,13 @@ namespace AcctManager.Tests
         }
 
         [Fact]
+        public void UEAccountWithoutAnInstalledUEHasNoConnection()
+        {
+            // no UE version key in the registry here, and no account control database to read
+            Assert.Equal("", Kingdee.DRAVEZA.MobWeb.BizLibrary.DBCommonHelper.GetBizDBCnnString("AIS1", "S1S011S001"));
+        }
+
+        [Fact]
         public void PlatformLogSendsEveryEntryDesEncoded()
         {
             int port = AcctServer.FreePort();

@@ -32,8 +32,8 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                     return sqlInstance;
                 }
                 string regKey = @"SOFTWARE\{0}Microsoft\Microsoft SQL Server";
-                // On a 64-bit OS the 32-bit registry view is read, through WOW6432Node, where the
-                // instances are expected to be registered.
+                // On a 64-bit OS the 32-bit registry view, through WOW6432Node, is read first; the
+                // 64-bit view is read when no instances are registered there.
                 if (Environment.Is64BitOperatingSystem)
                 {
                     regKey = string.Format(regKey, @"WOW6432Node\");
@@ -43,6 +43,10 @@ namespace Kingdee.DRAVEZA.MobWeb.BizLibrary
                     regKey = string.Format(regKey, @"");
                 }
                 var reg = Microsoft.Win32.Registry.LocalMachine.OpenSubKey(regKey);
+                if (Environment.Is64BitOperatingSystem && (reg == null || reg.GetValue("InstalledInstances") == null))
+                {
+                    reg = RegistryKey.OpenBaseKey(RegistryHive.LocalMachine, RegistryView.Registry64).OpenSubKey(@"SOFTWARE\Microsoft\Microsoft SQL Server");
+                }
                 if (reg == null)
                 {
                     return sqlInstance = "";

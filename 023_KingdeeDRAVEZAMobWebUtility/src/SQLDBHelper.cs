@@ -71,14 +71,15 @@ namespace Kingdee.DRAVEZA.MobWeb.Utility
         /// <param name="sqlTrans"></param>
         public void RollbackTrans(SqlTransaction sqlTrans)
         {
+            SqlConnection connection = sqlTrans.Connection;
             sqlTrans.Rollback();
 
-            // After Commit or Rollback completes, SqlTransaction.Connection returns null, so this
-            // close is skipped and the connection is not closed here.
-            if (sqlTrans.Connection != null)
+            // After Commit or Rollback completes, SqlTransaction.Connection returns null, so the
+            // connection is taken beforehand and closed here.
+            if (connection != null)
             {
-                sqlTrans.Connection.Close();
-                sqlTrans.Connection.Dispose();
+                connection.Close();
+                connection.Dispose();
             }
 
             sqlTrans.Dispose();
@@ -90,12 +91,13 @@ namespace Kingdee.DRAVEZA.MobWeb.Utility
         /// <param name="sqlTrans"></param>
         public void CommitTrans(SqlTransaction sqlTrans)
         {
+            SqlConnection connection = sqlTrans.Connection;
             sqlTrans.Commit();
 
-            if (sqlTrans.Connection != null)
+            if (connection != null)
             {
-                sqlTrans.Connection.Close();
-                sqlTrans.Connection.Dispose();
+                connection.Close();
+                connection.Dispose();
             }
 
             sqlTrans.Dispose();

@@ -125,11 +125,15 @@ namespace Kingdee.DRAVEZA.MobWeb.Utility
         public void ExecuteSQLInTrans(string sqltxt)
         {
             SQLiteTransaction trans = OpenTrans();
-            SQLiteCommand cmd = trans.Connection.CreateCommand();
-            cmd.CommandText = sqltxt;
-            cmd.Transaction = trans;
-            cmd.ExecuteNonQuery();
-            trans.Commit();
+            using (SQLiteConnection cnn = trans.Connection)
+            using (trans)
+            {
+                SQLiteCommand cmd = cnn.CreateCommand();
+                cmd.CommandText = sqltxt;
+                cmd.Transaction = trans;
+                cmd.ExecuteNonQuery();
+                trans.Commit();
+            }
         }
         private void CalcDBPassword()
         {

@@ -153,7 +153,7 @@ namespace Kingdee.DRAVEZA.UESystemSer.BaseWindow
         {
             TextBox txt = DependObject as TextBox;
             //如果文本内容为空，则显示水印
-            if (txt.Text.Length == 0 && waterText.Length > 0)
+            if (txt.Text.Length == 0 && !string.IsNullOrEmpty(waterText))
             {
                 VisualBrush vb = new VisualBrush();
                 vb.TileMode = TileMode.None;

@@ -197,7 +197,7 @@ namespace Kingdee.KISCloud.InitiaLoginInfo
             if (fi.Exists)
             {
                 byte[] szData = new byte[fi.Length];
-                using (FileStream fs = new FileStream(fi.FullName, FileMode.Open))
+                using (FileStream fs = new FileStream(fi.FullName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 {
                     fs.Read(szData, 0, szData.Length);
                 }

@@ -320,7 +320,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             {
 
                 Microsoft.Win32.OpenFileDialog OpenFileDlg = null;
-                bool? dlgResult = (bool?)Application.Current.Dispatcher.Invoke(new Func<bool?>(() =>
+                bool? dlgResult = Application.Current.Dispatcher.Invoke(new Func<bool?>(() =>
                 {
                     OpenFileDlg = new Microsoft.Win32.OpenFileDialog();
                     OpenFileDlg.Title = "请选择需要引入的文件";

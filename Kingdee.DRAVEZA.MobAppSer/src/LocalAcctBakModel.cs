@@ -385,13 +385,6 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 {
                     return false;
                 }
-
-                //存在重名，则先删除原有的备份
-                File.Delete(serverFile);
-                if (File.Exists(clientFile))
-                {
-                    File.Delete(clientFile);
-                }
             }
 
             //检测当前硬盘空间
@@ -402,6 +395,16 @@ namespace Kingdee.DRAVEZA.MobAppSer
             {
                 GUtility.ShowOKMessage(GUtility.DisText(196));
                 return false;
+            }
+
+            //存在重名，则先删除原有的备份（已确认覆盖且磁盘检查通过）
+            if (File.Exists(serverFile))
+            {
+                File.Delete(serverFile);
+                if (File.Exists(clientFile))
+                {
+                    File.Delete(clientFile);
+                }
             }
 
             return true;

@@ -362,13 +362,13 @@ namespace Kingdee.DRAVEZA.MobAppSer
         {
             ThreadStart myThreadDelegate = new ThreadStart(() =>
                 {
-                    if (GUtility.BizExtend.CheckUserExists(GUtility.LoginRealName, ""))
-                    {
-                        return;
-                    }
-
                     try
                     {
+                        if (GUtility.BizExtend.CheckUserExists(GUtility.LoginRealName, ""))
+                        {
+                            return;
+                        }
+
                         string err = string.Empty;
                         // Deletes the user keyed by an empty name before saving the new admin. The
                         // error from the delete is overwritten by the SaveUser call.

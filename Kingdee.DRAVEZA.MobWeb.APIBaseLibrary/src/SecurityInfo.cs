@@ -63,11 +63,15 @@ namespace Kingdee.DRAVEZA.MobWeb.APIBaseLibrary
                 }
 
                 // 检查每一项权限是否存在
+                // The first row's access type decides; the masks of all rows of that type (the
+                // user's own and the groups', object 0 and the application) are combined.
                 int accType = Convert.ToInt32(dataTable.Rows[0]["FAccessType"]);
-                Int64 rmask = Convert.ToInt32(dataTable.Rows[0]["FAccessMask"]);
+                Int64 rmask = 0;
+                foreach (DataRow row in dataTable.Rows)
+                    if (Convert.ToInt32(row["FAccessType"]) == accType) rmask |= Convert.ToInt32(row["FAccessMask"]);
                 if (accType == 1)   //Grant
                 {
-                    // Bit 0x80000000 on the first row's mask is read as the management right; when
+                    // Bit 0x80000000 on the combined mask is read as the management right; when
                     // it is set, no per-operation right is looked up and every requested operation
                     // passes.
                     if ((rmask & 0x80000000) != 0) // 如果设置了管理权限，后续不再进行验证
@@ -99,7 +103,7 @@ namespace Kingdee.DRAVEZA.MobWeb.APIBaseLibrary
                 else
                 {
                     // For any access type other than 1, the user passes only when the management
-                    // bit is clear in that row's mask.
+                    // bit is clear in the combined mask of those rows.
                     return ((rmask & 0x80000000) == 0);
                 }
             }

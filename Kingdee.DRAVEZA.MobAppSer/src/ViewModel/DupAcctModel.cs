@@ -253,11 +253,6 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 {                    
                     if (GUtility.ShowQuestionMessage("备份路径下已存在同名的备份文件，是否覆盖？", false) != MessageBoxResult.Yes)
                         return null;
-                    // The overwrite happens only after the user answers Yes; the XML companion is
-                    // deleted with the backup so the pair stays consistent.
-                    File.Delete(destFileName);
-                    if (File.Exists(destXMLFileName))
-                        File.Delete(destXMLFileName);
                 }
                 // Takes the drive letter before the first colon; a UNC path has no colon, so
                 // IndexOf gives -1, Substring throws, and the catch reports it.
@@ -268,6 +263,15 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                 {
                     GUtility.ShowOKMessage("磁盘空间小于300M，请选择另外的磁盘。");
                     return null;
+                }
+                // The overwrite happens only after the user answers Yes and the path and disk
+                // checks pass; the XML companion is deleted with the backup so the pair stays
+                // consistent.
+                if (File.Exists(destFileName))
+                {
+                    File.Delete(destFileName);
+                    if (File.Exists(destXMLFileName))
+                        File.Delete(destXMLFileName);
                 }
                 string strErr = "";
                 // ACCT_WAITING and ACCT_COMMON bracket the backup so the busy state is cleared on

@@ -348,9 +348,9 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
             {
                 string errMsg = null;
                 // 不存在则创建
-                if (!GUtility.PlatBizExtend.CheckUserExists(GUtility.LoginRealName, "0"))
+                try
                 {
-                    try
+                    if (!GUtility.PlatBizExtend.CheckUserExists(GUtility.LoginRealName, "0"))
                     {
                         GUtility.PlatBizExtend.DeleteUser("", ref errMsg);
                         UserManInfo tempItem = new UserManInfo();
@@ -365,8 +365,8 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel
                         string rt = GUtility.PlatBizExtend.SaveUser(JsonConvert.SerializeObject(tempItem), ref errMsg);
                         if (rt == "") FileOperatorDAL.WriteManageLog(errMsg); // 有异常，记录日志
                     }
-                    catch (Exception ex) { FileOperatorDAL.WriteManageLog(ex.Message); } // 记录日志
                 }
+                catch (Exception ex) { FileOperatorDAL.WriteManageLog(ex.Message); } // 记录日志
             };
             new Thread(ts).Start();
         }

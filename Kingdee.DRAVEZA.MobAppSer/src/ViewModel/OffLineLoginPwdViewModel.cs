@@ -2,6 +2,7 @@ using System;
 using System.Windows;
 using GalaSoft.MvvmLight;
 using GalaSoft.MvvmLight.Command;
+using Kingdee.DRAVEZA.MobAppSer.BizLibrary;
 using Kingdee.DRAVEZA.MobAppSer.Models;
 using Kingdee.DRAVEZA.MobAppSer.Views;
 using Kingdee.DRAVEZA.MobWeb.Entity;
@@ -52,6 +53,11 @@ namespace Kingdee.DRAVEZA.MobAppSer.ViewModel {
         }
         private object ToLogin() {
             try {               
+                    string sMsgError = string.Empty;
+                    if (KISManagerBizDBDAL.GetAdminPWD(ref sMsgError) != GUtility.EncodeUserPassword(AdminPwd)) {
+                        GUtility.ShowErrorMessage("离线登录失败，密码输入错误。");
+                        return null;
+                    }
                     string loginTime = string.Empty;
                     ViewModelHelper.SendOpMessage("CLOSE_OFFLINELOGINPWD");
 

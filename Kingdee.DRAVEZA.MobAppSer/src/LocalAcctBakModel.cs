@@ -397,7 +397,7 @@ namespace Kingdee.DRAVEZA.MobAppSer
                 return false;
             }
 
-            //存在重名，则先删除原有的备份（已确认覆盖且磁盘检查通过）
+            //存在重名，则先删除原有的备份
             if (File.Exists(serverFile))
             {
                 File.Delete(serverFile);

@@ -35,6 +35,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
             // Close on it again.
             Messenger.Default.Unregister<NotificationMessage>(this);
         }
+
         // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
         private void TxtAdminPwd_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
         {

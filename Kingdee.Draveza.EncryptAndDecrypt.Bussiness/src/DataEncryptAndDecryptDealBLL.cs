@@ -450,6 +450,10 @@ namespace Kingdee.Draveza.EncryptAndDecrypt.Bussiness
                 // Only the validation is wanted here. The decrypted data key that this returns is
                 // not used.
                 ParsePrivateCloudPlaintextData(secretKeyInfo[1], secretKeyInfo[0], true);
+                // A first import, with no company ID stored yet, has checked the file against tid:
+                // it is stored as when encryption is enabled, so the keys are saved and read under it.
+                if (string.IsNullOrWhiteSpace(DravezaSecretManageDAL.GetDravezaTid()))
+                    DravezaSecretManageDAL.SaveDravezaTid(tid);
                 SaveDataKeyWithMac(secretKeyInfo[0], true);
                 SaveMainKeyWithMac(secretKeyInfo[1], true);
                 if(secretKeyInfo.Length>2)

@@ -153,6 +153,19 @@ namespace EncryptAndDecrypt.Tests
         }
 
         [Fact]
+        public void KeyFileImport_FirstImportKeysReadUnderTheCompanyId()
+        {
+            long exp = TimeConvertHelper.DateTimeToUnixTimestamp(DateTime.Now.AddDays(1));
+            const string secret = "confuse-secret";
+            var dataKey = B64(new { exp, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = Tid });
+            var mainKey = B64(new { exp, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
+            // no company ID stored yet: the file is checked against the account's own
+            Assert.True(bll.ImportDataKeyFile(WriteKeyFile(dataKey, mainKey, Iv)));
+            Assert.Equal(mainKey, bll.GetMainKey(false));
+            Assert.StartsWith(dataKey + "," + DataKey + ",", bll.GetSecretKey());
+        }
+
+        [Fact]
         public void KeyFileImport_RefusesExpiredOtherCompanyOrMissingFile()
         {
             bll.OpenEncrypt(Payload(Tid, DateTime.Now.AddDays(1)));

@@ -84,15 +84,24 @@ namespace EncryptAndDecrypt.Tests
         });
 
         /// <summary>
+        /// An issued data key (holding DataKey, for company Tid) and the main key that opens it.
+        /// </summary>
+        static void IssuedKeys(out string dataKey, out string mainKey)
+        {
+            long exp = TimeConvertHelper.DateTimeToUnixTimestamp(DateTime.Now.AddDays(1));
+            const string secret = "confuse-secret";
+            dataKey = B64(new { exp, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = Tid });
+            mainKey = B64(new { exp, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
+        }
+
+        /// <summary>
         /// The form's 开启加密 with the issued data key, then the main key and iv where a passed
         /// draveza.key import leaves them: thirds in the registry, DataKey.ini and the database.
         /// </summary>
         void OpenWithImportedKeys()
         {
-            long exp = TimeConvertHelper.DateTimeToUnixTimestamp(DateTime.Now.AddDays(1));
-            const string secret = "confuse-secret";
-            var dataKey = B64(new { exp, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = Tid });
-            var mainKey = B64(new { exp, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
+            string dataKey, mainKey;
+            IssuedKeys(out dataKey, out mainKey);
             bll.OpenEncrypt(dataKey);
             int n = mainKey.Length / 3;
             using (var k = Registry.LocalMachine.OpenSubKey(@"SOFTWARE\KINGDEE\KISPRODUCT", true))
@@ -155,10 +164,8 @@ namespace EncryptAndDecrypt.Tests
         [Fact]
         public void KeyFileImport_FirstImportKeysReadUnderTheCompanyId()
         {
-            long exp = TimeConvertHelper.DateTimeToUnixTimestamp(DateTime.Now.AddDays(1));
-            const string secret = "confuse-secret";
-            var dataKey = B64(new { exp, encipher_data = EncWithNonce(ConfusionHelper.Decrypt(secret), "nonce0000001", JsonConvert.SerializeObject(new { data_key = DataKey })), down_tid = Tid });
-            var mainKey = B64(new { exp, confuse_decipher_key = EncWithNonce(ConfusionHelper.Decrypt(dataKey), "nonce0000002", secret) });
+            string dataKey, mainKey;
+            IssuedKeys(out dataKey, out mainKey);
             // no company ID stored yet: the file is checked against the account's own
             Assert.True(bll.ImportDataKeyFile(WriteKeyFile(dataKey, mainKey, Iv)));
             Assert.Equal(mainKey, bll.GetMainKey(false));

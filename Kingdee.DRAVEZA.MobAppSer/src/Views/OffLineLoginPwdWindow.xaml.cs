@@ -37,7 +37,7 @@ namespace Kingdee.DRAVEZA.MobAppSer.Views
         }
 
         // PasswordBox.Password cannot be bound; the typed password goes to the view model here.
-        private void TxtAdminPwd_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
+        private void txtAdminPwd_PasswordChanged(object sender, System.Windows.RoutedEventArgs e)
         {
             ((OffLineLoginPwdViewModel)DataContext).AdminPwd = txtAdminPwd.Password;
         }
